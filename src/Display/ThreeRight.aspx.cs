@@ -1,0 +1,15 @@
+using System;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Web;
+
+namespace Onsite_Server.Display
+{
+	public class ThreeRight : System.Web.UI.Page
+	{
+		protected void Page_Load(object sender, EventArgs e)
+		{
+
+		}
+	}
+}
