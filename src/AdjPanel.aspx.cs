@@ -7,7 +7,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Data.Odbc;
 using System.Text.RegularExpressions;
-using O2CMLib;
+using PELVITOLib;
 
 namespace Onsite_Server
 {
@@ -65,7 +65,7 @@ namespace Onsite_Server
 
                     lstCur.Items.Add(szCur);
                     odb.CommandText = "SELECT cast(concat(loc.wjid,') ',loc.szfirst,' ',loc.szlast,' - ',szFrom) as char) " +
-                                        "FROM _o2cm.gdbofficial as glo, dbofficial as loc WHERE wjid IN (" + szCur + ") AND loc.wid=glo.wid " +
+                                        "FROM _pelvito.gdbofficial as glo, dbofficial as loc WHERE wjid IN (" + szCur + ") AND loc.wid=glo.wid " +
                                         "ORDER by loc.wjid";
                     dr = odb.ExecuteReader();
 

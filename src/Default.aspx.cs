@@ -13,8 +13,7 @@ using RestSharp;
 using System.Data.Odbc;
 
 using Newtonsoft.Json;
-using wsdc;
-using O2CMLib;
+using PELVITOLib;
 
 
 namespace Onsite_Server
@@ -43,31 +42,31 @@ namespace Onsite_Server
                 int lidreason = int.Parse(Request.QueryString["Warn"].ToString());
                 String strreason = "";
 
-                if (lidreason == (int)UIPriv.PrivBuild)
+                if (lidreason == loginPriv.fBuild)
                     strreason = "Event Build";
-                else if (lidreason == (int)UIPriv.PrivChair)
+                else if (lidreason == loginPriv.fChair)
                     strreason = "Chairman";
-                else if (lidreason == (int)UIPriv.PrivCheckIn)
+                else if (lidreason == loginPriv.fChecks)
                     strreason = "Check Writing";
-                else if (lidreason == (int)UIPriv.PrivEmail)
+                else if (lidreason == loginPriv.fEmail)
                     strreason = "Email";
-                else if (lidreason == (int)UIPriv.PrivEmcee)
+                else if (lidreason == loginPriv.fEmCee)
                     strreason = "Emcee";
-                else if (lidreason == (int)UIPriv.PrivFinancials)
+                else if (lidreason == loginPriv.fFinance)
                     strreason = "Financial";
-                else if (lidreason == (int)UIPriv.PrivRegister)
+                else if (lidreason == loginPriv.fOfficials)
                     strreason = "Officials";
-                else if (lidreason == (int)UIPriv.PrivRegistrar)
+                else if (lidreason == loginPriv.fReg)
                     strreason = "Registrar";
-                else if (lidreason == (int)UIPriv.PrivReport)
+                else if (lidreason == loginPriv.fReports)
                     strreason = "Reports";
-                else if (lidreason == (int)UIPriv.PrivSchedule)
+                else if (lidreason == loginPriv.fSched)
                     strreason = "Schedule";
-                else if (lidreason == (int)UIPriv.PrivScrutineer)
+                else if (lidreason == loginPriv.fScrut)
                     strreason = "Scrutineer";
-                else if (lidreason == (int)UIPriv.PrivEventAdmin)
+                else if (lidreason == loginPriv.fSetup)
                     strreason = "Setup";
-                else if (lidreason == (int)UIPriv.PrivTicketing)
+                else if (lidreason == loginPriv.fTicket)
                     strreason = "Ticket Build";
                 else
                     strreason = "Other";
@@ -132,7 +131,7 @@ namespace Onsite_Server
                 OdbcDataReader odr;
                 OdbcCommand odb = new OdbcCommand("", Global.conBase());
                 odb.Connection.Open();
-                odb.Connection.ChangeDatabase("_o2cm");
+                odb.Connection.ChangeDatabase("_pelvito");
                 odb.CommandText = "SELECT szid, fflags, szTitle FROM gdbevent WHERE szid=?";
                 odb.Parameters.AddWithValue("@szid", EventID);
                 odr = odb.ExecuteReader();
@@ -142,14 +141,14 @@ namespace Onsite_Server
                     fFlags = odr.GetInt64(1);
                     szTitle = odr.GetString(2);
                     odr.Close();
-                    szLock = ((fFlags & (long)O2CMGDBFlags.flgGDBLocked) == 0) ? "0" : "1";
+                    szLock = ((fFlags & (long)fWebState.fLock) == 0) ? "0" : "1";
 
-                    if (O2CMLogin.fMasterLogin(UserID, pwd1))
+                    if (PELVITOLogin.fMasterLogin(UserID, pwd1))
                     {
                         // MSO Machine Access
                         szPriv = EventID + "0xFFFF";
                         ProcessMgrLogin(fFlags);
-                        this.Response.Cookies["SuperUser"].Value = this.Request.Cookies["SuperUser"].Value = "1";
+                        Global.SetCookie("SuperUser", "1");
                         Response.Redirect(gotopage.SelectedValue);
                     }
 
@@ -164,7 +163,7 @@ namespace Onsite_Server
                         String szDbPwd = odr.GetString(0);
 
                         if (Global.IsValidEmail(UserID))
-                            szDbPwd = O2CMEncrypt.Decrypt(szDbPwd, 5);
+                            szDbPwd = PELVITOEncrypt.Decrypt(szDbPwd, 5);
 
                         if (szDbPwd.CompareTo(pwd1) == 0)
                         {
@@ -213,11 +212,11 @@ namespace Onsite_Server
 
             Response.Cookies["Manage"].Value = "1";
 
-            Response.Cookies["TixOnly"].Value = this.Request.Cookies["TixOnly"].Value = "0";
+            Global.SetCookie("TixOnly", "0");
             Response.Cookies["ShowPrice"].Value = "1";
 
-            Response.Cookies["ChairID"].Value = this.Request.Cookies["ChairID"].Value = "";
-            Response.Cookies["ScrutID"].Value = this.Request.Cookies["ScrutID"].Value = "";
+            Global.SetCookie("ChairID", "");
+            Global.SetCookie("ScrutID", "");
         }
     }
 }

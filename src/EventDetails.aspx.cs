@@ -173,7 +173,7 @@ namespace Onsite_Server
                 // This stays -1 unless a rotating heat has a status row, so no dance is
                 // highlighted as awarding.
                 int i = -1;
-                if (0 < (fHeat & (uint)Fheat.rotate))
+                if (0 < (fHeat & (uint)fheat.fActive))
                 {
                     odbC.CommandText = "SELECT iDance FROM evtstatus WHERE szHeatId=?";
                     odbC.Parameters.AddWithValue("hid", svDance);
@@ -195,10 +195,10 @@ namespace Onsite_Server
                     odbC.CommandText = "SELECT count(*) FROM dbentry WHERE " + cpl;
                     cCplTot.Text = odbC.ExecuteScalar().ToString();
                     // Registered means checked in at all and not dropped.
-                    odbC.CommandText = "SELECT count(*) FROM dbentry WHERE fCheckin>0 AND fCheckin&" + (uint)FEntryCheck.Drop + "=0 AND " + cpl;
+                    odbC.CommandText = "SELECT count(*) FROM dbentry WHERE fCheckin>0 AND fCheckin&" + (uint)fEntry.fScr + "=0 AND " + cpl;
                     cCplReg.Text = odbC.ExecuteScalar().ToString();
                     // On deck means check-in value 4 or higher and not dropped.
-                    odbC.CommandText = "SELECT count(*) FROM dbentry WHERE fCheckin>=4 AND fCheckin&" + ((uint)FEntryCheck.Drop) + "=0 AND " + cpl;
+                    odbC.CommandText = "SELECT count(*) FROM dbentry WHERE fCheckin>=4 AND fCheckin&" + ((uint)fEntry.fScr) + "=0 AND " + cpl;
                     cCplOnd.Text = odbC.ExecuteScalar().ToString();
                     if (sql.Length > 0)
                     {

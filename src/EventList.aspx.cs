@@ -426,7 +426,7 @@ namespace Onsite_Server
          if (m_fShowEntDet)
          {  //Detail entry list - only what is needed
             if (fListExp)
-               szq += " AND ((fflags&" + (uint)Global.evAttr.NODANCE + " !=0) OR(uidheat>0x1FFFF AND szJudges!='' AND fRun=1)) ";
+               szq += " AND ((fflags&" + (uint)fheat.fJudgePanel + " !=0) OR(uidheat>0x1FFFF AND szJudges!='' AND fRun=1)) ";
             else if ((chkShowHidden.Visible == true) && (chkShowHidden.Checked == false))
                szq += "and (fRun&0x2)=0 ";
          }
@@ -971,7 +971,7 @@ namespace Onsite_Server
          if (!rdr.Read())
          {
             rdr.Close();
-            odbcCmd.CommandText = "SELECT wcurses, cast(hex(uidheat) as char) FROM  dbheat WHERE uidheat>" + Global.IDLIMIT + " AND fRun>0 AND ((frun>>(length(szDances)+1))&1)=0 ORDER BY wcurord LIMIT 1";
+            odbcCmd.CommandText = "SELECT wcurses, cast(hex(uidheat) as char) FROM  dbheat WHERE uidheat>" + idRange.Segments + " AND fRun>0 AND ((frun>>(length(szDances)+1))&1)=0 ORDER BY wcurord LIMIT 1";
             rdr = odbcCmd.ExecuteReader();
             if (!rdr.Read())
             {
@@ -1387,7 +1387,7 @@ namespace Onsite_Server
                            ichunk = iSplit;
                         jcpl1 = 0;
                      }
-                     odbcCmd.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (UInt32)Global.evAttr.WORKFLOOR + "))|" + (ichunk<<20) + " WHERE uidheat=" + listHeat[jheat].uidheat;
+                     odbcCmd.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (UInt32)fheat.idFloor + "))|" + (ichunk<<20) + " WHERE uidheat=" + listHeat[jheat].uidheat;
                      odbcCmd.ExecuteNonQuery();
 
                      jheat++;
@@ -1406,7 +1406,7 @@ namespace Onsite_Server
          odbcCmd.CommandText = "SET @t1:=" + iIndex;
          odbcCmd.ExecuteNonQuery();
 
-         odbcCmd.CommandText = "UPDATE dbheat SET wcurord=(@t1:=(@t1+1)) WHERE frun!=0 AND fflags&0x80000000!=0 AND wcurses=" + iSes + " order by uidgroup, fflags&"+(UInt32)Global.evAttr.WORKFLOOR+", uidheat&0xFF000000, wccouples desc";
+         odbcCmd.CommandText = "UPDATE dbheat SET wcurord=(@t1:=(@t1+1)) WHERE frun!=0 AND fflags&0x80000000!=0 AND wcurses=" + iSes + " order by uidgroup, fflags&"+(UInt32)fheat.idFloor+", uidheat&0xFF000000, wccouples desc";
          odbcCmd.ExecuteNonQuery();
 
          //now events are moved around - we need to mark every entry (it is now based on groups...)
@@ -1590,7 +1590,7 @@ namespace Onsite_Server
                               ichunk = iSplit;
                            jcpl1 = 0;
                         }
-                        odbcCmd.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (UInt32)Global.evAttr.WORKFLOOR + "))|" + (ichunk << 20) + " WHERE uidheat=" + listHeat[jheat].uidheat;
+                        odbcCmd.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (UInt32)fheat.idFloor + "))|" + (ichunk << 20) + " WHERE uidheat=" + listHeat[jheat].uidheat;
                         odbcCmd.ExecuteNonQuery();
 
                         jheat++;
@@ -1599,7 +1599,7 @@ namespace Onsite_Server
                   odbcCmd.CommandText = "SET @t1:=" + iIndex + ";";
                   Global.ExecuteNonQuery(odbcCmd);
 
-                  odbcCmd.CommandText = "UPDATE dbheat SET wcurord=@t1:=(@t1+1) WHERE uidheat IN (" + szSelHeat.Value.Trim(new char[] { ',' }) + ") ORDER BY (fFlags&(" + (UInt32)Global.evAttr.WORKFLOOR + ")), wcurord";
+                  odbcCmd.CommandText = "UPDATE dbheat SET wcurord=@t1:=(@t1+1) WHERE uidheat IN (" + szSelHeat.Value.Trim(new char[] { ',' }) + ") ORDER BY (fFlags&(" + (UInt32)fheat.idFloor + ")), wcurord";
                   Global.ExecuteNonQuery(odbcCmd);
 
                }
@@ -1624,7 +1624,7 @@ namespace Onsite_Server
 
          if (szh.Length > 0)
          {
-            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)Global.evAttr.WORKFLOOR + ")) WHERE uidheat in (" + szh + ")";
+            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)fheat.idFloor + ")) WHERE uidheat in (" + szh + ")";
             Global.ExecuteNonQuery(odbcCmd);
 
             odbcCmd.CommandText = "UPDATE dbentry SET uidgp=uidht WHERE uidht in (" + szh + ")";
@@ -1632,7 +1632,7 @@ namespace Onsite_Server
          }
          else if (szg.Length > 0)
          {
-            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)Global.evAttr.WORKFLOOR + ")) WHERE uidgroup in (" + szg + ")";
+            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)fheat.idFloor + ")) WHERE uidgroup in (" + szg + ")";
             Global.ExecuteNonQuery(odbcCmd);
 
             odbcCmd.CommandText = "UPDATE dbentry SET uidgp=uidht WHERE uidgp in (" + szg + ")";
@@ -1640,7 +1640,7 @@ namespace Onsite_Server
          }
          else if (szt.Length > 0)
          {
-            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)Global.evAttr.WORKFLOOR + ")) WHERE uidgroup=" + szt;
+            odbcCmd.CommandText = "UPDATE dbheat SET uidgroup=0, fflags=(fFlags&(~" + (UInt32)fheat.idFloor + ")) WHERE uidgroup=" + szt;
             Global.ExecuteNonQuery(odbcCmd);
 
             odbcCmd.CommandText = "UPDATE dbentry SET uidgp=uidht WHERE uidgp=" + szt;
@@ -1698,14 +1698,14 @@ namespace Onsite_Server
       protected void Peoples()
       {
          OdbcCommand odbcCmd = new OdbcCommand("", odbcCon);
-         odbcCmd.CommandText = "UPDATE dbheat SET fflags=fflags^"+(UInt32)Global.evAttr.AUTOTALLY + " WHERE  uidheat=" + EventTgt.Value;
+         odbcCmd.CommandText = "UPDATE dbheat SET fflags=fflags^"+(UInt32)fheat.fPeoples + " WHERE  uidheat=" + EventTgt.Value;
          Global.ExecuteNonQuery(odbcCmd);
 
       }
       protected void OpenMark()
       {
          OdbcCommand odbcCmd = new OdbcCommand("", odbcCon);
-         odbcCmd.CommandText = "UPDATE dbheat SET fflags=fflags^" + (UInt32)Global.evAttr.OPENMARK + " WHERE uidheat=" + EventTgt.Value;
+         odbcCmd.CommandText = "UPDATE dbheat SET fflags=fflags^" + (UInt32)fheat.fOpenMark + " WHERE uidheat=" + EventTgt.Value;
          Global.ExecuteNonQuery(odbcCmd);
       }
 
@@ -1815,7 +1815,7 @@ namespace Onsite_Server
       protected void ClearTime()
       {
          OdbcCommand odbcCmd = new OdbcCommand("", odbcCon);
-         odbcCmd.CommandText = "UPDATE dbheat SET stime=0, ltime=llocktime, etime=0 WHERE (frun<2 and uidheat>" + Global.IDLIMIT + ") OR uidheat=" + EventTgt.Value;
+         odbcCmd.CommandText = "UPDATE dbheat SET stime=0, ltime=llocktime, etime=0 WHERE (frun<2 and uidheat>" + idRange.Segments + ") OR uidheat=" + EventTgt.Value;
          Global.ExecuteNonQuery(odbcCmd);
 
       }

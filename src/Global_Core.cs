@@ -376,7 +376,7 @@ namespace Onsite_Server
                     request.AddParameter("hid", szAlt);
                     request.AddHeader("content-type", "application/json");
 
-                    client.ExecuteAsync(request, response => 
+                    client.ExecuteAsync(request, (response, handle) => 
                         {
                         // nothing to do here
                         }
@@ -814,6 +814,17 @@ namespace Onsite_Server
                 }
             }
 
+        // sets a cookie in the response and in this request, as .NET does when a response cookie is set
+        // (Mono keeps the two collections apart)
+        public static void SetCookie(string szName, string szValue)
+            {
+            HttpContext.Current.Response.Cookies[szName].Value = szValue;
+            if (HttpContext.Current.Request.Cookies[szName] == null)
+                HttpContext.Current.Request.Cookies.Add(new HttpCookie(szName, szValue));
+            else
+                HttpContext.Current.Request.Cookies[szName].Value = szValue;
+            }
+
         public static bool IsMaster()
             {
             try
@@ -1212,6 +1223,13 @@ namespace Onsite_Server
                     System.Threading.Thread.Sleep(600000);
                     }
                 }
+            }
+
+
+        // restarts the application, so that start-up reads the event's flags again
+        public static void DoRecycle()
+            {
+            HttpRuntime.UnloadAppDomain();
             }
 
 

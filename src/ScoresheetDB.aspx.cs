@@ -268,15 +268,13 @@ namespace Onsite_Server
 			dbr = cmd.ExecuteReader();
 
 			String		szIdHeat;
-			int			idChair;
-			int			idScrut;
 
 			while (dbr.Read())
 			{
 				szIdHeat = dbr.GetString(0);
 
-				idChair = dbr.GetInt32(2);
-				idScrut = dbr.GetInt32(3);
+				int idChair = dbr.GetInt32(2);
+				int idScrut = dbr.GetInt32(3);
 
 
 				sk = new Skating();

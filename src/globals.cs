@@ -242,4 +242,16 @@ namespace Onsite_Server
          public const UInt64 AAU  = (UInt64)(0x1000000 + 0x2000000);
          public const UInt64 fHide = (UInt64)0x8000000000000000;
     }
+    /// <summary>
+    /// E-mail preference bits of a central account (_pelvito.gdbacct.fEmailOpt): one bit each.
+    /// </summary>
+    public class USArel
+    {
+        public enum Email : uint
+        {
+            Spect = 0x1, Pro = 0x2, Amateur = 0x4, ProAm = 0x8, National = 0x10, College = 0x20,
+            NWR = 0x40, NCR = 0x80, NER = 0x100, SWR = 0x200, SCR = 0x400, SER = 0x800, WCR = 0x1000, ECR = 0x2000,
+            NWN = 0x4000, NCN = 0x8000, NEN = 0x10000, SWN = 0x20000, SCN = 0x40000, SEN = 0x80000, WCN = 0x100000, ECN = 0x200000
+        }
+    }
 }

@@ -33,7 +33,7 @@ namespace Onsite_Server.Common
             if (IsPostBack == false)
             {
                 Title = "Officials Schedule";
-                OdbcCommand cmdEntrants = new OdbcCommand("SELECT concat('<h3>',sztitle,'</h3>','<h5>Judges Schedule Printed: ', DATE_FORMAT(NOW(),'%m-%d-%y %I:%i%p'),'</h5>') FROM _o2cm.gdbevent WHERE szid='" + Global.szEvt() + "'", GetOpenCon());
+                OdbcCommand cmdEntrants = new OdbcCommand("SELECT concat('<h3>',sztitle,'</h3>','<h5>Judges Schedule Printed: ', DATE_FORMAT(NOW(),'%m-%d-%y %I:%i%p'),'</h5>') FROM _pelvito.gdbevent WHERE szid='" + Global.szEvt() + "'", GetOpenCon());
                 string szEventDesc = cmdEntrants.ExecuteScalar().ToString();
                 string szHdr1 = " cellpadding=0 cellspacing=0 style='border-top:solid 1px black; border-right:solid 1px black;'>";
                 szHdr1 += "<tr><td style='width:65px'></td><td style='width:275px; border-left:none'><b>Event</b></td><td style='width:5px; border-left:none'>&nbsp;</td>";

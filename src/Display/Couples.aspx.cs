@@ -7,7 +7,7 @@ using System.Drawing;
 using System.Data;
 using System.Data.Odbc;
 using System.Globalization;
-using O2CMLib;
+using PELVITOLib;
 
 namespace Onsite_Server.Display
 {

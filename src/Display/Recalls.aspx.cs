@@ -8,7 +8,7 @@ using System.Drawing;
 
 using System.Data;
 using System.Data.Odbc;
-using O2CMLib;
+using PELVITOLib;
 
 namespace Onsite_Server.Display
 {

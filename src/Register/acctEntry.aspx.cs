@@ -15,6 +15,9 @@ namespace Onsite_Server.Register
 {
 	public class acctEntry : Page
 	{
+		// the form keys of a postback's target and argument, which System.Web keeps internal
+		const string postEventSourceID = "__EVENTTARGET";
+		const string postEventArgumentID = "__EVENTARGUMENT";
 		private String AcctID;
 		private Boolean fSchedLocked;
 		private OdbcCommand cmd = null;
@@ -279,7 +282,7 @@ namespace Onsite_Server.Register
 			if ("0x470x4A0x52".IndexOf(lstDiv.SelectedValue) >= 0)
 				iIndex = 2;  //Rep
 
-			Request.Cookies["fSingleParticipant"].Value = Response.Cookies["fSingleParticipant"].Value = iIndex + "";
+			Global.SetCookie("fSingleParticipant", iIndex + "");
 
 			//
 			// Check for Solo Items

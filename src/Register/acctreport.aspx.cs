@@ -178,7 +178,7 @@ namespace Onsite_Server.Register
             //--------------------------
             d = DateTime.Now;
 
-            cmd.CommandText = "SELECT cMaxSkl, szTitle, szCurrency, YEAR(dstart), MONTH(dstart), DAYOFMONTH(dstart), szEmail FROM _o2cm.gdbevent WHERE szid=?";
+            cmd.CommandText = "SELECT cMaxSkl, szTitle, szCurrency, YEAR(dstart), MONTH(dstart), DAYOFMONTH(dstart), szEmail FROM _pelvito.gdbevent WHERE szid=?";
             cmd.Parameters.AddWithValue("@szid", EventID);
             rs = cmd.ExecuteReader();
             if (rs.Read())

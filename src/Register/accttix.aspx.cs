@@ -234,7 +234,7 @@ namespace Onsite_Server.Register
             if (nHotel > 0)
             {
                 cmd.CommandText = "SELECT DAYOFWEEK(dstart)-1, (dend-dstart)+1 from " +
-                    "_o2cm.gdbevent WHERE szid=?";
+                    "_pelvito.gdbevent WHERE szid=?";
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@event", Global.szEvt());
                 rs = cmd.ExecuteReader();

@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Net.Mail;
 using System.Text;
-using O2CMLib;
+using PELVITOLib;
 using System.Data.Odbc;
 
 namespace Onsite_Server.Register
@@ -51,7 +51,7 @@ namespace Onsite_Server.Register
                 OdbcCommand cmdEvent = new OdbcCommand("", Global.conEvent());
 
                 cmdEvent.Connection.Open();
-                cmdEvent.Connection.ChangeDatabase("_o2cm");
+                cmdEvent.Connection.ChangeDatabase("_pelvito");
                 cmdEvent.CommandText = "SELECT szTitle, szemail, szTitleClr FROM gdbevent WHERE szid=?";
                 cmdEvent.Parameters.AddWithValue("@event", edEventid.Value);
                 OdbcDataReader rs = cmdEvent.ExecuteReader();
@@ -105,7 +105,7 @@ namespace Onsite_Server.Register
             Response.Cookies["fSingleParticipant"].Value = "0";
             Response.Cookies["Manage"].Value = "0";
             Response.Cookies["ShowPrice"].Value = "1";
-            Response.Cookies["TixOnly"].Value = Request.Cookies["TixOnly"].Value = "0";
+            Global.SetCookie("TixOnly", "0");
             Response.Cookies["Locked"].Value = "0";
             Response.Cookies["fSchoolReqd"].Value = "0";
         }
@@ -119,9 +119,9 @@ namespace Onsite_Server.Register
                 string szValidate = System.Guid.NewGuid().ToString("d").Substring(0, 8);
                 string szLast = Global.szAsciiOnly(edLast.Text);
                 string szFirst = Global.szAsciiOnly(edFirst.Text);
-                OdbcCommand cmdLib = new OdbcCommand("SELECT * FROM _o2cm.gdbacct WHERE szEmail=? ",
+                OdbcCommand cmdLib = new OdbcCommand("SELECT * FROM _pelvito.gdbacct WHERE szEmail=? ",
                     new OdbcConnection("Driver={MySQL ODBC 5.1 Driver};" +
-                          " SERVER=localhost; UID=root; DATABASE=_o2cm"));
+                          " SERVER=localhost; UID=root; DATABASE=_pelvito"));
                 cmdLib.Parameters.AddWithValue("@email", szUser);
                 cmdLib.Connection.Open();
                 OdbcDataReader rs = cmdLib.ExecuteReader();
@@ -181,11 +181,11 @@ namespace Onsite_Server.Register
             warningrow.Visible = false;
             warningtext.InnerText = "";
             if (HttpContext.Current.Request.Url.Host.ToUpper().Contains("TICKETS."))
-                Response.Cookies["TixOnly"].Value = Request.Cookies["TixOnly"].Value = "1";
+                Global.SetCookie("TixOnly", "1");
             OdbcCommand cmdEvent = new OdbcCommand("", Global.conEvent());
 
             cmdEvent.Connection.Open();
-            cmdEvent.Connection.ChangeDatabase("_o2cm");
+            cmdEvent.Connection.ChangeDatabase("_pelvito");
             cmdEvent.CommandText = "SELECT fflags FROM gdbevent WHERE szid=?";
             cmdEvent.Parameters.AddWithValue("@event", edEventid.Value);
             rs = cmdEvent.ExecuteReader();
@@ -198,12 +198,12 @@ namespace Onsite_Server.Register
                 if (!fClosed)
                 {
                     cmdEvent.CommandText = "SELECT szpwd, lacctid " +
-                        "FROM _o2cm.gdbacct WHERE szemail=?";
+                        "FROM _pelvito.gdbacct WHERE szemail=?";
                 }
                 else // if is closed, lets see if email address was ever invited here
                 {
                     cmdEvent.CommandText = "SELECT ga.szpwd, ga.lacctid " +
-                        " FROM _o2cm.gdbacct AS ga, dbacct AS la" +
+                        " FROM _pelvito.gdbacct AS ga, dbacct AS la" +
                         " WHERE ga.lacctid=la.lacctid AND ga.szemail=?";
                 }
                 cmdEvent.Parameters.Clear();
@@ -218,7 +218,7 @@ namespace Onsite_Server.Register
                         Response.Cookies["UserID"].Value = edUsername.Text;
                         Response.Cookies["AcctID"].Value = rs.GetInt64(1) + "";
                         rs.Close();
-                        cmdEvent.CommandText = "INSERT INTO _o2cm.gdblogin (szUser, szEvent) VALUES (?,?)";
+                        cmdEvent.CommandText = "INSERT INTO _pelvito.gdblogin (szUser, szEvent) VALUES (?,?)";
                         cmdEvent.Parameters.Clear();
                         cmdEvent.Parameters.AddWithValue("@user", edUsername.Text);
                         cmdEvent.Parameters.AddWithValue("@event", edEventid.Value);
@@ -270,7 +270,7 @@ namespace Onsite_Server.Register
             {
                 IsBodyHtml = true
             };
-            SmtpClient client = O2CMMail.GetClientGMail();
+            SmtpClient client = PELVITOMail.GetClientGMail();
             client.Send(mail);
         }
         /************************************************************************
@@ -293,7 +293,7 @@ namespace Onsite_Server.Register
             {
                 IsBodyHtml = true
             };
-            SmtpClient client = O2CMMail.GetClientGMail();
+            SmtpClient client = PELVITOMail.GetClientGMail();
             client.Send(mail);
         }
         /************************************************************************

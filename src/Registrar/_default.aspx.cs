@@ -37,23 +37,22 @@ namespace Onsite_Server.Registrar {
 
 		protected void Page_Load(object sender, EventArgs e) {
 			Global.VerifyCreds(32);
-			Request.Cookies["Manage"].Value = Response.Cookies["Manage"].Value = "1";
+			Global.SetCookie("Manage", "1");
 			if (!IsPostBack) {
-				Request.Cookies["EventID"].Value = Response.Cookies["EventID"].Value = Global.szEvt();
-				Request.Cookies["AcctID"].Value = Response.Cookies["AcctID"].Value = "0";
-				Request.Cookies["lidLead"].Value = Response.Cookies["lidLead"].Value = "0";
-				Request.Cookies["lidFollow"].Value = Response.Cookies["lidFollow"].Value = "0";
-				Request.Cookies["fSchoolReqd"].Value = Response.Cookies["fSchoolReqd"].Value = "0";
-				Request.Cookies["fSingleParticipant"].Value = Response.Cookies["fSingleParticipant"].Value = "0";
+				Global.SetCookie("EventID", Global.szEvt());
+				Global.SetCookie("AcctID", "0");
+				Global.SetCookie("lidLead", "0");
+				Global.SetCookie("lidFollow", "0");
+				Global.SetCookie("fSchoolReqd", "0");
+				Global.SetCookie("fSingleParticipant", "0");
 				if (Request.Cookies["ShowPrice"] != null)
 					this.chkPrice.Checked = Request.Cookies["ShowPrice"].Value == "1";
-				Request.Cookies["Manage"].Value = Response.Cookies["Manage"].Value = "1";
+				Global.SetCookie("Manage", "1");
 				lstFeds.Visible = false;
 				ListDBClean.Attributes.Add("onChange", "if (!lstDBChgSel()){return}");
 				lstMembs.Attributes.Add("onselectedindexchanged", "lstToTxtMemb()");
 			}
-			Request.Cookies["ShowPrice"].Value = Response.Cookies["ShowPrice"].Value =
-				this.chkPrice.Checked ? "1" : "0";
+			Global.SetCookie("ShowPrice", this.chkPrice.Checked ? "1" : "0");
 		}
 
 		// perform any db cleanup chosen

@@ -9,6 +9,9 @@ using System.Web.UI.HtmlControls;
 
 namespace Onsite_Server.Registrar {
 	public partial class acctsel : System.Web.UI.Page {
+		// the form keys of a postback's target and argument, which System.Web keeps internal
+		const string postEventSourceID = "__EVENTTARGET";
+		const string postEventArgumentID = "__EVENTARGUMENT";
 		OdbcCommand cmd;
 		OdbcConnection odbcCon;
 
@@ -83,9 +86,9 @@ namespace Onsite_Server.Registrar {
 
 			Response.Cookies["COMPSELECT"].Value = lid;
 			if (lstComp.Items[index].Text.IndexOf('(') > 0)
-				Request.Cookies["lidLead"].Value = Response.Cookies["lidLead"].Value = lidLSel.Value = lid;
+				Global.SetCookie("lidLead", lidLSel.Value = lid);
 			else
-				Request.Cookies["lidFollow"].Value = Response.Cookies["lidFollow"].Value = lidFSel.Value = lid;
+				Global.SetCookie("lidFollow", lidFSel.Value = lid);
 
 			// determine acctid of participant
 			cmd.CommandText = "SELECT lcown FROM dbcomp WHERE lidno="+lid;
@@ -94,7 +97,7 @@ namespace Onsite_Server.Registrar {
 			} catch { return; }
 			lstAccount.SelectedIndex = lstAccount.Items.IndexOf(lstAccount.Items.FindByValue(AcctID));
 			fUpdReg.Value = "1";
-			Request.Cookies["AcctID"].Value = Response.Cookies["AcctID"].Value = AcctID;
+			Global.SetCookie("AcctID", AcctID);
 
 			if (Global.fLock()) {
 				bool fCheckIn = lstComp.Items[index].Selected;
@@ -106,9 +109,9 @@ namespace Onsite_Server.Registrar {
 				else
 					s = "UPDATE dbentry set fcheckin=fcheckin&(~";
 
-				cmd.CommandText = s + (uint)EventResults.fcheckin.Competitor1 +") WHERE lidlead="+lid;
+				cmd.CommandText = s + (uint)fEntry.fHim +") WHERE lidlead="+lid;
 				Global.ExecuteNonQuery(cmd);
-				cmd.CommandText = s + (uint)EventResults.fcheckin.Competitor2 +") WHERE lidfollow="+lid;
+				cmd.CommandText = s + (uint)fEntry.fHer +") WHERE lidfollow="+lid;
 				Global.ExecuteNonQuery(cmd);
 			}
 
@@ -149,12 +152,12 @@ namespace Onsite_Server.Registrar {
 		}
 
 		public void lstAcctSelected(Object sender, EventArgs e) {
-			Request.Cookies["lidLead"].Value = Response.Cookies["lidLead"].Value = "0";
-			Request.Cookies["lidFollow"].Value = Response.Cookies["lidFollow"].Value = "0";
+			Global.SetCookie("lidLead", "0");
+			Global.SetCookie("lidFollow", "0");
 			AcctID = lstAccount.SelectedValue;
 			if (AcctID.CompareTo(Request.Cookies["AcctID"].Value) == 0)
 				fUpdReg.Value = "0";
-			Request.Cookies["AcctID"].Value = Response.Cookies["AcctID"].Value = AcctID;
+			Global.SetCookie("AcctID", AcctID);
 		}
 
 		public void lstPartSelected(Object sender, EventArgs e) {
@@ -178,9 +181,9 @@ namespace Onsite_Server.Registrar {
 					else
 						s = "UPDATE dbentry set fcheckin=fcheckin&(~";
 
-					cmd.CommandText = s + (uint)EventResults.fcheckin.Competitor1 +") WHERE lidlead="+lid;
+					cmd.CommandText = s + (uint)fEntry.fHim +") WHERE lidlead="+lid;
 					Global.ExecuteNonQuery(cmd);
-					cmd.CommandText = s + (uint)EventResults.fcheckin.Competitor2 +") WHERE lidfollow="+lid;
+					cmd.CommandText = s + (uint)fEntry.fHer +") WHERE lidfollow="+lid;
 					Global.ExecuteNonQuery(cmd);
 				}
 				fUpdReg.Value = "2";

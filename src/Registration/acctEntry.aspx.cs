@@ -11,6 +11,9 @@ namespace Onsite_Server.Registration
 {
 	public class acctEntry : System.Web.UI.Page
     {        
+		// the form keys of a postback's target and argument, which System.Web keeps internal
+		const string postEventSourceID = "__EVENTTARGET";
+		const string postEventArgumentID = "__EVENTARGUMENT";
         private string AcctID = "";         
         private string dateEnd = "";
         private bool fSchedLocked = false;
@@ -227,7 +230,7 @@ namespace Onsite_Server.Registration
             int fSingle = 0;
             if ("0x220x420x43".IndexOf(lstDiv.SelectedValue) >= 0) fSingle = 1;
             if ("0x470x4A0x52".IndexOf(lstDiv.SelectedValue) >= 0) fSingle = 2;
-            Request.Cookies["fSingleParticipant"].Value = Response.Cookies["fSingleParticipant"].Value = fSingle + "";
+            Global.SetCookie("fSingleParticipant", fSingle + "");
 
             SoloDesc.Visible = false;
             int i=lstStyle.Items.Count-1;

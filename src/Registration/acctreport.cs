@@ -163,7 +163,7 @@ namespace Onsite_Server.Registration
          DateTime dtEventStart = DateTime.Now;
 
          // Data on the Event to start
-         cmd.CommandText = "SELECT cMaxSkl, szTitle, szCurrency, YEAR(dstart), MONTH(dstart), DAYOFMONTH(dstart), szEmail FROM _o2cm.gdbevent WHERE szid=?";
+         cmd.CommandText = "SELECT cMaxSkl, szTitle, szCurrency, YEAR(dstart), MONTH(dstart), DAYOFMONTH(dstart), szEmail FROM _pelvito.gdbevent WHERE szid=?";
          cmd.Parameters.AddWithValue("@szid", EventID);
          rs = cmd.ExecuteReader();
          if (rs.Read())

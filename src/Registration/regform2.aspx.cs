@@ -15,6 +15,9 @@ namespace Onsite_Server.Registration
 {
     public class regform2 : System.Web.UI.Page
     {
+        // the form keys of a postback's target and argument, which System.Web keeps internal
+        const string postEventSourceID = "__EVENTTARGET";
+        const string postEventArgumentID = "__EVENTARGUMENT";
         int m_endYear;
         private class listObj
         {
@@ -348,7 +351,7 @@ namespace Onsite_Server.Registration
                     m_endYear = rdr.GetInt32(5);
                     wConvFee = rdr.GetFloat(6);
                     szCrncy = rdr.GetString(7);
-                    fEntryClosed = (flag & (long)Global.flag.fEntryClosed) == 0;
+                    fEntryClosed = (flag & (long)fWebState.fForms) == 0;
 
                     lblEvent.Text = "Welcome to " + rdr.GetString(8);
                     if ("1" != Request.Cookies["Manage"].Value)
@@ -490,11 +493,11 @@ namespace Onsite_Server.Registration
 
                 if ("1" != Request.Cookies["Manage"].Value)
                 {
-                    Response.Cookies["ShowPrice"].Value = Request.Cookies["ShowPrice"].Value = (fEventBits & (long)Global.flag.fHidePrice) == 0 ? "1" : "0";
-                    Response.Cookies["Locked"].Value = Request.Cookies["Locked"].Value = (fEventBits & (long)Global.flag.fSchedLocked) != 0 ? "1" : "0";
-                    Response.Cookies["fSchoolReqd"].Value = Request.Cookies["fSchoolReqd"].Value = (fEventBits & (long)Global.flag.fSchoolReqd) != 0 ? "1" : "0";
-                    fShowPmt.Value = (fEventBits & (long)Global.flag.fCollectPay) != 0 ? "1" : "";
-                    if ((fEventBits & (long)Global.flag.fCollectPay) == 0)
+                    Global.SetCookie("ShowPrice", (fEventBits & (long)fWebState.fHidePrice) == 0 ? "1" : "0");
+                    Global.SetCookie("Locked", (fEventBits & (long)fWebState.fLock) != 0 ? "1" : "0");
+                    Global.SetCookie("fSchoolReqd", (fEventBits & (long)fWebState.fReqSch) != 0 ? "1" : "0");
+                    fShowPmt.Value = (fEventBits & (long)fWebState.fPay) != 0 ? "1" : "";
+                    if ((fEventBits & (long)fWebState.fPay) == 0)
                     {
                         lblSummary.Text = "Online payments not accepted at this time";
                     }
@@ -517,19 +520,19 @@ namespace Onsite_Server.Registration
                 lstTickets.Attributes.Add("style", "resize:vertical");
                 lstPayments.Attributes.Add("style", "resize:vertical");
                 fSchedLocked = Global.fLock();
-                Response.Cookies["fSingleParticipant"].Value = Request.Cookies["fSingleParticipant"].Value =  szMsg = "0";
-                Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = szMsg = "0";
-                Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = szMsg = "0";
+                Global.SetCookie("fSingleParticipant", szMsg = "0");
+                Global.SetCookie("lidLead", szMsg = "0");
+                Global.SetCookie("lidFollow", szMsg = "0");
 
                 if (Request.QueryString["lidL"] != null && Request.QueryString["lidL"] != "0")
                 {
                     lstLComp.SelectedIndex = -1;
-                    Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = szMsg = Request.QueryString["lidL"].ToString();
+                    Global.SetCookie("lidLead", szMsg = Request.QueryString["lidL"].ToString());
                 }
                 if (Request.QueryString["lidF"] != null && Request.QueryString["lidF"] != "0")
                 {
                     lstFComp.SelectedIndex = -1;
-                    Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = szMsg = Request.QueryString["lidF"].ToString();
+                    Global.SetCookie("lidFollow", szMsg = Request.QueryString["lidF"].ToString());
                 }
                 lidnoTmp = "0";
                 btnUpdateMemb.Visible = pnlMasterPay.Visible = btnNew.Visible = true;
@@ -1080,7 +1083,7 @@ namespace Onsite_Server.Registration
             else
             {
                 txAccountNo.Text = "Master";
-                Response.Cookies["AcctID"].Value = Request.Cookies["AcctID"].Value = "0";
+                Global.SetCookie("AcctID", "0");
                 lblStudio.CssClass = "t2n";
                 infoReqSch.Visible = false;
             }
@@ -1271,8 +1274,8 @@ namespace Onsite_Server.Registration
         {
             int wCount = 0;
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
-            Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = lstLComp.SelectedValue ?? "";
-            Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = lstFComp.SelectedValue ?? "";
+            Global.SetCookie("lidLead", lstLComp.SelectedValue ?? "");
+            Global.SetCookie("lidFollow", lstFComp.SelectedValue ?? "");
             OdbcDataReader rdr;
             if (lstLComp.SelectedItem.Text.Contains("**"))
             {
@@ -1373,7 +1376,7 @@ namespace Onsite_Server.Registration
                         int wFee = (int)rdr.GetInt64(3);
                         string szNote = rdr.GetString(4);
                         int heatNo = rdr.GetInt32(7), ageL = rdr.GetInt32(8), ageF = rdr.GetInt32(9), ageMin = rdr.GetInt32(10), ageMax = rdr.GetInt32(11), wFlag = rdr.GetInt32(12);
-                        bool fOff = (wFlag & (int)Global.ehFlag.FROZEN) != 0;
+                        bool fOff = (wFlag & (int)fEntry.fScr) != 0;
                         string szResult = rdr.GetString(13);
                         string szEntNote = rdr.GetString(15);
                         int min = (int)rdr.GetInt64(16);
@@ -1399,12 +1402,12 @@ namespace Onsite_Server.Registration
                         if (szResult.Length > 0)
                             szNote = szNote + "(" + szResult + ") ";
                         szNote += GetHeatString(szHTid);
-                        if (min >= (int)Global.htype.THERAPY)
+                        if (min >= iStyles.fSolo)
                         {
                             OdbcCommand commTmp = new OdbcCommand("SELECT sznotes FROM dbheat WHERE uidheat=" + szHTid, GetOpenCon());
                             szNote += commTmp.ExecuteScalar().ToString().Replace("'", "`");
                         }
-                        else if ((min & ((int)Global.htype.FORMATION | (int)Global.htype.INVITATION | (int)Global.htype.CHMATCH)) == 0)
+                        else if ((min & 0x0E) == 0)
                         {
                             szNote += "(" + szEntNote + ")";
                         }
@@ -1558,8 +1561,8 @@ namespace Onsite_Server.Registration
         {
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
 
-            Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = lstLComp.SelectedValue ?? "";
-            Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = lstFComp.SelectedValue ?? "";
+            Global.SetCookie("lidLead", lstLComp.SelectedValue ?? "");
+            Global.SetCookie("lidFollow", lstFComp.SelectedValue ?? "");
 
             if (lstLComp.SelectedItem.Text.Contains("**"))
             {
@@ -1661,7 +1664,7 @@ namespace Onsite_Server.Registration
                 Global.ExecuteNonQuery(comm);
                 comm.Parameters.Clear();
                 btnNew.Text = "Create New Account";
-                Response.Cookies["AcctID"].Value = Request.Cookies["AcctID"].Value = "" + acctId;
+                Global.SetCookie("AcctID", "" + acctId);
 
                 if ("1" == Request.Cookies["Manage"].Value)
                     updParent.Value = "" + acctId;
@@ -1698,7 +1701,7 @@ namespace Onsite_Server.Registration
                 comm.ExecuteNonQuery();
             }
             Request.Cookies["AcctID"].Value = "" + acctId;
-            Response.Cookies["AcctID"].Value = Request.Cookies["AcctID"].Value = "" + acctId;
+            Global.SetCookie("AcctID", "" + acctId);
             if (edStudio.Text.Length < 2 && Request.Cookies["fSchoolReqd"].Value == "1")
             {
                 lblStudio.CssClass = "t2r";
@@ -1786,7 +1789,7 @@ namespace Onsite_Server.Registration
                     comm.CommandText = "UPDATE dbcomp SET lcown=0 WHERE lcown=" + Request.Cookies["AcctID"].Value;
                     comm.ExecuteNonQuery();
 
-                    Request.Cookies["AcctID"].Value = Response.Cookies["AcctID"].Value = "0";
+                    Global.SetCookie("AcctID", "0");
                     LoadAllInfo(true);
                 }
             }
@@ -1797,7 +1800,7 @@ namespace Onsite_Server.Registration
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
             comm.CommandText = "UPDATE dbcomp SET fcheck=1 WHERE lcown=" + Request.Cookies["AcctID"].Value;
             Global.ExecuteNonQuery(comm);
-            comm.CommandText = "UPDATE dbentry SET fcheckin=" + (UInt32)Global.AutoCheck.PhysicalAccepted + " WHERE leown=" + Request.Cookies["AcctID"].Value;
+            comm.CommandText = "UPDATE dbentry SET fcheckin=" + (UInt32)(fEntry.fHim | fEntry.fHer) + " WHERE leown=" + Request.Cookies["AcctID"].Value;
             Global.ExecuteNonQuery(comm);
             updParent.Value = "1";
         }
@@ -2022,7 +2025,7 @@ namespace Onsite_Server.Registration
                 }
                 else if (lstEntryChg.SelectedValue.CompareTo("Scr") == 0)
                 {
-                    szChk = "UPDATE dbentry SET fcheckin=fcheckin^" + (uint)Global.ehFlag.CARDSCRATCHED + " WHERE " + szMarks + " ";
+                    szChk = "UPDATE dbentry SET fcheckin=fcheckin^" + (uint)fEntry.fScr + " WHERE " + szMarks + " ";
                 }
                 else if (lstEntryChg.SelectedValue.CompareTo("Div") == 0)
                 {
@@ -2524,8 +2527,8 @@ namespace Onsite_Server.Registration
                 OdbcCommand comm = new OdbcCommand("", GetOpenCon());
                 if (szCompSel.Value[0] != 'M' && "1" == Request.Cookies["Manage"].Value)
                 {
-                    if (szCompSel.Value[0] == 'F') { Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = edCidNo.Text; }
-                    else if (szCompSel.Value[0] == 'L') { Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = edCidNo.Text; }
+                    if (szCompSel.Value[0] == 'F') { Global.SetCookie("lidFollow", edCidNo.Text); }
+                    else if (szCompSel.Value[0] == 'L') { Global.SetCookie("lidLead", edCidNo.Text); }
                     comm.CommandText = "INSERT IGNORE INTO dbcomp (lidno, szFirst, szLast, szCity, szState, szZip, szCountry, szEmail, szNick, szschool, wcompno, chType, szNotes, wRegFee, lcown) VALUES ('";
                     comm.CommandText = comm.CommandText + Global.szAsciiOnly(edCidNo.Text).Replace("'", "`") + "','";
                     comm.CommandText = comm.CommandText + Global.szAsciiOnly(edCFirst.Text).Replace("'", "`") + "','";
@@ -2897,8 +2900,8 @@ namespace Onsite_Server.Registration
             if (lblRINFound.Text.Length != 0)
                 return;
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
-            if (szCompSel.Value[0] == 'F') { Response.Cookies["lidFollow"].Value = Request.Cookies["lidFollow"].Value = edRIN.Text; }
-            else if (szCompSel.Value[0] == 'L') { Response.Cookies["lidLead"].Value = Request.Cookies["lidLead"].Value = edRIN.Text; }
+            if (szCompSel.Value[0] == 'F') { Global.SetCookie("lidFollow", edRIN.Text); }
+            else if (szCompSel.Value[0] == 'L') { Global.SetCookie("lidLead", edRIN.Text); }
             comm.CommandText = "INSERT IGNORE INTO dbcomp (lidno, szFirst, szLast, szCity, szState, szschool, wcompno, chType, szemail, lcown ) VALUES ('";
             comm.CommandText = comm.CommandText + edRIN.Text + "',?,?,?,?,?,'";
             comm.CommandText = comm.CommandText + btnCompNo.Text + "','";

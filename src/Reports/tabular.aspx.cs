@@ -39,7 +39,7 @@ namespace Onsite_Server.Reports
             string repno = Request.QueryString["repno"];
             string sztitle = "", szsql = "";
             int iFmt = 0;
-            OdbcCommand odbcCmd = new OdbcCommand("SELECT szDesc,szQuery, wFormat FROM _o2cm.gdbreport WHERE wid=?", GetOpenCon());
+            OdbcCommand odbcCmd = new OdbcCommand("SELECT szDesc,szQuery, wFormat FROM _pelvito.gdbreport WHERE wid=?", GetOpenCon());
             odbcCmd.Parameters.AddWithValue("@wid", repno);
 
             OdbcDataReader odbcReader;

@@ -62,7 +62,7 @@ namespace Onsite_Server.Schedule
             odbcComm.ExecuteNonQuery();
 
             // Sets the maintenance-lock bit. Unlock clears it by AND-ing with the complement.
-            odbcComm.CommandText = "UPDATE _pelvito.gdbevent SET fFlags=fFlags|" + (uint)Global.dbEventFlgs.fMaintLock + " where szid=?";
+            odbcComm.CommandText = "UPDATE _pelvito.gdbevent SET fFlags=fFlags|" + (uint)fWebState.fLock + " where szid=?";
             odbcComm.Parameters.AddWithValue("szid", Global.szEvt());
             odbcComm.ExecuteNonQuery();
 
@@ -71,7 +71,7 @@ namespace Onsite_Server.Schedule
             Response.Redirect("/default.aspx");
 
             // Now if everything is good, do almost everything else after base page has loaded. Might have nothing to do if we already recycled once
-            System.Threading.Thread newThread = new System.Threading.Thread(StartupEvent.DoRecycle);
+            System.Threading.Thread newThread = new System.Threading.Thread(Global.DoRecycle);
             newThread.Start();
         }
 
@@ -79,7 +79,7 @@ namespace Onsite_Server.Schedule
         {
             // Lock process can be very slow, so just reload page iwith no error checking after calling it
             OdbcCommand odbcComm = new OdbcCommand("", GetOpenCon());
-            odbcComm.CommandText = "UPDATE _pelvito.gdbevent SET fFlags=fFlags&" + ~(uint)Global.dbEventFlgs.fMaintLock + " where szid=?";
+            odbcComm.CommandText = "UPDATE _pelvito.gdbevent SET fFlags=fFlags&" + ~(uint)fWebState.fLock + " where szid=?";
             odbcComm.Parameters.AddWithValue("szid", odbcComm.Connection.Database);
             odbcComm.ExecuteNonQuery();
             odbcComm.Parameters.Clear();
@@ -139,19 +139,19 @@ namespace Onsite_Server.Schedule
             string szSingle = " AND uidheat&0xFF<0x80 ";
 
             if (fSingle)
-                szSingle = " AND uidheat&" + (uint)Global.HeatIdMasks.fDance + "!=0 AND uidheat&0xFF<0x80 ";
+                szSingle = " AND uidheat&" + (uint)0x8E + "!=0 AND uidheat&0xFF<0x80 ";
             m_cHeats = 0;
             // heatIdCur is hex text, and a non-hex value throws here.
             long heatId = long.Parse(heatIdCur.Value, System.Globalization.NumberStyles.HexNumber); // expect this in the value
             // An id between ID_BLOCK_HEAT and ID_GROUPED_HEAT names a whole block (segment).
             // Otherwise the selection held in szSelHeat is used.
-            if (heatId > Global.ID_BLOCK_HEAT && heatId < Global.ID_GROUPED_HEAT)
+            if (heatId > idRange.Breaks && heatId < idRange.Segments)
 			{
-                odbcComm.CommandText = "SELECT count(*) FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + Global.ID_UNALLOCATED_HEAT + szSingle;
+                odbcComm.CommandText = "SELECT count(*) FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + idRange.Rounds + szSingle;
 				// Both counts are taken before the list is read, and they size listHeat.
 				m_cHeatTot = m_cHeats = int.Parse(odbcComm.ExecuteScalar().ToString());
 
-                odbcComm.CommandText = "SELECT min(wcurord) FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + Global.ID_UNALLOCATED_HEAT;
+                odbcComm.CommandText = "SELECT min(wcurord) FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + idRange.Rounds;
                 m_ordStart = int.Parse(odbcComm.ExecuteScalar().ToString());
                 string szOrd = "wcurord";
 
@@ -159,7 +159,7 @@ namespace Onsite_Server.Schedule
                 // score. Option 0 keeps the current order.
                 if (iOpt > 0)
 				{
-                    odbcComm.CommandText = "UPDATE dbheat SET eTime=0 where uidheat>" + Global.ID_UNALLOCATED_HEAT;
+                    odbcComm.CommandText = "UPDATE dbheat SET eTime=0 where uidheat>" + idRange.Rounds;
                     odbcComm.ExecuteNonQuery();
 
                     odbcComm.CommandText = "DROP TABLE IF EXISTS EntCount";
@@ -190,7 +190,7 @@ namespace Onsite_Server.Schedule
 					}
 					else if (iOpt == 2) // Competitor Order
 					{
-                        odbcComm.CommandText = "SELECT uidheat&0xFF FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + Global.ID_UNALLOCATED_HEAT + " ORDER BY wcurord LIMIT 1";
+                        odbcComm.CommandText = "SELECT uidheat&0xFF FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + idRange.Rounds + " ORDER BY wcurord LIMIT 1";
 						try 
 						{
                             int.Parse(odbcComm.ExecuteScalar().ToString());
@@ -233,7 +233,7 @@ namespace Onsite_Server.Schedule
 					else if (iOpt == 4)
 						szOrd = "uidgroup, wccouples asc, uidheat&0xFFFFFF00";
                 }
-                odbcComm.CommandText = "SELECT cast(uidheat as unsigned), uidgroup, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + Global.ID_UNALLOCATED_HEAT + szSingle + " ORDER BY " + szOrd;
+                odbcComm.CommandText = "SELECT cast(uidheat as unsigned), uidgroup, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND wsegment=" + heatId + " AND uidheat >" + idRange.Rounds + szSingle + " ORDER BY " + szOrd;
 			}
             // Selected rows only
             else if (szSelHeat.Value.Length > 3)
@@ -245,12 +245,12 @@ namespace Onsite_Server.Schedule
 				m_cHeatTot = m_cHeats = rgHeats.Length-1;
                 // Keeps only hex digits, 'x' and commas before the text is placed in the IN list.
                 string szHeats = new string(szSelHeat.Value.Where(c => Uri.IsHexDigit(c) || c == 'x' || c == 'X' || c == ',').ToArray()).Trim(new char[] { ',' });
-                odbcComm.CommandText = "SELECT min(wcurord) FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + Global.ID_UNALLOCATED_HEAT;
+                odbcComm.CommandText = "SELECT min(wcurord) FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + idRange.Rounds;
                 m_ordStart = int.Parse(odbcComm.ExecuteScalar().ToString());
                 if (fSingle)
-                    odbcComm.CommandText = "SELECT cast(uidheat as unsigned), 0, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + Global.ID_UNALLOCATED_HEAT + szSingle +" ORDER BY uidheat&0xFF";
+                    odbcComm.CommandText = "SELECT cast(uidheat as unsigned), 0, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + idRange.Rounds + szSingle +" ORDER BY uidheat&0xFF";
                 else
-                    odbcComm.CommandText = "SELECT cast(uidheat as unsigned), uidgroup, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + Global.ID_UNALLOCATED_HEAT + szSingle + " ORDER BY wcurord";
+                    odbcComm.CommandText = "SELECT cast(uidheat as unsigned), uidgroup, wccouples, wcurord, szDances FROM dbheat WHERE frun=1 AND uidheat in (" + szHeats + ") AND uidheat >" + idRange.Rounds + szSingle + " ORDER BY wcurord";
             }
 
             // Open the reader
@@ -400,7 +400,7 @@ namespace Onsite_Server.Schedule
 
 					if (Heat.uidgroup != 0)
 						continue;
-					if (Heat.uidheat <= Global.ID_UNALLOCATED_HEAT) // skip special heat values
+					if (Heat.uidheat <= idRange.Rounds) // skip special heat values
 						continue;
 
                     // Reserves csty+1 consecutive group ids. iGrp is used for the first dance type
@@ -530,7 +530,7 @@ namespace Onsite_Server.Schedule
                 odbcComm.ExecuteNonQuery();
 
                 odbcComm.CommandText = "UPDATE dbheat SET wcurord=(@t1:=(@t1+1)) WHERE frun!=0 AND frotate=1 AND wcurses=" + iSes + 
-                    " order by  uidgroup, fflags&"+(uint)Global.HeatIdMasks.mskHeatLevelOrder+", uidheat&0xFF000000, wccouples desc";
+                    " order by  uidgroup, fflags&"+(uint)fheat.idFloor+", uidheat&0xFF000000, wccouples desc";
                 odbcComm.ExecuteNonQuery();
                 // HAX WORKAROUND LOCK MEANS DON't CHANGE GROUPING - Some groups that are too big are not under lock conditions the have to move into a group
                 odbcComm.CommandText = "UPDATE dbheat SET uidgroup=0 WHERE llocktime=1 OR fRun=0";
@@ -550,7 +550,7 @@ namespace Onsite_Server.Schedule
             odbcComm.CommandText = "SET @t1:=" + m_ordStart;
             odbcComm.ExecuteNonQuery();
             odbcComm.CommandText = "UPDATE dbheat SET wcurord=(@t1:=(@t1+1)) WHERE frun!=0 AND frotate=1 AND wcurses=" + iSes +
-                " order by  uidgroup, fflags&"+ (uint)Global.HeatIdMasks.mskHeatLevelOrder+", uidheat&0xFF000000, wccouples desc";
+                " order by  uidgroup, fflags&"+ (uint)fheat.idFloor+", uidheat&0xFF000000, wccouples desc";
             odbcComm.ExecuteNonQuery();
 
             // Clears the working flags and etime scores so the next regroup starts from zero.
@@ -668,7 +668,7 @@ namespace Onsite_Server.Schedule
 
                         if (Heat.uidgroup != 0)
                             continue;
-                        if (Heat.uidheat <= Global.ID_UNALLOCATED_HEAT) // skip special heat values
+                        if (Heat.uidheat <= idRange.Rounds) // skip special heat values
                             continue;
 
                         string heatNumList = Heat.uidheat.ToString();
@@ -762,7 +762,7 @@ namespace Onsite_Server.Schedule
 					objHeat Heat = listHeat[ih];
 					if (Heat.uidgroup != 0)
 						continue;
-					if (Heat.uidheat <= Global.ID_UNALLOCATED_HEAT) // skip special heat values
+					if (Heat.uidheat <= idRange.Rounds) // skip special heat values
 						continue;
 
 					string heatNumList = Heat.uidheat.ToString();
@@ -786,7 +786,7 @@ namespace Onsite_Server.Schedule
 						if (szPSES.IndexOf(FollowingHeat.szDances) != 0 && FollowingHeat.szDances.IndexOf(szPSES) != 0) 
 							break;
 						// A single-dance heat only groups with heats of the same dance-type byte.
-						if ((Heat.uidheat & (uint)Global.HeatIdMasks.fDance) != 0 && (Heat.uidheat & 0xFF) != (FollowingHeat.uidheat & 0xFF)) // single's and mixed cannot be grouped together
+						if ((Heat.uidheat & (uint)0x8E) != 0 && (Heat.uidheat & 0xFF) != (FollowingHeat.uidheat & 0xFF)) // single's and mixed cannot be grouped together
 							break;
 
                         if (FollowingHeat.uidgroup == 0)
@@ -834,7 +834,7 @@ namespace Onsite_Server.Schedule
 			odbcComm.ExecuteNonQuery();
             // This order sorts longer multi-dance strings first inside each group and floor level.
             odbcComm.CommandText = "UPDATE dbheat SET wcurord=(@t1:=(@t1+1)) WHERE frun!=0 AND frotate=1 AND wcurses=" + iSes +
-                " order by uidgroup,  fflags&"+ (uint)Global.HeatIdMasks.mskHeatLevelOrder +", LENGTH(szDances) desc";
+                " order by uidgroup,  fflags&"+ (uint)fheat.idFloor +", LENGTH(szDances) desc";
             odbcComm.ExecuteNonQuery();
 
 
@@ -902,14 +902,14 @@ namespace Onsite_Server.Schedule
 				{
 					// The floor number is stored from bit 20 inside mskHeatLevelOrder. Only rows
 					// whose level bits are still 0 are written, so a heat is never reassigned.
-					odbcComm.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (uint)Global.HeatIdMasks.mskHeatLevelOrder + "))|" + (floor<<20) + " WHERE  uidheat=" + listHeat[iHeat].uidheat + " AND fflags&" + (uint)Global.HeatIdMasks.mskHeatLevelOrder + "=0 "; // only clear the first heat of a group and not extensions
+					odbcComm.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (uint)fheat.idFloor + "))|" + (floor<<20) + " WHERE  uidheat=" + listHeat[iHeat].uidheat + " AND fflags&" + (uint)fheat.idFloor + "=0 "; // only clear the first heat of a group and not extensions
                     // Siblings get the same floor as their first-type heat, but only when that
                     // heat was actually updated.
                     if (odbcComm.ExecuteNonQuery() > 0 && csty > 0)
 					{
 						for (int iOther = 1; iOther < csty; iOther++)
 						{
-							odbcComm.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (uint)Global.HeatIdMasks.mskHeatLevelOrder + "))|" + (floor << 20) + " WHERE frun=1 AND  uidheat=" + (listHeat[iHeat].uidheat & 0xFFFFFFFFFFFFFF00 | rgsty[iOther]);
+							odbcComm.CommandText = "UPDATE dbheat SET fflags=(fFlags&(~" + (uint)fheat.idFloor + "))|" + (floor << 20) + " WHERE frun=1 AND  uidheat=" + (listHeat[iHeat].uidheat & 0xFFFFFFFFFFFFFF00 | rgsty[iOther]);
 							odbcComm.ExecuteNonQuery();
 						}
 					}
@@ -955,14 +955,14 @@ namespace Onsite_Server.Schedule
 			odbcComm.ExecuteNonQuery();
 
 			// undo roundorder & revert wcurord
-			odbcComm.CommandText = "UPDATE dbheat SET frun=1 WHERE uidheat>" + Global.ID_BLOCK_HEAT + " AND uidheat<" + Global.ID_GROUPED_HEAT;
+			odbcComm.CommandText = "UPDATE dbheat SET frun=1 WHERE uidheat>" + idRange.Breaks + " AND uidheat<" + idRange.Segments;
 			odbcComm.ExecuteNonQuery();
 
-            if (lSeg > Global.ID_BLOCK_HEAT && lSeg < Global.ID_GROUPED_HEAT) // we want to indicate we are operating only on a segment here
+            if (lSeg > idRange.Breaks && lSeg < idRange.Segments) // we want to indicate we are operating only on a segment here
 			{
 				// Restores defaults for every heat in the segment and clears grouping, floors and
 				// run flags.
-				odbcComm.CommandText = "UPDATE dbheat set wcurses=wdefses, wcurord=wdeford, wheatno=0, llocktime=0,  ltime=0, iround=0, crounds=0, uidBase=0, uidgroup=0, fRun=0, fflags=fflags&0xFF00  WHERE (wsegment =" + lSeg +")  AND uidheat >" + Global.ID_UNALLOCATED_HEAT;
+				odbcComm.CommandText = "UPDATE dbheat set wcurses=wdefses, wcurord=wdeford, wheatno=0, llocktime=0,  ltime=0, iround=0, crounds=0, uidBase=0, uidgroup=0, fRun=0, fflags=fflags&0xFF00  WHERE (wsegment =" + lSeg +")  AND uidheat >" + idRange.Rounds;
 				odbcComm.ExecuteNonQuery();
 				// Special Piece for 2 roiund to make sure round 2 deles with round 1
                 odbcComm.CommandText = "UPDATE dbheat as bs, dbheat as rd SET rd.wsegment=bs.wsegment WHERE rd.uidbase=bs.uidheat AND bs.wsegment=" + lSeg;
@@ -970,7 +970,7 @@ namespace Onsite_Server.Schedule
 
                 // delete the single dance versions as we put them back into the correct session when we reset them 
                 // we also delete the type 2 that we didn't put back in.
-                odbcComm.CommandText = "DELETE FROM dbheat WHERE uidheat>" + Global.ID_GROUPED_HEAT + " AND uidheat<" + Global.ID_UNALLOCATED_HEAT + " AND wsegment=" + lSeg;
+                odbcComm.CommandText = "DELETE FROM dbheat WHERE uidheat>" + idRange.Segments + " AND uidheat<" + idRange.Rounds + " AND wsegment=" + lSeg;
 				odbcComm.ExecuteNonQuery();
 				Global.SetCCouples(iCurSes.Value); // Should be no competitor change - but need number to send to be the same
 
@@ -991,7 +991,7 @@ namespace Onsite_Server.Schedule
             else
             {
                 // BEGIN SINGLE SESSION CASE
-                odbcComm.CommandText = "UPDATE dbheat set wcurses=wdefses, wcurord=wdeford, wheatno=0, llocktime=0,  ltime=0, iround=0, crounds=0, uidBase=0, uidgroup=0, fRun=0, fflags=fflags&0xFF00  WHERE (wcurses=" + iSes + " OR wdefses=" + iSes + ") AND uidheat >" + Global.ID_UNALLOCATED_HEAT;
+                odbcComm.CommandText = "UPDATE dbheat set wcurses=wdefses, wcurord=wdeford, wheatno=0, llocktime=0,  ltime=0, iround=0, crounds=0, uidBase=0, uidgroup=0, fRun=0, fflags=fflags&0xFF00  WHERE (wcurses=" + iSes + " OR wdefses=" + iSes + ") AND uidheat >" + idRange.Rounds;
 				odbcComm.ExecuteNonQuery();
 
                 // delete the block versions of everything first as we wont be able to catch two 
@@ -999,7 +999,7 @@ namespace Onsite_Server.Schedule
 				odbcComm.ExecuteNonQuery();
                 // delete the single dance versions as we put them back into the correct session when we reset them 
                 // we also delete the type 2 that we didn't put back in.
-                odbcComm.CommandText = "DELETE FROM dbheat WHERE uidheat>" + Global.ID_GROUPED_HEAT + " AND uidheat<" + Global.ID_UNALLOCATED_HEAT + " AND wcurses=" + iSes;
+                odbcComm.CommandText = "DELETE FROM dbheat WHERE uidheat>" + idRange.Segments + " AND uidheat<" + idRange.Rounds + " AND wcurses=" + iSes;
                 odbcComm.ExecuteNonQuery();
                 Global.SetCCouples(iCurSes.Value); // Should be no competitor change - but need number to send to be the same
 
@@ -1007,11 +1007,11 @@ namespace Onsite_Server.Schedule
 				odbcComm.ExecuteNonQuery();
                 // Orders are spaced per session. For example, session 2 starts at 2*0xFFFF =
                 // 131070, so its first row gets 131071.
-                odbcComm.CommandText = "UPDATE dbheat SET wcurord=(wcurses*0xFFFF)+(@t1:=@t1+1) WHERE uidheat>" + Global.ID_BLOCK_HEAT + " AND (wcurses=" + iSes + " OR wdefses=" + iSes + ") ORDER BY wdefses,etime,wdeford ";
+                odbcComm.CommandText = "UPDATE dbheat SET wcurord=(wcurses*0xFFFF)+(@t1:=@t1+1) WHERE uidheat>" + idRange.Breaks + " AND (wcurses=" + iSes + " OR wdefses=" + iSes + ") ORDER BY wdefses,etime,wdeford ";
 				odbcComm.ExecuteNonQuery();
             }
 			// Clears the temporary eTime sort key used above.
-			odbcComm.CommandText = "UPDATE dbheat SET etime=0 where uidheat>" + Global.ID_UNALLOCATED_HEAT;
+			odbcComm.CommandText = "UPDATE dbheat SET etime=0 where uidheat>" + idRange.Rounds;
 			odbcComm.ExecuteNonQuery();
 
 
