@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Starts the site on http://127.0.0.1:8080/: MariaDB (loading the schema and seed when the databases are
 # missing), Mono's fastcgi server for src/ and nginx in front of it. Run again to restart the site.
-# Build first (README). Logs go to /tmp/onsite/.
+# Build first (README). Logs go to /tmp/onsite/. With --fresh the databases are dropped and loaded anew.
 set -e
 cd "$(dirname "$0")/.."
 top=$PWD
@@ -12,6 +12,9 @@ export MONO_IOMAP=all
 # the database
 mysqladmin ping >/dev/null 2>&1 || service mariadb start >/dev/null
 mysql -e "ALTER USER root@localhost IDENTIFIED VIA unix_socket OR mysql_native_password USING PASSWORD('')"
+if [ "$1" = "--fresh" ]; then
+  mysql -e 'DROP DATABASE IF EXISTS _pelvito; DROP DATABASE IF EXISTS dem'
+fi
 if ! mysql -e 'USE _pelvito' 2>/dev/null; then
   mysql < db/central.sql
   mysql -e 'CREATE DATABASE dem'

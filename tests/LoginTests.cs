@@ -1,0 +1,32 @@
+using Xunit;
+
+namespace Onsite.Tests;
+
+public class LoginTests
+{
+    [Fact]
+    public void SeededUserReachesTheChosenPageWithPrivCookie()
+    {
+        var b = new Browser();
+        b.Login("Setup");
+        Assert.EndsWith("/Setup/", b.Url.AbsolutePath);
+        Assert.Equal("dem0xFFFF", b.Cookie("Priv"));
+    }
+
+    [Fact]
+    public void WrongPasswordIsRefused()
+    {
+        var b = new Browser();
+        b.Login("Setup", "admin", "wrong");
+        Assert.Contains("Password is not correct", b.Html);
+        Assert.Null(b.Cookie("Priv"));
+    }
+
+    [Fact]
+    public void UnknownUserIsRefused()
+    {
+        var b = new Browser();
+        b.Login("Setup", "nobody", "admin");
+        Assert.Contains("Username is not recognized", b.Html);
+    }
+}
