@@ -22,6 +22,28 @@ if ! mysql -e 'USE _pelvito' 2>/dev/null; then
   mysql < db/seed.sql
 fi
 
+# the online results server's stand-in, when the current event posts live: a second MariaDB on port 3307
+# (data in /var/lib/onsite-online) holding a copy of the event's database
+evt=$(mysql -N -e 'SELECT szid FROM _pelvito.gdbevent WHERE fflags&0xFF000000!=0 AND fflags&0x00100000!=0 LIMIT 1')
+online="mysql -h127.0.0.1 -P3307 -uroot"
+if [ -n "$evt" ]; then
+  if [ ! -d /var/lib/onsite-online/mysql ]; then
+    mariadb-install-db --no-defaults --user=mysql --datadir=/var/lib/onsite-online \
+      --auth-root-authentication-method=normal >/dev/null
+  fi
+  if ! $online -e 'SELECT 1' >/dev/null 2>&1; then
+    nohup mariadbd --no-defaults --user=mysql --datadir=/var/lib/onsite-online --port=3307 \
+      --bind-address=127.0.0.1 --socket=/var/lib/onsite-online/online.sock --pid-file=/var/lib/onsite-online/online.pid \
+      --lower_case_table_names=1 --sql_mode=NO_ENGINE_SUBSTITUTION > "$run/online.log" 2>&1 &
+    for i in $(seq 1 30); do $online -e 'SELECT 1' >/dev/null 2>&1 && break; sleep 1; done
+  fi
+  if [ "$1" = "--fresh" ] || ! $online -e "USE \`$evt\`" 2>/dev/null; then
+    $online -e "DROP DATABASE IF EXISTS \`$evt\`; CREATE DATABASE \`$evt\`; DROP DATABASE IF EXISTS _pelvito"
+    $online < db/central.sql
+    mysqldump "$evt" | $online "$evt"
+  fi
+fi
+
 # the site: Mono's fastcgi server behind nginx
 pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null && sleep 1 || true
 nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=tcp:127.0.0.1:9000 /loglevels=Error \
@@ -50,7 +72,7 @@ http {
 }
 CONF
 if [ -f "$run/nginx.pid" ] && kill -0 "$(cat "$run/nginx.pid")" 2>/dev/null; then
-  nginx -c "$run/nginx.conf" -s reload
+  nginx -c "$run/nginx.conf" -s reload 2>/dev/null
 else
   nginx -c "$run/nginx.conf"
 fi

@@ -63,6 +63,7 @@ namespace Onsite_Server
                 else
                 {
                     errorPanel.Visible = true;
+                    successPanel.Visible = false;
                 }
             }
             catch (Exception exp)

@@ -148,7 +148,7 @@ namespace Onsite_Server
                     }
                     sql = "SELECT count(distinct(uidht)) FROM dbentry WHERE " + cpl;
 
-                    if (odbR.GetInt64(7) > 0) // has prize
+                    if (Convert.ToInt64(odbR.GetValue(7)) > 0) // has prize
                     {
                         cellScholarship.Text = "$$$$";
                     }

@@ -1037,7 +1037,7 @@ namespace Onsite_Server
          Global.ExecuteNonQuery(odbcCmd);
 
 
-         odbcCmd.CommandText = "SELECT max(uidheat)+1 FROM dbheat WHERE uidheat<0xFFFF";
+         odbcCmd.CommandText = "SELECT GREATEST(max(uidheat)+1, 0x100) FROM dbheat WHERE uidheat<0xFFFF";
          odbcCmd.CommandText = "INSERT INTO dbheat (uidheat, sznotes, wcsecadj, iround, crounds, fflags, wcurord, wcurses, frun, ltime, llocktime) VALUES (" + odbcCmd.ExecuteScalar().ToString() + ",'Judging Panel',0,1,0,0x80, " + iCur + ", " + iSession + ", 1,"+lockTime+","+lockTime+")";
          Global.ExecuteNonQuery(odbcCmd);
 

@@ -115,7 +115,7 @@ namespace Onsite_Server
 
                     InitCategories();
 
-                    mydb.CommandText = "SELECT max(wjid) FROM " + szEvt() + ".dbofficial";
+                    mydb.CommandText = "SELECT COALESCE(max(wjid),10) FROM " + szEvt() + ".dbofficial";
                     mcJudges = UInt32.Parse(mydb.ExecuteScalar().ToString());
                     if (mcJudges > 9)
                         mcJudges -= 9;
@@ -230,7 +230,7 @@ namespace Onsite_Server
         #region 
         public static bool AAU_Update(string szRIN, string szIdNo) 
             {
-            OdbcCommand mydb = new OdbcCommand("SELECT szLast FROM subscribers WHERE widno=?", Global.conEvent());
+            OdbcCommand mydb = new OdbcCommand("SELECT szLast FROM _pelvito.subscribers WHERE widno=?", Global.conEvent());
             mydb.Parameters.AddWithValue("@widno", szRIN);
             mydb.Connection.Open();
             try
@@ -344,23 +344,44 @@ namespace Onsite_Server
             int iRes = cmdIn.ExecuteNonQuery();
 
             if (fLive())
-                {   // add to AR update queue
-                OdbcParameter parQuery = null;
+                {   // add to AR update queue: the statement as it ran, each ? replaced by its parameter's value
                 try
                     {
-                    string szQuery = cmdIn.CommandText;
-                    cmdIn.CommandText = "INSERT INTO changelog (szQuery) VALUES (?)";
-                    parQuery = cmdIn.Parameters.AddWithValue("@szQuery", szQuery);
-                    cmdIn.ExecuteNonQuery();
+                    System.Text.StringBuilder szQuery = new System.Text.StringBuilder();
+                    int iPar = 0;
+                    bool fQuote = false;
+                    foreach (char ch in cmdIn.CommandText)
+                        {
+                        if (ch == '\'')
+                            fQuote = !fQuote;
+                        if (ch != '?' || fQuote || iPar >= cmdIn.Parameters.Count)
+                            szQuery.Append(ch);
+                        else
+                            szQuery.Append(SqlLiteral(cmdIn.Parameters[iPar++].Value));
+                        }
+                    OdbcCommand cmdLog = new OdbcCommand("INSERT INTO changelog (szQuery) VALUES (?)", cmdIn.Connection, cmdIn.Transaction);
+                    cmdLog.Parameters.AddWithValue("@szQuery", szQuery.ToString());
+                    cmdLog.ExecuteNonQuery();
                     }
                 catch (Exception ex)
                     {
                     Global.WriteSystemLog(ex);
                     }
-                if (parQuery != null)
-                    cmdIn.Parameters.Remove(parQuery);
                 }
             return iRes;
+            }
+
+        static string SqlLiteral(object oValue)
+            {
+            if (oValue == null || oValue == DBNull.Value)
+                return "NULL";
+            if (oValue is DateTime)
+                return "'" + ((DateTime)oValue).ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            if (oValue is string)
+                return "'" + ((string)oValue).Replace("\\", "\\\\").Replace("'", "''") + "'";
+            if (oValue is bool)
+                return (bool)oValue ? "1" : "0";
+            return Convert.ToString(oValue, System.Globalization.CultureInfo.InvariantCulture);
             }
 
         public static void DCUpdate(string szOpt, string szAlt) 
@@ -1461,6 +1482,22 @@ namespace Onsite_Server
         #region SSE helper methods
         public static void BroadcastRecallQuestion(string szHeatId)
             {
+            for (int i = 1; i < 256; i++)
+                {
+                try
+                    {
+                    if (m_rgszStatPref[i] != null && m_rgszStatPref[i].IndexOf('R') >= 0 &&
+                        m_rgResponseStat[i] != null && m_rgResponseStat[i].IsClientConnected)
+                        {
+                        m_rgResponseStat[i].Write("data: R:" + szHeatId + "\n\n");
+                        m_rgResponseStat[i].Flush();
+                        }
+                    }
+                catch (Exception ex)
+                    {
+                    WriteSystemLog(ex);
+                    }
+                }
             }
 
         public static void BroadcastScheduleChange(int iSrc)
@@ -1473,6 +1510,21 @@ namespace Onsite_Server
 
         public static void SendPadMessage(int iPad, string szMsg)
             {
+            for (int i = (iPad == 999) ? iPadMin : iPad; i <= ((iPad == 999) ? iPadMax : iPad); i++)
+                {
+                try
+                    {
+                    if (m_rgResponsePad[i] != null && m_rgResponsePad[i].IsClientConnected)
+                        {
+                        m_rgResponsePad[i].Write("data: " + szMsg + "\n\n");
+                        m_rgResponsePad[i].Flush();
+                        }
+                    }
+                catch (Exception ex)
+                    {
+                    WriteSystemLog(ex);
+                    }
+                }
             }
         #endregion
 

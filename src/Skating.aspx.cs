@@ -64,6 +64,7 @@ namespace Onsite_Server
         bool fAutoCalc = false;
         int m_mid = 0;
         string m_szNotes = "";
+        string m_szDate = "";
 
         protected HtmlForm formOption;
         protected Label evTitle;
@@ -156,6 +157,7 @@ namespace Onsite_Server
                         m_mid = 0;
                         heatReader.Close();
                         calcLoad(false);
+                        calcRecall(-1); // the tie bounds of this heat
                         if (!IsPostBack)
                         {
                             chkMin.Text = (m_cCpl - Global.wRecallMin - 1).ToString();
@@ -201,8 +203,10 @@ namespace Onsite_Server
             {
                 if (!IsHexId(szHeatId))
                     return;
+                m_szDate = szDate;
+                odbcCon = con;
                 OdbcCommand cmdHeat = new OdbcCommand("SELECT  uidheat, iround, crounds, uidbase, szdances, fflags, wcrecall " +
-                    " FROM dbheat WHERE uidheat=0x" + szHeatId, con);
+                    " FROM " + m_szDate + "dbheat WHERE uidheat=0x" + szHeatId, con);
                 OdbcDataReader heatReader = cmdHeat.ExecuteReader();
                 if (heatReader.Read())
                 {
@@ -245,11 +249,11 @@ namespace Onsite_Server
                     if (!fAutoCalc || !heatReader.GetBoolean(8))
                     {
                         m_uidheat = (ulong)heatReader.GetDecimal(0);
-                        m_iRound = (int)heatReader.GetInt64(1);
+                        m_iRound = Convert.ToInt32(heatReader.GetValue(1));
                         m_uidBase = m_uidheatPr = (ulong)heatReader.GetDecimal(3);
                         m_szDances = heatReader.GetString(4);
-                        m_fHeat = (uint)heatReader.GetInt64(5);
-                        m_cRecall = (int)heatReader.GetInt64(6);
+                        m_fHeat = Convert.ToUInt32(heatReader.GetValue(5));
+                        m_cRecall = Convert.ToInt32(heatReader.GetValue(6));
                         m_szDancePr = "";
                         szHeatID = heatReader.GetString(7);
                         if ((m_uidheat & 0xb2ul << 24) == 0xb2ul << 24)
@@ -304,7 +308,7 @@ namespace Onsite_Server
                     rgrgchMarks[i] = new char[900];
                     rgbClear.CopyTo(rgrgbMarks[i], 0);
                 }
-                OdbcCommand qry = new OdbcCommand("SELECT szdances, szjudges FROM dbheat WHERE uidheat=" +
+                OdbcCommand qry = new OdbcCommand("SELECT szdances, szjudges FROM " + m_szDate + "dbheat WHERE uidheat=" +
                     m_uidheat, con);
                 OdbcDataReader r = qry.ExecuteReader();
                 if (r.Read())
@@ -339,7 +343,7 @@ namespace Onsite_Server
                 }
                 r.Close();
 
-                qry.CommandText = "SELECT wcno, adjMarks, iplace, length(adjmarks), fDisq, szNotes, length(replace(adjmarks,'0','')) as mrkcnt FROM dbentry WHERE "+
+                qry.CommandText = "SELECT wcno, adjMarks, iplace, length(adjmarks), fDisq, szNotes, length(replace(adjmarks,'0','')) as mrkcnt FROM " + m_szDate + "dbentry WHERE "+
                     "(fCheckin&7)!=0 " +
                     "AND (fCheckin&0x10)=0 AND uidht=" + m_uidheat + " ORDER BY ";
                 if (fByPlace)
@@ -360,15 +364,15 @@ namespace Onsite_Server
 
                     rgbClear.CopyTo(rgrgbMarks[m_cCpl], 0);
                     r.GetBytes(1, 0, rgrgbMarks[m_cCpl], 0, 900);
-                    rgCompNo[m_cCpl] = (Int32)r.GetInt64(0);
+                    rgCompNo[m_cCpl] = Convert.ToInt32(r.GetValue(0));
                     rgfDQ[m_cCpl] = (uint)r.GetInt64(4);
-                    if (r.GetInt64(2) == 0)
+                    if (Convert.ToInt64(r.GetValue(2)) == 0)
                     {
                         rgRecall[m_cCpl] = 1;
                     }
                     if (m_iRound == 0)
                     {
-                        if (r.GetInt64(3) > 0)
+                        if (Convert.ToInt64(r.GetValue(3)) > 0)
                             m_cCpl++;
                         m_szNotes = r.GetString(5);
                     }
@@ -579,7 +583,7 @@ namespace Onsite_Server
                 OdbcCommand qry = new OdbcCommand("SELECT max(uidheat) FROM dbheat WHERE uidheat<" + 0x00FFFFFF, odbcCon);
                 if (fAddRo)
                 {
-                    ulong pr_uidheat = m_uidheatPr,
+                    ulong pr_uidheat = m_uidheat,
                         uidlevel = 0;
                     string szP = "";
                     OdbcDataReader res = qry.ExecuteReader();
@@ -593,8 +597,8 @@ namespace Onsite_Server
                     if (res.Read())
                     {
                         szP = "INSERT INTO dbheat (szdances, wcurses, uidBase, fRun, wheatno, wcurord, uidheat, sznotes, szjudges, szprizeval,crounds ) VALUES (";
-                        szP += "'" + SqlText(res.GetString(2)) + "', " + res.GetInt64(6) + ", " + pr_uidheat + ", 1, " + res.GetInt64(0) + ", " +
-                            (res.GetInt64(1) + 4) + ", " + uidlevel + ",'" + SqlText(res.GetString(3)) + "','" + SqlText(res.GetString(4)) + "','" + SqlText(res.GetString(5)) + "'," + (res.GetInt64(7) + 1) + ")";
+                        szP += "'" + SqlText(res.GetString(2)) + "', " + res.GetInt64(6) + ", " + pr_uidheat + ", 1, " + res.GetValue(0) + ", " +
+                            (Convert.ToInt64(res.GetValue(1)) + 4) + ", " + uidlevel + ",'" + SqlText(res.GetString(3)) + "','" + SqlText(res.GetString(4)) + "','" + SqlText(res.GetString(5)) + "'," + (res.GetInt64(7) + 1) + ")";
                     }
                     res.Close();
                     qry.CommandText = "UPDATE dbheat SET cRounds=cRounds+1, iRound=iRound+1 WHERE uidheat=" + pr_uidheat + " OR uidBase=" + pr_uidheat;

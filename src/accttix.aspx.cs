@@ -322,7 +322,7 @@ namespace Onsite_Server
                     {
                         int i = lstCount.Items.Count;
                         lstCount.Items.Add(rs.GetString(1));
-                        lstCount.Items[i].Value = "" + rs.GetInt64(0);
+                        lstCount.Items[i].Value = "" + rs.GetValue(0);
                     }
                     rs.Close();
                     cmd.CommandText = "DROP TEMPORARY TABLE IF EXISTS tmptbl";
@@ -338,7 +338,7 @@ namespace Onsite_Server
                     rs = cmd.ExecuteReader();                            //  Free Item ---------------
                     if( rs.Read() )
                     {
-                        int i, cnt = (int) rs.GetInt64(0);
+                        int i, cnt = Convert.ToInt32(rs.GetValue(0));
                         for( i = 1; i <= cnt; i++ )
                         {
                             if( i > 50 ) break;

@@ -10,6 +10,7 @@ public class LoginTests
         var b = new Browser();
         b.Login("Setup");
         Assert.EndsWith("/Setup/", b.Url.AbsolutePath);
+        Assert.Equal(System.Net.HttpStatusCode.OK, b.Status);
         Assert.Equal("dem0xFFFF", b.Cookie("Priv"));
     }
 

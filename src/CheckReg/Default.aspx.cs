@@ -149,6 +149,7 @@ namespace Onsite_Server.CheckReg {
 		}
 
 		protected void Summary( object sender, EventArgs e ) {
+			Response.Redirect( "Summary.aspx" );
 		}
 
 

@@ -90,7 +90,7 @@ namespace Onsite_Server.Common
 
                 cmd.CommandText = "SELECT max(uidheat)+1 FROM dbheat WHERE uidheat<" + 0xFFFF;
                 uint uidHt = uint.Parse(cmd.ExecuteScalar().ToString());
-                if (uidHt < 0xFF) uidHt = 0xFF;
+                if (uidHt < 0x100) uidHt = 0x100;
                 cmd.CommandText = "INSERT INTO dbheat (uidheat, sznotes, wcsecadj, iround, crounds, wcurord, wcurses, frun) "
                     +"VALUES (" + uidHt + ",?,(" + iTime + ")," + iRnd + "," + iHdr + ", "+iord+", "+iSession+", 1)";
                 cmd.Parameters.Clear();

@@ -93,7 +93,7 @@ namespace Onsite_Server.Controler
                     if (iDance < 0)
                     {
                         // Scan for the first dance not yet flagged
-                        uint dances = (uint)rdr.GetInt64(3);
+                        uint dances = Convert.ToUInt32(rdr.GetValue(3));
                         iDance = 0;
                         while (((dances >> iDance) & 0x1) != 0) iDance++;
                     }
@@ -362,7 +362,6 @@ namespace Onsite_Server.Controler
                                     // Copy the auto-assign back to the next records
                                     szSQL = "UPDATE jpadlist SET iNextJudge=iDefJudge, szNextJudge=szDefJudge";
 
-                                    cmd.ExecuteNonQuery();
                                     cmd.Parameters.Clear();
                                 }
                                 break;

@@ -90,7 +90,7 @@ namespace Onsite_Server.Register
 		protected TableRow trAAU;
 		protected TableCell tdAAUL;
 		protected TextBox txtAAUL;
-		protected Button btnAAU;
+		protected Button btnAAUL;
 		protected TableCell tdAAUF;
 		protected TextBox txtAAUF;
 		protected Button btnAAUF;
@@ -336,7 +336,7 @@ namespace Onsite_Server.Register
 
 			String szDiv = lstDiv.SelectedValue;
 
-			cmd.CommandText = "SELECT distinct hex(bid), szlabel, wlow, wmax " +
+			cmd.CommandText = "SELECT distinct hex(bid), szlabel, wmin, wmax " +
 				"FROM mpbid_age, dbheat WHERE (uidheat>>16)&0xFF=bid " +
 				"AND (uidheat>>24)=" + szDiv + " AND bid<0xF0 ORDER BY uisort";
 

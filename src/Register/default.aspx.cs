@@ -301,7 +301,7 @@ namespace Onsite_Server.Register
         ************************************************************************/
         protected void ProcessLogin()
         {
-            Response.Redirect("regform.aspx");
+            Response.Redirect("../Registration/regform2.aspx");
         }
     }
 }

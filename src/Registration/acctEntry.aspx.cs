@@ -278,7 +278,7 @@ namespace Onsite_Server.Registration
             
             string szBid = lstDiv.SelectedValue;
 
-            cmd.CommandText = "SELECT distinct hex(bid), szlabel, wlow, wmax FROM mpbid_age, dbheat "
+            cmd.CommandText = "SELECT distinct hex(bid), szlabel, wmin, wmax FROM mpbid_age, dbheat "
                 + "WHERE (uidheat>>16)&0xFF=bid AND (uidheat>>24)=" + szBid + " AND bid<0xF0 "
                 + " ORDER BY uisort";
             

@@ -268,7 +268,7 @@ namespace Onsite_Server.Registration
                wDiscTotal = 0;
                if (lidComp == 0)          // don't do web discount for a specific member
                {
-                  Global.CalcAcctDisc(lacctid, cmd.Connection);
+                  wDiscTotal = Global.CalcAcctDisc(lacctid, cmd.Connection);
                }
                szMsg += "<br><table cellpadding=1 cellspacing=1 >";
                szMsg += "<tr> <td colspan=4>" + szH2 + "Financial Summary:" + szHE + "</td></tr>";

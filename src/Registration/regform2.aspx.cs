@@ -347,7 +347,7 @@ namespace Onsite_Server.Registration
                     lblState.Text = rdr.GetString(0);
                     lblZip.Text = rdr.GetString(1);
                     dStart = rdr.GetString(2);
-                    fEventBits = flag = rdr.GetInt64(3);
+                    fEventBits = flag = Convert.ToInt64(rdr.GetValue(3));
                     m_endYear = rdr.GetInt32(5);
                     wConvFee = rdr.GetFloat(6);
                     szCrncy = rdr.GetString(7);
@@ -1012,7 +1012,7 @@ namespace Onsite_Server.Registration
                 OdbcDataReader rdr = comm.ExecuteReader();
                 if (rdr.Read())
                 {
-                    flags = (uint)rdr.GetInt64(0);
+                    flags = (uint)Convert.ToInt64(rdr.GetValue(0));
                     string szEml = rdr.GetString(1);
                 }
                 rdr.Close();
@@ -1035,7 +1035,7 @@ namespace Onsite_Server.Registration
                 edStudio.Text = rdr2.IsDBNull(8) ? "" : rdr2.GetString(8);
                 edCountry.Text = rdr2.IsDBNull(9) ? "" : rdr2.GetString(9);
                 edNotes.Text = (rdr2.IsDBNull(10) ? "" : rdr2.GetString(10)).Replace("'", "`");
-                editDisc.Text = rdr2.IsDBNull(11) ? "" : "" + rdr2.GetInt64(11);
+                editDisc.Text = rdr2.IsDBNull(11) ? "" : "" + Convert.ToInt64(rdr2.GetValue(11));
                 if (edStudio.Text.Length < 2 && Request.Cookies["fSchoolReqd"].Value == "1")
                 {
                     lblStudio.CssClass = "t2r";
@@ -1373,14 +1373,14 @@ namespace Onsite_Server.Registration
                         string szHTid = "0x" + rdr.GetString(0);
                         int iLead = rdr.GetInt32(1);
                         int iFollow = rdr.GetInt32(2);
-                        int wFee = (int)rdr.GetInt64(3);
+                        int wFee = (int)Convert.ToInt64(rdr.GetValue(3));
                         string szNote = rdr.GetString(4);
                         int heatNo = rdr.GetInt32(7), ageL = rdr.GetInt32(8), ageF = rdr.GetInt32(9), ageMin = rdr.GetInt32(10), ageMax = rdr.GetInt32(11), wFlag = rdr.GetInt32(12);
                         bool fOff = (wFlag & (int)fEntry.fScr) != 0;
                         string szResult = rdr.GetString(13);
                         string szEntNote = rdr.GetString(15);
-                        int min = (int)rdr.GetInt64(16);
-                        uint wownerno = (uint)rdr.GetInt64(17);
+                        int min = (int)Convert.ToInt64(rdr.GetValue(16));
+                        uint wownerno = (uint)Convert.ToInt64(rdr.GetValue(17));
 
                         if (m_endYear != 0)
                         {
@@ -1396,7 +1396,7 @@ namespace Onsite_Server.Registration
                                     szNote += " *AGE*";
                         }
                         szNote += " - ";
-                        szNote += "S:" + rdr.GetInt64(14) + ' ';
+                        szNote += "S:" + Convert.ToInt64(rdr.GetValue(14)) + ' ';
                         if (heatNo > 0)
                             szNote += "[" + heatNo + "] ";
                         if (szResult.Length > 0)
@@ -1465,7 +1465,7 @@ namespace Onsite_Server.Registration
 
                 String szEmail = rdr.GetString(1);
 
-                int iWeek = (int)rdr.GetInt64(0);
+                int iWeek = (int)Convert.ToInt64(rdr.GetValue(0));
                 rdr.Close();
 
                 if (fHidePrice)
@@ -1485,14 +1485,14 @@ namespace Onsite_Server.Registration
                 m_tixTot = tixDue = 0;
                 while (rdr.Read())
                 {
-                    m_tixTot += (int)rdr.GetInt64(4);
-                    if (rdr.GetInt64(2) > 0)
+                    m_tixTot += (int)Convert.ToInt64(rdr.GetValue(4));
+                    if (Convert.ToInt64(rdr.GetValue(2)) > 0)
                     {
-                        tixDue += (int)rdr.GetInt64(2);
+                        tixDue += (int)Convert.ToInt64(rdr.GetValue(2));
                         szTmp = rdr.GetString(1);
                         if (!fHidePrice)
                         {
-                            szTmp += " DUE: " + szCrncy + rdr.GetInt64(2);
+                            szTmp += " DUE: " + szCrncy + Convert.ToInt64(rdr.GetValue(2));
                         }
                     }
 
@@ -1501,7 +1501,7 @@ namespace Onsite_Server.Registration
                     {
                         szTmp += ", " + rdr.GetInt32(6) + " Nights (" + ((rdr.GetInt32(7) > 0) ? "Double" : "Single") + ") Starting: " + rgszWkDay[iWeek + rdr.GetInt32(8)] + ", ";
                     }
-                    listObj li = new listObj((uint)rdr.GetInt64(0), (uint)rdr.GetInt64(2), 0, szTmp);
+                    listObj li = new listObj((uint)Convert.ToInt64(rdr.GetValue(0)), (uint)Convert.ToInt64(rdr.GetValue(2)), 0, szTmp);
                     if (rdr.GetString(3).Length > 2)
                     {
                         OdbcDataReader rdr2 = new OdbcCommand("", GetOpenCon()) { CommandText = "SELECT cast(concat(szlast,', ',szfirst,' (',lidno,')') as char) FROM dbcomp WHERE lidNo IN (" + rdr.GetString(3) + ")" }.ExecuteReader();
@@ -1515,7 +1515,7 @@ namespace Onsite_Server.Registration
                         li.szNote += rdr.GetString(5);
 
                     int index = lstTickets.Items.Count;
-                    lstTickets.Items.Add(new ListItem(li.ToString(), "" + rdr.GetInt64(0)));
+                    lstTickets.Items.Add(new ListItem(li.ToString(), "" + Convert.ToInt64(rdr.GetValue(0))));
                 }
                 rdr.Close();
                 if (!fHidePrice)
@@ -1543,12 +1543,12 @@ namespace Onsite_Server.Registration
             while (rdr.Read())
             {
 
-                m_pmtTot += (int)rdr.GetInt64(5);
-                listObj li = new listObj((uint)rdr.GetInt64(3), (uint)rdr.GetInt64(4), 0, rdr.GetString(0));
+                m_pmtTot += (int)Convert.ToInt64(rdr.GetValue(5));
+                listObj li = new listObj((uint)Convert.ToInt64(rdr.GetValue(3)), (uint)Convert.ToInt64(rdr.GetValue(4)), 0, rdr.GetString(0));
                 li.szDet += rdr.GetString(1);
                 li.szNote = rdr.GetString(2);
                 int index = lstPayments.Items.Count;
-                lstPayments.Items.Add(new ListItem(li.ToString(), "" + rdr.GetInt64(4)));
+                lstPayments.Items.Add(new ListItem(li.ToString(), "" + Convert.ToInt64(rdr.GetValue(4))));
             }
             rdr.Close();
             if (!fHidePrice)
@@ -1632,6 +1632,7 @@ namespace Onsite_Server.Registration
 
             pmtdue += convfee;
             szTotDue.Value = pmtdue.ToString("n2");
+            btnPayment.Visible = pmtdue > 0 && btnPayment.AlternateText.Length > 0 && ("1" == Request.Cookies["Manage"].Value || fShowPmt.Value == "1");
         }
 
         public void SaveAcctInfo(Object Sender, EventArgs e)
@@ -1815,14 +1816,12 @@ namespace Onsite_Server.Registration
             string szTmp = "", szSub = "";
             string szSale = lstTickets.SelectedValue;
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
-            comm.CommandText = "DELETE from dbsale WHERE saleid=" + szSale;
-            Global.ExecuteNonQuery(comm);
             comm.CommandText = "SELECT szsectid, wsectno, szsession, cseats, szmemblist  FROM dbsale WHERE saleid=" + szSale;
             OdbcDataReader rdr = comm.ExecuteReader();
             if (rdr.Read())
             {
                 szTmp = rdr.GetString(4);
-                szSub = "UPDATE dbtix SET cavail=cavail+" + rdr.GetInt64(3) + " WHERE szsectid='" + rdr.GetString(0) + "' AND wsectno=" + rdr.GetInt64(1) + " AND szsession IN (" + rdr.GetString(2) + ")";
+                szSub = "UPDATE dbtix SET cavail=cavail+" + Convert.ToInt64(rdr.GetValue(3)) + " WHERE szsectid='" + rdr.GetString(0) + "' AND wsectno=" + Convert.ToInt64(rdr.GetValue(1)) + " AND szsession IN (" + rdr.GetString(2) + ")";
             }
             rdr.Close();
             if (szSub.Length > 0)
@@ -2059,7 +2058,7 @@ namespace Onsite_Server.Registration
                     if (Int32.TryParse(txtEntryChg.Value, out iTmp))
                     {
                         comm.CommandText = "SELECT count(*) FROM dbcomp WHERE lidno=" + iTmp;
-                        if ((int)comm.ExecuteScalar() == 0)
+                        if (Convert.ToInt32(comm.ExecuteScalar()) == 0)
                         {
                             lstEntryChg.SelectedIndex = 0;
                             return;
@@ -2073,7 +2072,7 @@ namespace Onsite_Server.Registration
                     if (Int32.TryParse(txtEntryChg.Value, out iTmp))
                     {
                         comm.CommandText = "SELECT count(*) FROM dbcomp WHERE lidno=" + iTmp;
-                        if ((int)comm.ExecuteScalar() == 0)
+                        if (Convert.ToInt32(comm.ExecuteScalar()) == 0)
                         {
                             lstEntryChg.SelectedIndex = 0;
                             return;
@@ -2088,7 +2087,7 @@ namespace Onsite_Server.Registration
                     {
                         case "Move":
                             comm.CommandText = "SELECT count(*) FROM dbacct WHERE lacctid=" + iTmp;
-                            if ((int)comm.ExecuteScalar() == 0)
+                            if (Convert.ToInt32(comm.ExecuteScalar()) == 0)
                             {
                                 lstEntryChg.SelectedIndex = 0;
                                 return;
@@ -2881,18 +2880,52 @@ namespace Onsite_Server.Registration
 
         protected void SendEmail(string szEmail, string szValidate, string szName, string szUnq)
         {
+            string szLink = new Uri(Request.Url, "../Confirm.aspx?ky=" + szValidate + "&em=" + HttpUtility.UrlEncode(szEmail)).ToString();
+            System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage("mailer@eventreg.example", szEmail, "Your Request from EventReg",
+                "Hello " + szName + "<br /><br />A competitor record (RIN) was requested for you by " + edFirstName.Text + " " + edLastName.Text + " (" + edEmail.Text + ").<br />" +
+                "Please click the following link to confirm:<br /><a href='" + szLink + "'>" + szLink + "</a><br /><br />ID:" + szUnq) { IsBodyHtml = true };
+            PELVITOMail.GetClientGMail().Send(mail);
         }
 
         protected void CreateUser(string szEmail, string szFirst, string szLast, string szSchool)
         {
+            string szValidate = System.Guid.NewGuid().ToString("d").Substring(0, 8);
+            OdbcCommand comm = new OdbcCommand("INSERT INTO _pelvito.toconfirm (szEmail, szPwd, szValidate, szFirst, szLast, szSchool) VALUES (?,'',?,?,?,?)", GetOpenCon());
+            comm.Parameters.AddWithValue("@email", szEmail);
+            comm.Parameters.AddWithValue("@validate", szValidate);
+            comm.Parameters.AddWithValue("@first", szFirst);
+            comm.Parameters.AddWithValue("@last", szLast);
+            comm.Parameters.AddWithValue("@school", szSchool);
+            comm.ExecuteNonQuery();
+            comm.CommandText = "SELECT unq FROM _pelvito.toconfirm WHERE szEmail=? AND szValidate=?";
+            comm.Parameters.Clear();
+            comm.Parameters.AddWithValue("@email", szEmail);
+            comm.Parameters.AddWithValue("@validate", szValidate);
+            SendEmail(szEmail, szValidate, szFirst + " " + szLast, comm.ExecuteScalar().ToString());
+            returnErr.Value = "An email has been sent to " + szEmail + " to confirm the new RIN for " + szFirst + " " + szLast;
         }
 
         protected void AddUser(string szEmail, string szFirst, string szLast, string szSchool)
         {
+            OdbcCommand comm = new OdbcCommand("INSERT INTO _pelvito.subscribers (widno, szFirst, szLast, szEmail, szSchool) " +
+                "SELECT IFNULL(MAX(widno),100000000)+1,?,?,?,? FROM _pelvito.subscribers", GetOpenCon());
+            comm.Parameters.AddWithValue("@first", szFirst);
+            comm.Parameters.AddWithValue("@last", szLast);
+            comm.Parameters.AddWithValue("@email", PELVITOEncrypt.Encrypt(szEmail, 6));
+            comm.Parameters.AddWithValue("@school", szSchool);
+            comm.ExecuteNonQuery();
+            GetRINfromEmail(null, null);
+            returnErr.Value = "New RIN added for " + szFirst + " " + szLast + " to " + szEmail;
         }
 
         protected void EmailWarning()
         {
+            string szTo = PELVITOEncrypt.Decrypt(RINemail.Value, 6);
+            if (!Global.IsValidEmail(szTo))
+                return;
+            System.Net.Mail.MailMessage mail = new System.Net.Mail.MailMessage("mailer@eventreg.example", szTo, "Entered in " + Global.szTitl(),
+                edFirstName.Text + " " + edLastName.Text + " (" + edEmail.Text + ") has entered " + lblCompFirst.Text + " " + lblCompLast.Text + " in " + Global.szTitl() + ".");
+            PELVITOMail.GetClientGMail().Send(mail);
         }
         protected void SaveNew(Object Sender, EventArgs e)
         {
@@ -2921,7 +2954,7 @@ namespace Onsite_Server.Registration
             {
                 lstCompFill();
             }
-            comm.CommandText = "UPDATE dbcomp,_pelvito.subscribers AS sub SET dbcomp.szCountry=sub.szCountry, dbirthdate=addDate('1900-01-01',wbyear), dbcomp.chType=sub.chtype where lidno=widno and lidno=" + edRIN.Text;
+            comm.CommandText = "UPDATE dbcomp,_pelvito.subscribers AS sub SET dbcomp.szCountry=sub.szCountry, dbirthdate=concat(wbyear,'-12-30'), dbcomp.chType=sub.chtype where lidno=widno and lidno=" + edRIN.Text;
             comm.ExecuteNonQuery();
             if ("1" != Request.Cookies["Manage"].Value)
             {
@@ -2973,7 +3006,7 @@ namespace Onsite_Server.Registration
                 uiMemb ^= ((((UInt64)rdr.GetInt16(6)) * 3) & 0x03) << 24;
             }
             rdr.Close();
-            comm.CommandText = "UPDATE subscribers SET fMembVal=" + uiMemb + " WHERE widno=" + szRIN;
+            comm.CommandText = "UPDATE _pelvito.subscribers SET fMembVal=" + uiMemb + " WHERE widno=" + szRIN;
             comm.ExecuteNonQuery();
         }
 

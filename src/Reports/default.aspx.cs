@@ -1263,7 +1263,7 @@ namespace Onsite_Server.Reports
                     }
                     else if (iGroupA < iGroupB)
                     {
-                        cdb.CommandText = "SELECT max(wcno) FROM dbentry WHERE wcno>0 and wcno<" + iGroupB;
+                        cdb.CommandText = "SELECT max(wcompno) FROM dbcomp WHERE wcompno>0 and wcompno<" + iGroupB;
                         obj = cdb.ExecuteScalar();
                         if (obj != System.DBNull.Value)
                         {
@@ -1273,7 +1273,7 @@ namespace Onsite_Server.Reports
                     }
                     else
                     {
-                        cdb.CommandText = "SELECT max(wcno) FROM dbentry WHERE wcno>0 and wcno<" + iGroupA;
+                        cdb.CommandText = "SELECT max(wcompno) FROM dbcomp WHERE wcompno>0 and wcompno<" + iGroupA;
                         obj = cdb.ExecuteScalar();
                         if (obj != System.DBNull.Value)
                         {

@@ -274,6 +274,7 @@ namespace Onsite_Server.Schedule
 			}
 			// Reset to the rows actually read, which may be fewer than counted.
 			m_cHeats = iHeat;
+			Array.Resize(ref listHeat, iHeat);
 			return szMsg;
 		}
 

@@ -289,11 +289,42 @@ namespace Onsite_Server.Setup
             FillPanel();
         }
         protected void offUp(object sender, EventArgs e) {
+            offMove("<", "DESC");
         }
         protected void offDown(object sender, EventArgs e) {
-
+            offMove(">", "");
         }
         protected void offDel(object sender, EventArgs e) {
+            if (lstPanel.SelectedIndex < 0) {
+                return;
+            }
+            OdbcCommand cmd = new OdbcCommand("DELETE FROM dbofficial WHERE wid=?", GetOpenCon());
+            cmd.Parameters.AddWithValue("@wid", lstPanel.SelectedValue);
+            cmd.ExecuteNonQuery();
+            FillPanel();
+        }
+        // swaps the selected adjudicator's number with the next one above (<) or below (>)
+        private void offMove(string szCmp, string szOrder) {
+            if (lstPanel.SelectedIndex < 0) {
+                return;
+            }
+            string wid = lstPanel.SelectedValue;
+            OdbcCommand cmd = new OdbcCommand("SELECT o.wid, o.wjid, p.wjid FROM dbofficial o, dbofficial p WHERE p.wid=? AND p.wjid!=0 AND o.wjid!=0 AND o.wjid" + szCmp + "p.wjid ORDER BY o.wjid " + szOrder + " LIMIT 1", GetOpenCon());
+            cmd.Parameters.AddWithValue("@wid", wid);
+            OdbcDataReader dr = cmd.ExecuteReader();
+            if (dr.Read()) {
+                object[] rg = { dr.GetInt32(1), wid, dr.GetInt32(2), dr.GetInt64(0) };
+                dr.Close();
+                cmd.CommandText = "UPDATE dbofficial SET wjid=? WHERE wid=?";
+                for (int i = 0; i < 4; i += 2) {
+                    cmd.Parameters.Clear();
+                    cmd.Parameters.AddWithValue("@wjid", rg[i]);
+                    cmd.Parameters.AddWithValue("@wid", rg[i + 1]);
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            dr.Close();
+            FillPanel(int.Parse(wid));
         }
         protected void OffSeq(object sender, EventArgs e) {
 
@@ -328,7 +359,7 @@ namespace Onsite_Server.Setup
 
             OdbcCommand cmd = new OdbcCommand("", GetOpenCon());
             string wid = lstPELVITO.SelectedValue;
-            cmd.CommandText = "SELECT szemail FROM _pelvito.gdbOfcl WHERE wid=?";
+            cmd.CommandText = "SELECT szemail FROM _pelvito.gdbofficial WHERE wid=?";
             cmd.Parameters.AddWithValue("@wid", wid);
             string oldemail = "";
             try {
@@ -340,14 +371,14 @@ namespace Onsite_Server.Setup
             string subj = "Your login for the PELVITO Officials Page";
             string body = "";
             try {
-                cmd.CommandText = "UPDATE _pelvito.gdbOfcl SET szemail=? WHERE wid=?";
+                cmd.CommandText = "UPDATE _pelvito.gdbofficial SET szemail=? WHERE wid=?";
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@szemail", offEmail.Text);
                 cmd.Parameters.AddWithValue("@wid", wid);
                 cmd.ExecuteNonQuery();
 
                 // send email to user ...
-                cmd.CommandText = "SELECT concat(szfirst,' ', szlast), szemail, szpwd FROM _pelvito.gdbOfcl WHERE wid=?";
+                cmd.CommandText = "SELECT concat(szfirst,' ', szlast), szemail, szpwd FROM _pelvito.gdbofficial WHERE wid=?";
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@wid", wid);
                 OdbcDataReader dr = cmd.ExecuteReader(CommandBehavior.SingleRow);
@@ -496,7 +527,7 @@ namespace Onsite_Server.Setup
         protected void SaveAllClick(object sender, EventArgs e) {
 
             OdbcCommand cmd = new OdbcCommand("", GetOpenCon());
-            cmd.CommandText = "SELECT fflags&64 FROM _pelvito.gdbevent WHERE szid=?";
+            cmd.CommandText = "SELECT fflags&~0x19F3F FROM _pelvito.gdbevent WHERE szid=?";
             cmd.Parameters.AddWithValue("@szid", Global.szEvt());
             uint fl = uint.Parse(cmd.ExecuteScalar().ToString());
             cmd.Parameters.Clear();

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="EventStatInit.aspx.cs" Inherits="Onsite_Server.EventStatInit" %>

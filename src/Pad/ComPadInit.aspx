@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="PadComm.cs" Inherits="Onsite_Server.Pad.ComPadInit" %>

@@ -1,0 +1,40 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="_Default.cs" Inherits="Onsite_Server.Pad._default" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server"><title>Judge Pad</title></head>
+<body>
+<form id="form1" runat="server">
+<asp:PlaceHolder ID="idScripts1" runat="server">
+<script type="text/javascript">
+// the pad's event stream: "1" = new judge or heat, "3" = back to the intro screen
+function PadListen() {
+  var pad = document.getElementById('szMyIP').value;
+  if (!window.EventSource || isNaN(parseInt(pad))) return;
+  var es = new EventSource('ComPadInit.aspx?CallerIP=' + pad);
+  es.onmessage = function (e) {
+    if (e.data == '1' || e.data == '3') window.location.reload();
+  };
+}
+</script>
+</asp:PlaceHolder>
+<asp:HiddenField ID="szMyIP" runat="server" />
+<asp:HiddenField ID="szCurJudge" runat="server" />
+<asp:HiddenField ID="iCurMark" runat="server" />
+<asp:HiddenField ID="szCurHeatId" runat="server" />
+<asp:HiddenField ID="iCurDance" runat="server" />
+<asp:HiddenField ID="iCurJudge" runat="server" />
+<asp:HiddenField ID="szNextHeat" runat="server" />
+<asp:HiddenField ID="fRunFinal" runat="server" />
+<asp:HiddenField ID="WkspHeight" runat="server" />
+<div id="padInfo"></div>
+<asp:Label ID="lblChkSum" runat="server" />
+<asp:PlaceHolder ID="idScripts2" runat="server">
+<script type="text/javascript">
+document.getElementById('padInfo').innerText = 'Pad ' + document.getElementById('szMyIP').value + ': '
+  + document.getElementById('szCurJudge').value + ' ' + document.getElementById('szNextHeat').value;
+PadListen();
+</script>
+</asp:PlaceHolder>
+</form>
+</body>
+</html>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="heatlist.aspx.cs" Inherits="Onsite_Server.Register.heatlist" %>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="recalc.aspx.cs" Inherits="Onsite_Server.Schedule.Recalc" %>
