@@ -147,3 +147,12 @@ CREATE TABLE IF NOT EXISTS errorlog (
   szError MEDIUMTEXT NOT NULL,
   dstamp TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP
 ) ENGINE = MyISAM;
+
+-- Archived years of an event (Reports/stats): each iddate names the event database's r<iddate>dbentry table.
+CREATE DATABASE IF NOT EXISTS _results;
+CREATE TABLE IF NOT EXISTS _results._dinfo (
+  dbbase VARCHAR(10) NOT NULL DEFAULT '',
+  iddate VARCHAR(10) NOT NULL DEFAULT '',
+  version INT NOT NULL DEFAULT 0,
+  PRIMARY KEY (dbbase, iddate)
+);

@@ -31,7 +31,8 @@ CREATE TABLE IF NOT EXISTS dbheat (
   wcflight BIGINT NOT NULL DEFAULT 0,
   wcRecall BIGINT NOT NULL DEFAULT 0,
   wIdChair INT NOT NULL DEFAULT 0,
-  wIdScrut INT NOT NULL DEFAULT 0
+  wIdScrut INT NOT NULL DEFAULT 0,
+  IDSFID INT UNSIGNED NOT NULL DEFAULT 0   -- the linked WDSF competition (WDSF/Default)
 );
 
 -- Entries: one couple (or solo: lidfollow = lidlead) in one heat; uidgp is the heat's group.
@@ -81,7 +82,8 @@ CREATE TABLE IF NOT EXISTS dbcomp (
   wRegFee INT NOT NULL DEFAULT 0,
   ffees INT NOT NULL DEFAULT 0,
   fcheck INT NOT NULL DEFAULT 0,
-  dstamp TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP
+  dstamp TIMESTAMP NOT NULL DEFAULT CURRENT_TIMESTAMP,
+  IDSFID VARCHAR(45) NOT NULL DEFAULT ''   -- the lead's WDSF couple id (WDSF/Default)
 );
 
 -- Accounts (the studio or person who pays).
@@ -136,6 +138,11 @@ CREATE TABLE IF NOT EXISTS dbtix (
   wcost INT NOT NULL DEFAULT 0,
   wsort INT NOT NULL DEFAULT 0,
   szreq VARCHAR(255) NOT NULL DEFAULT '',
+  -- true booleans for the Package grids' check-box columns
+  bdbl BIT(1) AS (fdbl<>0) VIRTUAL,
+  bspecial BIT(1) AS ((fpass&4)<>0) VIRTUAL,
+  bam BIT(1) AS ((fpass&2)<>0) VIRTUAL,
+  bpro BIT(1) AS ((fpass&8)<>0) VIRTUAL,
   UNIQUE KEY uTix (szsectid, wsectno, szsession, szpackage)
 );
 
@@ -156,7 +163,9 @@ CREATE TABLE IF NOT EXISTS dbofficial (
   wjid INT NOT NULL DEFAULT 0,
   szfirst VARCHAR(100) NOT NULL DEFAULT '',
   szlast VARCHAR(100) NOT NULL DEFAULT '',
-  szRole VARCHAR(100) NOT NULL DEFAULT ''
+  szRole VARCHAR(100) NOT NULL DEFAULT '',
+  IDSFID INT UNSIGNED NOT NULL DEFAULT 0,   -- the official's WDSF MIN (WDSF/Default)
+  IDSFCOUNTRY VARCHAR(45) NOT NULL DEFAULT ''
 );
 
 -- Event logins (priv: loginPriv bits).

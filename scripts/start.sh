@@ -3,6 +3,8 @@
 # missing), Mono's fastcgi server for src/ and nginx in front of it. Run again to restart the site.
 # Build first (README). Logs go to /tmp/onsite/. With --fresh the databases are dropped and loaded anew.
 set -e
+# the servers started here must not hold the caller's open files (such as a lock)
+for fd in $(ls /proc/$$/fd); do [ "$fd" -gt 2 ] && eval "exec $fd>&-" 2>/dev/null || true; done
 cd "$(dirname "$0")/.."
 top=$PWD
 run=/tmp/onsite
@@ -23,7 +25,7 @@ if ! mysql -e 'USE _pelvito' 2>/dev/null; then
 fi
 
 # the online results server's stand-in, when the current event posts live: a second MariaDB on port 3307
-# (data in /var/lib/onsite-online) holding a copy of the event's database
+# (data in /var/lib/onsite-online), given a fresh copy of the event's database when it starts
 evt=$(mysql -N -e 'SELECT szid FROM _pelvito.gdbevent WHERE fflags&0xFF000000!=0 AND fflags&0x00100000!=0 LIMIT 1')
 online="mysql -h127.0.0.1 -P3307 -uroot"
 if [ -n "$evt" ]; then
@@ -31,13 +33,15 @@ if [ -n "$evt" ]; then
     mariadb-install-db --no-defaults --user=mysql --datadir=/var/lib/onsite-online \
       --auth-root-authentication-method=normal >/dev/null
   fi
+  fresh="$1"
   if ! $online -e 'SELECT 1' >/dev/null 2>&1; then
+    fresh=--fresh
     nohup mariadbd --no-defaults --user=mysql --datadir=/var/lib/onsite-online --port=3307 \
       --bind-address=127.0.0.1 --socket=/var/lib/onsite-online/online.sock --pid-file=/var/lib/onsite-online/online.pid \
       --lower_case_table_names=1 --sql_mode=NO_ENGINE_SUBSTITUTION > "$run/online.log" 2>&1 &
     for i in $(seq 1 30); do $online -e 'SELECT 1' >/dev/null 2>&1 && break; sleep 1; done
   fi
-  if [ "$1" = "--fresh" ] || ! $online -e "USE \`$evt\`" 2>/dev/null; then
+  if [ "$fresh" = "--fresh" ]; then
     $online -e "DROP DATABASE IF EXISTS \`$evt\`; CREATE DATABASE \`$evt\`; DROP DATABASE IF EXISTS _pelvito"
     $online < db/central.sql
     mysqldump "$evt" | $online "$evt"

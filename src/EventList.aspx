@@ -12,6 +12,7 @@ function FloorAssign() { selSave(); F('szSelGrp').value = F('selFloor').value; P
 function Row(r) { return document.querySelector('[onclick="cClk(' + r + ')"]'); }
 function cClk(r) { var row = Row(r); if (row) F('RowSel').value = row.getAttribute('HeatId'); }
 function eClk(id) { }
+window.addEventListener('load', function () { var w = F('szWarning'); if (w.value != '') { alert(w.value); w.value = ''; } });
 </script>
 <asp:PlaceHolder ID="scrollonactive" runat="server"><script type="text/javascript">window.onload = function () { var a = document.querySelector('.active'); if (a) a.scrollIntoView(); };</script></asp:PlaceHolder>
 <asp:PlaceHolder ID="selScripts" runat="server" Visible="false"><script type="text/javascript">

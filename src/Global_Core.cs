@@ -1643,7 +1643,7 @@ namespace Onsite_Server
             try
                 {
                 Int64 lSkl = Int64.Parse(szBid_skl, System.Globalization.NumberStyles.HexNumber);
-                szSkill = Global.rgszSty[lSkl];
+                szSkill = Global.rgszSkl[lSkl];
                 }
             catch (Exception ex)
                 {

@@ -204,7 +204,6 @@ namespace Onsite_Server
                 if (!IsHexId(szHeatId))
                     return;
                 m_szDate = szDate;
-                odbcCon = con;
                 OdbcCommand cmdHeat = new OdbcCommand("SELECT  uidheat, iround, crounds, uidbase, szdances, fflags, wcrecall " +
                     " FROM " + m_szDate + "dbheat WHERE uidheat=0x" + szHeatId, con);
                 OdbcDataReader heatReader = cmdHeat.ExecuteReader();
@@ -249,11 +248,11 @@ namespace Onsite_Server
                     if (!fAutoCalc || !heatReader.GetBoolean(8))
                     {
                         m_uidheat = (ulong)heatReader.GetDecimal(0);
-                        m_iRound = Convert.ToInt32(heatReader.GetValue(1));
+                        m_iRound = (int)heatReader.GetInt64(1);
                         m_uidBase = m_uidheatPr = (ulong)heatReader.GetDecimal(3);
                         m_szDances = heatReader.GetString(4);
-                        m_fHeat = Convert.ToUInt32(heatReader.GetValue(5));
-                        m_cRecall = Convert.ToInt32(heatReader.GetValue(6));
+                        m_fHeat = (uint)heatReader.GetInt64(5);
+                        m_cRecall = (int)heatReader.GetInt64(6);
                         m_szDancePr = "";
                         szHeatID = heatReader.GetString(7);
                         if ((m_uidheat & 0xb2ul << 24) == 0xb2ul << 24)
@@ -364,9 +363,9 @@ namespace Onsite_Server
 
                     rgbClear.CopyTo(rgrgbMarks[m_cCpl], 0);
                     r.GetBytes(1, 0, rgrgbMarks[m_cCpl], 0, 900);
-                    rgCompNo[m_cCpl] = Convert.ToInt32(r.GetValue(0));
+                    rgCompNo[m_cCpl] = (Int32)r.GetInt64(0);
                     rgfDQ[m_cCpl] = (uint)r.GetInt64(4);
-                    if (Convert.ToInt64(r.GetValue(2)) == 0)
+                    if (r.GetInt64(2) == 0)
                     {
                         rgRecall[m_cCpl] = 1;
                     }
@@ -597,8 +596,8 @@ namespace Onsite_Server
                     if (res.Read())
                     {
                         szP = "INSERT INTO dbheat (szdances, wcurses, uidBase, fRun, wheatno, wcurord, uidheat, sznotes, szjudges, szprizeval,crounds ) VALUES (";
-                        szP += "'" + SqlText(res.GetString(2)) + "', " + res.GetInt64(6) + ", " + pr_uidheat + ", 1, " + res.GetValue(0) + ", " +
-                            (Convert.ToInt64(res.GetValue(1)) + 4) + ", " + uidlevel + ",'" + SqlText(res.GetString(3)) + "','" + SqlText(res.GetString(4)) + "','" + SqlText(res.GetString(5)) + "'," + (res.GetInt64(7) + 1) + ")";
+                        szP += "'" + SqlText(res.GetString(2)) + "', " + res.GetInt64(6) + ", " + pr_uidheat + ", 1, " + res.GetInt64(0) + ", " +
+                            (res.GetInt64(1) + 4) + ", " + uidlevel + ",'" + SqlText(res.GetString(3)) + "','" + SqlText(res.GetString(4)) + "','" + SqlText(res.GetString(5)) + "'," + (res.GetInt64(7) + 1) + ")";
                     }
                     res.Close();
                     qry.CommandText = "UPDATE dbheat SET cRounds=cRounds+1, iRound=iRound+1 WHERE uidheat=" + pr_uidheat + " OR uidBase=" + pr_uidheat;

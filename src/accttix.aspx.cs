@@ -201,8 +201,8 @@ namespace Onsite_Server
                     if( rs.Read() )
                     {
                         String[] days;
-                        int nNights = rs.GetInt32(1);
-                        int nFirstDay = (int)rs.GetInt64(0);
+                        int nNights = Convert.ToInt32(rs.GetValue(1));
+                        int nFirstDay = Convert.ToInt32(rs.GetValue(0));
 
                         days = new String[nNights+2];
                         if( nFirstDay == 0 ) nFirstDay = 7;

@@ -1,6 +1,7 @@
 // Stand-in for Wdsf.Api.Client, the WDSF's API client, and for the WDSF API service behind it; neither
 // can be had here. This is a local stand-in for the client and the service: it keeps the records in a
-// local store, the folder that web.config's appSetting "WdsfStore" names, one JSON file per kind
+// local store, the folder that web.config's appSetting "WdsfStore" names (under the site's folder when
+// relative), one JSON file per kind
 // (users, competitions, persons, couples, officials, participants). It keeps only the members the site calls.
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,7 @@ namespace Wdsf.Api.Client
             folder = ConfigurationManager.AppSettings["WdsfStore"];
             if (string.IsNullOrEmpty(folder))
                 throw Fail("The appSetting WdsfStore is not set");
+            folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder);   // a relative folder is under the site's
             lock (storeLock)
             {
                 if (!Load<UserRecord>("users.json").Any(u => u.User == user && u.Password == password))
@@ -93,9 +95,8 @@ namespace Wdsf.Api.Client
                 foreach (OfficialRecord o in Load<OfficialRecord>("officials.json").Where(r => r.CompetitionId == competitionId))
                 {
                     PersonRecord p = persons.FirstOrDefault(r => r.Min == o.Min);
-                    string name = p != null ? p.Name : "MIN " + o.Min;
-                    if (!string.IsNullOrEmpty(o.AdjudicatorChar))
-                        name += " (" + o.AdjudicatorChar + ")";
+                    // the adjudicator's letter as "(A)"; a chairman has none: "()"
+                    string name = (p != null ? FullName(p) : "MIN " + o.Min) + " (" + o.AdjudicatorChar + ")";
                     result.Add(new Official { Id = o.Id, Name = name, Nationality = p != null ? p.Country : "" });
                 }
                 return result;
@@ -209,7 +210,8 @@ namespace Wdsf.Api.Client
             }
         }
 
-        /// <summary>Filters: "name" (part of the name) and "type" (a comma list, any of the person's types).</summary>
+        /// <summary>Filters: "name" (a comma list of name parts, e.g. "Surname, Name", each part of the name or
+        /// surname) and "type" (a comma list, any of the person's types).</summary>
         public IList<Person> GetPersons(Dictionary<string, string> filter)
         {
             lock (storeLock)
@@ -217,13 +219,13 @@ namespace Wdsf.Api.Client
                 IEnumerable<PersonRecord> list = Load<PersonRecord>("persons.json");
                 string name, type;
                 if (filter.TryGetValue("name", out name))
-                    list = list.Where(p => Contains(p.Name, name));
+                    list = list.Where(p => NameMatches(FullName(p), name));
                 if (filter.TryGetValue("type", out type))
                 {
                     string[] types = Split(type);
                     list = list.Where(p => Split(p.Type).Any(t => types.Contains(t, StringComparer.OrdinalIgnoreCase)));
                 }
-                return list.Select(p => new Person { Min = p.Min, Name = p.Name, Country = p.Country }).ToList();
+                return list.Select(p => new Person { Min = p.Min, Name = FullName(p), Country = p.Country }).ToList();
             }
         }
 
@@ -238,7 +240,8 @@ namespace Wdsf.Api.Client
             }
         }
 
-        /// <summary>Filters: "name" (part of the name) and "min" ("man's MIN,woman's MIN").</summary>
+        /// <summary>Filters: "name" (a comma list of name parts, each part of the couple's name) and "min"
+        /// ("man's MIN,woman's MIN").</summary>
         public IList<Couple> GetCouples(Dictionary<string, string> filter)
         {
             lock (storeLock)
@@ -246,7 +249,7 @@ namespace Wdsf.Api.Client
                 IEnumerable<CoupleDetail> list = Load<CoupleDetail>("couples.json");
                 string name, min;
                 if (filter.TryGetValue("name", out name))
-                    list = list.Where(c => Contains(c.Name, name));
+                    list = list.Where(c => NameMatches(c.Name, name));
                 if (filter.TryGetValue("min", out min))
                 {
                     string[] mins = (min ?? "").Split(',');
@@ -343,6 +346,16 @@ namespace Wdsf.Api.Client
         static bool Contains(string text, string part)
         {
             return text != null && text.IndexOf(part ?? "", StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        static bool NameMatches(string text, string parts)
+        {
+            return Split(parts).All(part => Contains(text, part));
+        }
+
+        static string FullName(PersonDetail p)
+        {
+            return (p.Name + " " + p.Surname).Trim();
         }
 
         static string[] Split(string list)
@@ -517,9 +530,15 @@ namespace Wdsf.Api.Client.Models
         public int OfficialId { get; set; }
     }
 
+    /// <summary>A recall mark: the site adds one for each judge who marked the couple, so a new mark is set.</summary>
     public class MarkScore : Score
     {
         public bool IsSet { get; set; }
+
+        public MarkScore()
+        {
+            IsSet = true;
+        }
     }
 
     public class FinalScore : Score
@@ -537,6 +556,7 @@ namespace Wdsf.Api.Client.Models
     public class PersonDetail
     {
         public int Min { get; set; }
+        /// <summary>The given name(s); the surname apart.</summary>
         public string Name { get; set; }
         public string Surname { get; set; }
         public string Country { get; set; }

@@ -19,10 +19,10 @@ public class PadTests : IDisposable
         Db.Exec("INSERT IGNORE INTO mpbid_skl (bid,szlabel) VALUES (0x91,'Skill A'),(0x92,'Skill B'),(0x93,'Skill C'),(0x94,'Skill D'),(0x95,'Skill E')");
         Db.Exec("INSERT IGNORE INTO mpbid_sty (bid,szlabel) VALUES (0x20,'Standard')");
         Db.Exec("INSERT INTO dbofficial (wid,wjid,szfirst,szlast,szRole) VALUES (9001,90,'Ann','Judgenine','Adjudicator'),(9002,91,'Bob','Judgeone','Adjudicator')");
-        Db.Exec("INSERT INTO dbheat (uidheat,wcurses,szdances,szjudges,wheatno,iRound,cRounds,sznotes,uidgroup,frun,llocktime,ltime) VALUES " +
-            "(9,9,'','',0,0,0,'Session Nine',0,1,36000,36000),(0x99099120,9,'WT','90,91',901,1,2,'',0,1,36100,36100)," +
-            "(0x99099220,9,'W','90,91',902,0,1,'',0,1,36200,36200),(0x99099320,9,'W','90,91',903,0,1,'',0,1,36300,36300)," +
-            "(0x99099420,9,'WT','90,91',904,0,1,'',9904,1,0,0),(0x99099520,9,'W','90',904,0,1,'',9904,1,0,0)");
+        Db.Exec("INSERT INTO dbheat (uidheat,wcurses,szdances,szjudges,wheatno,iRound,cRounds,sznotes,uidgroup,frun,llocktime,ltime,wccouples) VALUES " +
+            "(9,9,'','',0,0,0,'Session Nine',0,1,36000,36000,0),(0x99099120,9,'WT','90,91',901,1,2,'',0,1,36100,36100,4)," +
+            "(0x99099220,9,'W','90,91',902,0,1,'',0,1,36200,36200,3),(0x99099320,9,'W','90,91',903,0,1,'',0,1,36300,36300,1)," +
+            "(0x99099420,9,'WT','90,91',904,0,1,'',9904,1,0,0,2),(0x99099520,9,'W','90',904,0,1,'',9904,1,0,0,1)");
         Db.Exec("INSERT INTO dbentry (uidht,uidgp,wcno,lidlead,fcheckin,adjmarks) VALUES " +
             "(0x99099120,0,901,9001,1,REPEAT('0',200)),(0x99099120,0,902,9002,1,REPEAT('0',200)),(0x99099120,0,903,9003,1,REPEAT('0',200)),(0x99099120,0,904,9004,1,REPEAT('0',200))," +
             "(0x99099220,0,911,9011,1,REPEAT('0',200)),(0x99099220,0,912,9012,1,REPEAT('0',200)),(0x99099220,0,913,9013,1,REPEAT('0',200))," +
@@ -183,7 +183,7 @@ public class PadTests : IDisposable
 
         Db.Exec("UPDATE dbentry SET fcheckin=0 WHERE uidht=0x99099320");
         html = b.Get("Pad/SheetFinalRate.aspx?uidht=" + Single + "&idnc=0&ijdg=90");   // no couple checked in: no rating row
-        Assert.True(!html.Contains("id=\"compNo\""), html);
+        Assert.DoesNotContain("id=\"compNo\"", html);
     }
 
     [Fact]

@@ -132,15 +132,17 @@ public class RegistrationTests
     }
 
     [Fact]
-    public void PublicUserSavesEmailPreferences()
+    public void PublicAccountIsCopiedFromCentralAndSavesEmailPreferences()
     {
         Setup();
-        Db.Exec("INSERT INTO _pelvito.gdbacct (lacctid, szFirst, szLast, szEmail) VALUES (5001,'Ann','Acct','ann@reg5.example')");
-        var b = Public(5001);
+        Db.Exec("INSERT INTO _pelvito.gdbacct (lacctid, szFirst, szLast, szEmail, szcity) VALUES (5006,'Pub','Lic','pub@reg5.example','Ptown')");
+        var b = Public(5006);
         b.Get("Registration/regform2.aspx");
+        Assert.Equal("Pub Ptown", string.Join(" ", Db.Rows("SELECT szfirst, szcity FROM dbacct WHERE lacctid=5006").Single()));
         b.Post(("btnShowAcct", "Account Details"));
+        Assert.Equal("pub@reg5.example", Field(b.Html, "edEmail"));
         b.Post(("chkPro", "on"), ("chkNWR", "on"), ("btnEmailOpt", "Save"));
-        Assert.Equal(0x1L + 0x2 + 0x40, Convert.ToInt64(One("SELECT fEmailOpt FROM _pelvito.gdbacct WHERE lacctid=5001")));
+        Assert.Equal(0x1L + 0x2 + 0x40, Convert.ToInt64(One("SELECT fEmailOpt FROM _pelvito.gdbacct WHERE lacctid=5006")));
     }
 
     [Fact]
@@ -408,6 +410,7 @@ public class RegistrationTests
     {
         Setup();
         Db.Exec("INSERT INTO _pelvito.gdbacct (lacctid, szFirst, szLast, szEmail) VALUES (5001,'Ann','Acct','ann@reg5.example')");
+        Db.Exec("INSERT INTO dbtix (szsectid, wsectno, szsession, szpackage, cavail, fpass) VALUES ('Sec5',0,'1','REQ Pkg5',10,1)");  // tickets sold online
         Db.Exec("INSERT INTO dbsale (lsown, szpackage, szsectid, wsectno, szsession, cseats, wsubtotal) VALUES (5001,'REQ Pkg5','Sec5',1,'1',1,25)");
         Entry(0x55555501, 5001, 5002);
         var b = Public(5001);
@@ -651,6 +654,20 @@ public class RegistrationTests
         Assert.Contains("id=\"fPostBack\" name=\"fPostBack\" value=\"1\"", b.Html);
         Assert.Equal("Pkg5 Sec5 2 50", string.Join(" ", Db.Rows("SELECT szpackage, szsectid, cseats, wsubtotal FROM dbsale WHERE lsown=5001").Single()));
         Assert.Equal(8, Convert.ToInt32(One("SELECT cavail FROM dbtix WHERE szsectid='Sec5' AND wsectno=1")));
+    }
+
+    [Fact]
+    public void AcctTixOffersHotelStartDaysForARoomPackage()
+    {
+        Setup();
+        Db.Exec("INSERT INTO dbtix (szsectid, wsectno, szsession, szpackage, cavail, fpass, wcost, croom, fdbl) VALUES ('Sec5',0,'1','Hotel5',10,0,200,2,1),('Sec5',1,'1','Hotel5',10,0,200,2,1)");
+        var b = Staff();
+        b.Get("accttix.aspx");
+        b.PostBack("lstPackage", "", ("lstPackage", "Hotel5"));
+        b.PostBack("lstSeating", "", ("lstSeating", "Sec5"));
+        b.PostBack("lstSession", "", ("lstSession", "0, 2, 1  1"));
+        Assert.Contains("INCLUDES: 2 hotel nights Double occupancy starting:", b.Html);
+        Assert.Matches("<select name=\"lstStartDay\"[^>]*>\\s*<option selected=\"selected\" value=\"\\w+day\">", b.Html);
     }
 
     [Fact]

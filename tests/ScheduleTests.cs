@@ -204,7 +204,16 @@ public class ScheduleTests : IDisposable
         using (var c = Db.Open("_pelvito"))
             new System.Data.Odbc.OdbcCommand("UPDATE gdbevent SET fflags=" + (fLock ? "fflags|0x40" : "fflags&~0x40") + " WHERE szid='dem'", c).ExecuteNonQuery();
         File.SetLastWriteTimeUtc(web, DateTime.UtcNow);       // Mono restarts the site, and start-up reads the lock again
-        new Browser().Get("Default.aspx");
+        using var http = new HttpClient { BaseAddress = new Uri(Browser.Root), Timeout = TimeSpan.FromSeconds(10) };
+        for (var until = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < until; Thread.Sleep(1000))
+        {
+            try
+            {
+                var html = http.GetStringAsync("Schedule/default.aspx").Result;
+                if (html.Contains("btnBestGroup") != fLock) return;
+            }
+            catch (AggregateException) { }
+        }
     }
 
     // ---- EventList.aspx

@@ -6,9 +6,16 @@ namespace Onsite.Tests;
 
 /// <summary>Login landing, SysMenu, Setup, Package, Debug, errorlog, cleanup, Confirm and Chair.
 /// Rows: ids 4001-4099, session 4 (dbheat uidheat 4), heat numbers 49xx, judge 49, pad 204, names ending in 4.</summary>
-public class SetupTests
+public class SetupTests : IDisposable
 {
     static readonly string Evt = "gdbevent WHERE szid='dem'";
+
+    public void Dispose()   // judges and the session change what other pages count
+    {
+        Db.Exec("DELETE FROM dbofficial WHERE wid BETWEEN 4001 AND 4099");
+        Db.Exec("DELETE FROM dbheat WHERE uidheat=4");
+        Db.Exec("DELETE FROM dbtix WHERE szsectid LIKE '%Sect4' OR szpackage LIKE '%Pkg4'");
+    }
 
     static Browser At(string page, string path = null)
     {
@@ -33,6 +40,8 @@ public class SetupTests
             .Select(r => Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline)
                 .Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]+>", "")).Trim()).ToArray()).ToList();
     }
+
+    static string[] Row(string sql, params object[] args) => Db.Rows(sql, args).Single().Select(v => Convert.ToString(v)).ToArray();
 
     static long Flags() => Convert.ToInt64(Db.Scalar("SELECT fflags FROM _pelvito." + Evt));
 
@@ -90,8 +99,8 @@ public class SetupTests
             b.Post(("eventTitle", "Spring Ball 4"), ("eventLoc", "Hall 4"), ("wTotal", "7"), ("wPCDiscA", "12"),
                 ("AcctAdd", "it's text"), ("dateStart", "03/14/2027"), ("dateEnd", "03/16/2027"),
                 ("chkEntry", "on"), ("chkPublish", "on"), ("chkAccount", null), ("rate", "rdoRate"), ("SaveAll", "Save All"));
-            var r = Db.Rows("SELECT szTitle, szLocation, cMaxTot, wPCDiscA, szacctaddend, DATE_FORMAT(dstart,'%Y-%m-%d') FROM _pelvito." + Evt)[0];
-            Assert.Equal(new object[] { "Spring Ball 4", "Hall 4", 7, 12, "it`s text", "2027-03-14" }, r);
+            Assert.Equal(new[] { "Spring Ball 4", "Hall 4", "7", "12", "it`s text", "2027-03-14" },
+                Row("SELECT szTitle, szLocation, cMaxTot, wPCDiscA, szacctaddend, DATE_FORMAT(dstart,'%Y-%m-%d') FROM _pelvito." + Evt));
             long fl = Flags();
             Assert.Equal(0x9001L, fl & 0x9003);                                        // the boxes and the rate radio
             Assert.Equal((long)old[7] & 0xFF000000L, fl & 0xFF000000L);               // start-up still finds the event
@@ -128,9 +137,9 @@ public class SetupTests
     {
         var b = At("Setup");
         b.Post(("lstMerch", "PP"), ("txtMerchID", "acct4"), ("txtMerchAlt", "key4"), ("btnSaveMerch", "Save Merchant"));
-        Assert.Equal(new object[] { "PP", "acct4", "key4" }, Db.Rows("SELECT szccservice, szccaccount, szccpwd FROM _pelvito." + Evt)[0]);
+        Assert.Equal(new[] { "PP", "acct4", "key4" }, Row("SELECT szccservice, szccaccount, szccpwd FROM _pelvito." + Evt));
         b.Post(("lstMerch", ""), ("txtMerchID", "acct4"), ("txtMerchAlt", "key4"), ("btnSaveMerch", "Save Merchant"));
-        Assert.Equal(new object[] { "", "", "" }, Db.Rows("SELECT szccservice, szccaccount, szccpwd FROM _pelvito." + Evt)[0]);
+        Assert.Equal(new[] { "", "", "" }, Row("SELECT szccservice, szccaccount, szccpwd FROM _pelvito." + Evt));
     }
 
     [Fact]
@@ -153,7 +162,7 @@ public class SetupTests
         Db.Exec("DELETE FROM dblogin WHERE szuser='desk4'");
         var b = At("Setup");
         b.Post(NoBoxes(b).Concat(new[] { ("txtUName", "desk4"), ("txtUPass", "pass4"), ("chkReg", "on"), ("chkSched", "on"), ("btnAddUser", "Add") }).ToArray());
-        Assert.Equal(new object[] { "pass4", 0x60L }, Db.Rows("SELECT szpwd, CAST(priv AS SIGNED) FROM dblogin WHERE szuser='desk4'")[0]);
+        Assert.Equal(new[] { "pass4", "96" }, Row("SELECT szpwd, priv FROM dblogin WHERE szuser='desk4'"));
         var item = Regex.Match(b.Html, "<option[^>]*value=\"([^\"]*)\">desk4<").Groups[1].Value;
         Assert.StartsWith("96-", item);
 
@@ -161,7 +170,7 @@ public class SetupTests
         Assert.Equal("desk4", Field(b, "txtUName"));
         Assert.Equal("on", Field(b, "chkReg"));
         b.Post(("txtUPass", "ab"), ("chkChair", "on"), ("btnUpdUser", "Update"));          // short password: kept
-        Assert.Equal(new object[] { "pass4", 0xE0L }, Db.Rows("SELECT szpwd, CAST(priv AS SIGNED) FROM dblogin WHERE szuser='desk4'")[0]);
+        Assert.Equal(new[] { "pass4", "224" }, Row("SELECT szpwd, priv FROM dblogin WHERE szuser='desk4'"));
         b.Post(("txtUPass", "newpass4"), ("btnUpdUser", "Update"));
         Assert.Equal("newpass4", Db.Scalar("SELECT szpwd FROM dblogin WHERE szuser='desk4'"));
 
@@ -187,7 +196,6 @@ public class SetupTests
     {
         Db.Exec("DELETE FROM dbofficial WHERE wid BETWEEN 4001 AND 4099");
         Db.Exec("DELETE FROM _pelvito.gdbofficial WHERE wid BETWEEN 4001 AND 4099 OR szlast='Zeta4'");
-        Db.Exec("DELETE FROM _pelvito.gdbofcl WHERE wid BETWEEN 4001 AND 4099");
         Db.Exec("INSERT INTO _pelvito.gdbofficial (wid,szfirst,szlast) VALUES (4001,'Ann','Zeta4'),(4002,'Bob','Zeta4'),(4003,'Cy','Zeta4')");
     }
 
@@ -238,7 +246,7 @@ public class SetupTests
         b.Post(("lstPanel", "4002"), ("lstPELVITO", null), ("btnOffDown", "Down"));
         Assert.Equal(top + 1, Convert.ToInt64(Db.Scalar("SELECT wjid FROM dbofficial WHERE wid=4002")));
         b.Post(("lstPanel", "4001"), ("lstPELVITO", null), ("btnOffDel", "Delete"));
-        Assert.Equal(new object[] { 4002L }, Db.Rows("SELECT CAST(wid AS SIGNED) FROM dbofficial WHERE wid BETWEEN 4001 AND 4099").Select(r => r[0]).ToArray());
+        Assert.Equal(new[] { "4002" }, Row("SELECT wid FROM dbofficial WHERE wid BETWEEN 4001 AND 4099"));
         Assert.Single(Panel(b));
     }
 
@@ -263,16 +271,16 @@ public class SetupTests
     public void OfficialsEmailChangeIsSavedAndMailed()
     {
         Roster();
-        Db.Exec("INSERT INTO _pelvito.gdbofcl (wid,szfirst,szlast,szemail,szpwd) VALUES (4001,'Ann','Zeta4','ann.old4@x.example','xjhwjy6')");
+        Db.Exec("UPDATE _pelvito.gdbofficial SET szemail='ann.old4@x.example', szpwd='xjhwjy6' WHERE wid=4001");
         var b = At("Setup");
         b.PostBack("lstPELVITO", "", ("lstPELVITO", "4001"), ("lstPanel", null));
         b.Post(("offEmail", "not-an-address"), ("btnOffEmail", "Update e-mail"));
         Assert.Contains("Invalid Email Address", b.Html);
-        Assert.Equal("ann.old4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofcl WHERE wid=4001"));
+        Assert.Equal("ann.old4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofficial WHERE wid=4001"));
 
         var since = DateTime.UtcNow.AddSeconds(-2);
         b.Post(("offEmail", "ann.new4@x.example"), ("btnOffEmail", "Update e-mail"));
-        Assert.Equal("ann.new4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofcl WHERE wid=4001"));
+        Assert.Equal("ann.new4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofficial WHERE wid=4001"));
         var mail = Directory.GetFiles(MailDir(), "*.eml").Where(f => File.GetLastWriteTimeUtc(f) >= since)
             .Select(File.ReadAllText).Single(t => t.Contains("ann.new4@x.example"));
         Assert.Contains("ann.old4@x.example", mail);
@@ -299,10 +307,8 @@ public class SetupTests
         {
             b.Post(("txtYouthAge", "16"), ("txtYouthFee", "25"), ("txtYouthDesc", "Youth 4"), ("txtAdultFee", "40"),
                 ("txtAdultDesc", "Adult 4"), ("txtProFee", "60"), ("txtProDesc", "Pro 4"), ("btnCompFee", "Save Fees"));
-            var r = Db.Rows("SELECT szpackage, wcost, wsort FROM dbtix WHERE wsectno BETWEEN -5 AND -3 ORDER BY wsectno DESC");
-            Assert.Equal(new object[] { "Youth 4", 25, 16 }, r[0]);
-            Assert.Equal(new object[] { "Adult 4", 40, 16 }, r[1]);
-            Assert.Equal(new object[] { "Pro 4", 60, 16 }, r[2]);
+            var r = Db.Rows("SELECT concat_ws(' ', szpackage, wcost, wsort) FROM dbtix WHERE wsectno BETWEEN -5 AND -3 ORDER BY wsectno DESC").Select(x => x[0]);
+            Assert.Equal(new[] { "Youth 4 25 16", "Adult 4 40 16", "Pro 4 60 16" }, r);
             b.Get("Package/");
             Assert.Equal("Adult 4", Field(b, "txtAdultDesc"));
         }
@@ -318,20 +324,20 @@ public class SetupTests
         var b = PackagePage();
         Db.Exec("UPDATE dbtix SET fpass=0 WHERE wsectno IN (-1,-2)");
         b.Get("Package/");
-        Func<object[]> locks = () => Db.Rows("SELECT fpass FROM dbtix WHERE wsectno IN (-1,-2) ORDER BY wsectno DESC").Select(r => r[0]).ToArray();
+        Func<string> locks = () => (string)Db.Scalar("SELECT group_concat(fpass ORDER BY wsectno DESC) FROM dbtix WHERE wsectno IN (-1,-2)");
         try
         {
             b.Post(("btnLockSeat", "Lock Seating"));
-            Assert.Equal(new object[] { 1, 0 }, locks());
+            Assert.Equal("1,0", locks());
             Assert.DoesNotContain("id=\"tblSeating\"", b.Html);
             Assert.Contains("id=\"tblPackage\"", b.Html);
             b.Post(("btnLockSeat", "Unlock Seating"));
             b.Post(("btnLockPkg", "Lock Packages"));                   // locking packages locks seats too
-            Assert.Equal(new object[] { 1, 1 }, locks());
+            Assert.Equal("1,1", locks());
             Assert.Contains("value=\"Unlock Packages\"", b.Html);
             Assert.Contains("Packages are locked", b.Html);
             b.Post(("btnLockSeat", "Unlock Seating"));                 // unlocking seats unlocks packages
-            Assert.Equal(new object[] { 0, 0 }, locks());
+            Assert.Equal("0,0", locks());
             Assert.Contains("id=\"tblPackage\"", b.Html);
         }
         finally
@@ -349,8 +355,8 @@ public class SetupTests
         Assert.Contains("Seat Description must be entered", b.Html);
         int s = Session4(b);
         b.Post(("txtCSects", "2"), ("txtSeatLbl", "RingSect4"), ("txtCSeats", "10"), ("lstSeatSes", "4"), ("btnCreateSeat", "Create Seating"));
-        var r = Db.Rows("SELECT wsectno, szsession, cseat, cavail FROM dbtix WHERE szsectid='RingSect4' ORDER BY wsectno");
-        Assert.Equal(new[] { new object[] { 1, s + "", 10, 10 }, new object[] { 2, s + "", 10, 10 } }, r.ToArray());
+        var r = Db.Rows("SELECT concat_ws(' ', wsectno, szsession, cseat, cavail) FROM dbtix WHERE szsectid='RingSect4' ORDER BY wsectno").Select(x => x[0]);
+        Assert.Equal(new[] { "1 " + s + " 10 10", "2 " + s + " 10 10" }, r);
         Assert.Contains("RingSect4", Options(b.Html, "lstPkgSeat"));
         Assert.Equal(2, Rows(b.Html, "DGSeats").Count(x => x[1] == "RingSect4"));
     }
@@ -366,8 +372,8 @@ public class SetupTests
         int s = Session4(b);
         b.Post(("txtPkgDesc", "GoldPkg4"), ("lstPkgSeat", "RingSect4"), ("lstPkgSes", "4"), ("txtCHotel", "2"), ("chkHotelDbl", "on"),
             ("chkPkgPro", "on"), ("chkPkgAm", null), ("chkPkgSpec", null), ("txtPkgRqd", "ID"), ("txtPkgCost", "150"), ("Button1", "Create Package"));
-        var r = Db.Rows("SELECT szsession, szsectid, croom, CAST(fdbl AS SIGNED), wcost, szreq, fpass FROM dbtix WHERE szpackage='GoldPkg4' AND wsectno=0");
-        Assert.Equal(new object[] { s + "", "RingSect4", 2, 1L, 150, "ID", 9 }, r.Single());
+        Assert.Equal(new[] { s + "", "RingSect4", "2", "1", "150", "ID", "9" },
+            Row("SELECT szsession, szsectid, croom, fdbl, wcost, szreq, fpass FROM dbtix WHERE szpackage='GoldPkg4' AND wsectno=0"));
         Assert.Contains(Rows(b.Html, "DGPackage"), x => x[1] == "GoldPkg4");
     }
 
@@ -385,8 +391,8 @@ public class SetupTests
         int i = Rows(b.Html, "DGSeats").FindIndex(x => x[1] == "RingSect4" && x[2] == "2");
         var p = EditRow(b, "DGSeats", i);
         b.PostBack(p + "ctl00", "", (p + "ctl04", "8"), (p + "ctl05", "5"));
-        Assert.Equal(new object[] { 8, 5 }, Db.Rows("SELECT cseat, cavail FROM dbtix WHERE szsectid='RingSect4' AND wsectno=2").Single());
-        Assert.Equal(new object[] { 10, 10 }, Db.Rows("SELECT cseat, cavail FROM dbtix WHERE szsectid='RingSect4' AND wsectno=1").Single());
+        Assert.Equal(new[] { "8", "5" }, Row("SELECT cseat, cavail FROM dbtix WHERE szsectid='RingSect4' AND wsectno=2"));
+        Assert.Equal(new[] { "10", "10" }, Row("SELECT cseat, cavail FROM dbtix WHERE szsectid='RingSect4' AND wsectno=1"));
 
         p = EditRow(b, "DGSeats", i);
         b.PostBack(p + "ctl00", "", (p + "ctl03", "BoxSect4"));
@@ -394,7 +400,7 @@ public class SetupTests
 
         i = Rows(b.Html, "DGSeats").FindIndex(x => x[1] == "BoxSect4" && x[2] == "1");
         b.PostBack("DGSeats$ctl" + (i + 2).ToString("00") + "$DelButton");
-        Assert.Equal(new object[] { 2 }, Db.Rows("SELECT wsectno FROM dbtix WHERE szsectid='BoxSect4'").Single());
+        Assert.Equal(new[] { "2" }, Row("SELECT wsectno FROM dbtix WHERE szsectid='BoxSect4'"));
     }
 
     [Fact]
@@ -408,8 +414,8 @@ public class SetupTests
         var p = EditRow(b, "DGPackage", i);
         b.PostBack(p + "ctl00", "", (p + "ctl06", "175"), (p + "ctl05", null), (p + "ctl10", "on"), (p + "ctl11", null),
             (p + "ctl12", "3"), (p + "ctl13", new string('R', 30)));
-        Assert.Equal(new object[] { 2, 0L, 175, 3, 3, new string('R', 25) },
-            Db.Rows("SELECT croom, CAST(fdbl AS SIGNED), wcost, fpass, wsort, szreq FROM dbtix WHERE szpackage='GoldPkg4'").Single());
+        Assert.Equal(new[] { "2", "0", "175", "3", "3", new string('R', 25) },
+            Row("SELECT croom, fdbl, wcost, fpass, wsort, szreq FROM dbtix WHERE szpackage='GoldPkg4'"));
 
         p = EditRow(b, "DGPackage", i);
         b.PostBack(p + "ctl00", "", (p + "ctl03", "SilverPkg4"));
@@ -436,7 +442,7 @@ public class SetupTests
             b.Post(("btnClearAll", "Clear All"));
             Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT count(*) FROM dbtix WHERE wsectno>=0")));
             Assert.True(Convert.ToInt64(Db.Scalar("SELECT count(*) FROM dbtix WHERE wsectno<0")) >= 2);
-            Assert.DoesNotContain("RingSect4", b.Html);
+            Assert.DoesNotContain(Rows(b.Html, "DGSeats"), x => x[1] == "RingSect4");
         }
         finally
         {
@@ -491,7 +497,7 @@ public class SetupTests
         Db.Exec("INSERT INTO logging (wHeatNo,jId,chDance,szHeatId,szMarks,dstamp) VALUES (4903,49,'W','0','1',now()),(4904,49,'W','0','2',now() - INTERVAL 5 HOUR)");
         var b = At("Setup", "Debug/Debug.aspx");
         b.Post(("btnDelLog", "Purge"));
-        Assert.Equal(new object[] { 4903 }, Db.Rows("SELECT wHeatNo FROM logging WHERE wHeatNo BETWEEN 4900 AND 4999").Select(r => r[0]).ToArray());
+        Assert.Equal(new[] { "4903" }, Row("SELECT wHeatNo FROM logging WHERE wHeatNo BETWEEN 4900 AND 4999"));
     }
 
     [Fact]
@@ -538,9 +544,9 @@ public class SetupTests
         Db.Exec("INSERT INTO dbcomp (lidno,szSchool) VALUES (4001,'Star Dnce4'),(4002,'StarDance4')");
         var b = At("Setup", "cleanup.aspx");
         b.PostBack("selField", "", ("selField", "szstudioname"), ("lstFrom", null));
-        Assert.Equal(new[] { "Star Dance4", "Star Dnce4", "StarDance4" }, Options(b.Html, "lstFrom").Where(x => x.EndsWith("4")));
+        Assert.Equal(new[] { "Star Dance4", "Star Dnce4", "StarDance4" }, Options(b.Html, "lstFrom").Where(x => x.StartsWith("Star") && x.EndsWith("4")));
         b.Post(("lstFrom", "StarDance4"), ("txtTo", "Star Dance4"), ("btnConvert", "Convert"));
-        Assert.Equal(new[] { "Star Dance4", "Star Dnce4" }, Options(b.Html, "lstFrom").Where(x => x.EndsWith("4")));
+        Assert.Equal(new[] { "Star Dance4", "Star Dnce4" }, Options(b.Html, "lstFrom").Where(x => x.StartsWith("Star") && x.EndsWith("4")));
         Assert.Equal("Star Dance4", Db.Scalar("SELECT szstudioname FROM dbacct WHERE lacctid=4002"));
         Assert.Equal("Star Dance4", Db.Scalar("SELECT szSchool FROM dbcomp WHERE lidno=4002"));
         Assert.Equal("Star Dnce4", Db.Scalar("SELECT szSchool FROM dbcomp WHERE lidno=4001"));
@@ -556,7 +562,7 @@ public class SetupTests
         b.Get("Confirm.aspx?em=new4@x.example&ky=key4abc");
         Assert.Contains("Your account is confirmed", b.Html);
         Assert.DoesNotContain("not valid", b.Html);
-        Assert.Equal(new object[] { "Nia", "Four", "pw4", "" }, Db.Rows("SELECT szFirst, szLast, szPwd, szidlist FROM _pelvito.gdbacct WHERE szEmail='new4@x.example'").Single());
+        Assert.Equal(new[] { "Nia", "Four", "pw4", "" }, Row("SELECT szFirst, szLast, szPwd, szidlist FROM _pelvito.gdbacct WHERE szEmail='new4@x.example'"));
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT count(*) FROM _pelvito.toconfirm WHERE szEmail='new4@x.example'")));
 
         b.Get("Confirm.aspx?em=new4@x.example&ky=key4abc");

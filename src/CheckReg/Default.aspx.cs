@@ -55,7 +55,8 @@ namespace Onsite_Server.CheckReg {
 				ChkNo.Text	= i.ToString();
 			} catch {}
 			cmd.CommandText	= "SELECT DATE_FORMAT(CURDATE(),'%Y-%m-%d')";
-			ChkDate.Text		= cmd.ExecuteScalar().ToString();
+			if( !IsPostBack )
+				ChkDate.Text	= cmd.ExecuteScalar().ToString();
 			szWhoRet.Value		="";
 			szForRet.Value		="";
 			szAmtRet.Value		="";

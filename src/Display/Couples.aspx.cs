@@ -476,7 +476,7 @@ namespace Onsite_Server.Display
 
                         // Entry notes are shown only in a final, as an indented line beneath the
                         // couple.
-                        if (bFinal && dbReader2.GetString(11).Length > 0)
+                        if (bFinal && dbReader2.GetString(12).Length > 0)
                         {
                             tr = new TableRow();
                             td = new TableCell();
@@ -486,7 +486,7 @@ namespace Onsite_Server.Display
                             td = new TableCell();
                             td.Font.Size = FontUnit.Point(9);
                             td.Font.Bold = false;
-                            td.Text = "&nbsp;&nbsp;&nbsp;&nbsp;" + dbReader2.GetString(11);
+                            td.Text = "&nbsp;&nbsp;&nbsp;&nbsp;" + dbReader2.GetString(12);
                             tr.Cells.Add(td);
                             tblNames.Rows.Add(tr);
                         }

@@ -153,10 +153,10 @@ namespace Onsite_Server.Display
                 Int64 wHeatno = dr.GetInt64(0);
                 string szBase = dr.GetString(1);
                 string szFlags = dr.GetString(2);
-                string szTime = dr.GetString(6);
                 Int64 wHeat = dr.GetInt64(3);
                 Int64 wdbase = dr.GetInt64(4);
                 string szDances = dr.GetString(5);
+                string szTime = dr.GetString(6);
 
                 tr = new TableRow();
 

@@ -115,7 +115,7 @@ namespace Onsite_Server.Reports
 
             if ((szDance[0] > '9'))     // passed a letter, need to convert
             {
-                cmd.CommandText = "SELECT POSITION(? IN szDances) FROM dbheat WHERE uidheat=UNHEX(?)";
+                cmd.CommandText = "SELECT POSITION(? IN szDances) FROM dbheat WHERE uidheat=CONV(?,16,10)";
                 cmd.Parameters.AddWithValue("@dance", szDance[0].ToString());
                 cmd.Parameters.AddWithValue("@heat", szHeatId);
                 try
@@ -130,7 +130,7 @@ namespace Onsite_Server.Reports
             }
 
             cmd.Parameters.Clear();
-            cmd.CommandText = "SELECT szJudges, length(szDances) FROM dbheat WHERE uidheat=UNHEX(?)";
+            cmd.CommandText = "SELECT szJudges, length(szDances) FROM dbheat WHERE uidheat=CONV(?,16,10)";
             cmd.Parameters.AddWithValue("@heat", szHeatId);
             try
             {
@@ -152,7 +152,7 @@ namespace Onsite_Server.Reports
                 szCNo = Request.QueryString["cno"];
                 String szMarks = "";
                 cmd.Parameters.Clear();
-                cmd.CommandText = "SELECT adjmarks FROM dbentry WHERE uidht=UNHEX(?) AND wcno=?";
+                cmd.CommandText = "SELECT adjmarks FROM dbentry WHERE uidht=CONV(?,16,10) AND wcno=?";
                 cmd.Parameters.AddWithValue("@heat", szHeatId);
                 cmd.Parameters.AddWithValue("@cno", szCNo);
                 try

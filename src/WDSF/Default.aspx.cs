@@ -408,7 +408,7 @@ namespace Onsite_Server.WDSF {
             OdbcDataReader odr = null;
             q.ExecuteNonQuery();
             qq.CommandText = "SELECT distinct him.lidno, concat(him.szlast,', ', him.szFirst, ',  ', her.szlast,', ',her.szfirst), " +
-                " her.IDSFID, her.IDSFID FROM dbcomp as him, dbcomp as her, dbentry WHERE uidht&0xFF000000 = 0x44000000 AND him.lidno=lidlead " +
+                " him.IDSFID, her.IDSFID FROM dbcomp as him, dbcomp as her, dbentry WHERE uidht&0xFF000000 = 0x44000000 AND him.lidno=lidlead " +
                 "AND her.lidno=lidfollow ORDER BY him.IDSFID, him.szlast, him.szfirst";
             odr = qq.ExecuteReader();
             try {

@@ -1,0 +1,22 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="Upcoming.aspx.cs" Inherits="Onsite_Server.Display.Upcoming" %>
+<!DOCTYPE html>
+<html>
+<head id="Head1" runat="server"><title>Upcoming</title></head>
+<body>
+<form id="form1" runat="server">
+<asp:Table ID="tblLayout" runat="server">
+<asp:TableRow runat="server"><asp:TableCell ID="cellTitle" runat="server"><span id="titleText" runat="server"></span></asp:TableCell><asp:TableCell ID="cellTime" runat="server"><span id="lblTime" runat="server"></span></asp:TableCell></asp:TableRow>
+<asp:TableRow runat="server"><asp:TableCell ID="cellNames" runat="server"><asp:Table ID="listTbl" runat="server" /></asp:TableCell></asp:TableRow>
+<asp:TableRow ID="rowLogo" runat="server"><asp:TableCell ID="cellEvent" runat="server" /></asp:TableRow>
+</asp:Table>
+<asp:HiddenField ID="docWidth" runat="server" />
+<asp:HiddenField ID="docHeight" runat="server" />
+<asp:HiddenField ID="cCouples" runat="server" />
+</form>
+<script type="text/javascript">
+var w = document.getElementById('docWidth'), h = document.getElementById('docHeight');
+if (w.value == '') { w.value = window.innerWidth; if (h) h.value = window.innerHeight; document.forms[0].submit(); }
+else setTimeout(function () { location.replace(location.href); }, 30000);
+</script>
+</body>
+</html>
