@@ -8,8 +8,8 @@ namespace Onsite.Tests;
 /// Pads 90-95 are clients bound to 127.0.0.90-95; judges 90 and 91; heats of session 9.</summary>
 public class PadTests : IDisposable
 {
-    const string Recall = "99099120", Final = "99099220", Single = "99099320", Grp1 = "99099420", Grp2 = "99099520";
-    const string Heats = "0x99099120,0x99099220,0x99099320,0x99099420,0x99099520";
+    const string Recall = "99099110", Final = "99099210", Single = "99099310", Grp1 = "99099410", Grp2 = "99099510";
+    const string Heats = "0x99099110,0x99099210,0x99099310,0x99099410,0x99099510";
 
     public PadTests()
     {
@@ -17,18 +17,18 @@ public class PadTests : IDisposable
         Db.Exec("INSERT IGNORE INTO mpbid_div (bid,szlabel,szShort) VALUES (0x99,'Div Nine','D9')");
         Db.Exec("INSERT IGNORE INTO mpbid_age (bid,szlabel,szShort) VALUES (9,'Age Nine','A9')");
         Db.Exec("INSERT IGNORE INTO mpbid_skl (bid,szlabel) VALUES (0x91,'Skill A'),(0x92,'Skill B'),(0x93,'Skill C'),(0x94,'Skill D'),(0x95,'Skill E')");
-        Db.Exec("INSERT IGNORE INTO mpbid_sty (bid,szlabel) VALUES (0x20,'Standard')");
+        Db.Exec("INSERT IGNORE INTO mpbid_sty (bid,szlabel) VALUES (0x10,'Standard')");
         Db.Exec("INSERT INTO dbofficial (wid,wjid,szfirst,szlast,szRole) VALUES (9001,90,'Ann','Judgenine','Adjudicator'),(9002,91,'Bob','Judgeone','Adjudicator')");
         Db.Exec("INSERT INTO dbheat (uidheat,wcurses,szdances,szjudges,wheatno,iRound,cRounds,sznotes,uidgroup,frun,llocktime,ltime,wccouples) VALUES " +
-            "(9,9,'','',0,0,0,'Session Nine',0,1,36000,36000,0),(0x99099120,9,'WT','90,91',901,1,2,'',0,1,36100,36100,4)," +
-            "(0x99099220,9,'W','90,91',902,0,1,'',0,1,36200,36200,3),(0x99099320,9,'W','90,91',903,0,1,'',0,1,36300,36300,1)," +
-            "(0x99099420,9,'WT','90,91',904,0,1,'',9904,1,0,0,2),(0x99099520,9,'W','90',904,0,1,'',9904,1,0,0,1)");
+            "(9,9,'','',0,0,0,'Session Nine',0,1,36000,36000,0),(0x99099110,9,'WT','90,91',901,1,2,'',0,1,36100,36100,4)," +
+            "(0x99099210,9,'W','90,91',902,0,1,'',0,1,36200,36200,3),(0x99099310,9,'W','90,91',903,0,1,'',0,1,36300,36300,1)," +
+            "(0x99099410,9,'WT','90,91',904,0,1,'',9904,1,0,0,2),(0x99099510,9,'W','90',904,0,1,'',9904,1,0,0,1)");
         Db.Exec("INSERT INTO dbentry (uidht,uidgp,wcno,lidlead,fcheckin,adjmarks) VALUES " +
-            "(0x99099120,0,901,9001,1,REPEAT('0',200)),(0x99099120,0,902,9002,1,REPEAT('0',200)),(0x99099120,0,903,9003,1,REPEAT('0',200)),(0x99099120,0,904,9004,1,REPEAT('0',200))," +
-            "(0x99099220,0,911,9011,1,REPEAT('0',200)),(0x99099220,0,912,9012,1,REPEAT('0',200)),(0x99099220,0,913,9013,1,REPEAT('0',200))," +
-            "(0x99099320,0,921,9021,1,REPEAT('0',200)),(0x99099420,9904,941,9041,1,''),(0x99099420,9904,942,9042,1,''),(0x99099520,9904,951,9051,1,'')");
+            "(0x99099110,0,901,9001,1,REPEAT('0',200)),(0x99099110,0,902,9002,1,REPEAT('0',200)),(0x99099110,0,903,9003,1,REPEAT('0',200)),(0x99099110,0,904,9004,1,REPEAT('0',200))," +
+            "(0x99099210,0,911,9011,1,REPEAT('0',200)),(0x99099210,0,912,9012,1,REPEAT('0',200)),(0x99099210,0,913,9013,1,REPEAT('0',200))," +
+            "(0x99099310,0,921,9021,1,REPEAT('0',200)),(0x99099410,9904,941,9041,1,''),(0x99099410,9904,942,9042,1,''),(0x99099510,9904,951,9051,1,'')");
         Db.Exec("INSERT INTO jpadlist (szPadId,iCurJudge,szCurJudge,szCurHeatId,iCurDance,szCurDances,szCurHeatLbl,iNextJudge,szNextJudge) VALUES " +
-            "('90',90,'90) Judgenine','99099220',0,'W','[902] Final',0,''),('91',0,'','',0,'','',91,'91) Judgeone')");
+            "('90',90,'90) Judgenine','99099210',0,'W','[902] Final',0,''),('91',0,'','',0,'','',91,'91) Judgeone')");
     }
 
     public void Dispose()
@@ -37,8 +37,8 @@ public class PadTests : IDisposable
         Db.Exec("DELETE FROM dbofficial WHERE wid IN (9001,9002)");
         Db.Exec("DELETE FROM dbheat WHERE uidheat IN (9," + Heats + ")");
         Db.Exec("DELETE FROM dbentry WHERE uidht IN (" + Heats + ")");
-        Db.Exec("DELETE FROM logging WHERE szheatid IN ('99099120','99099220','99099320')");
-        Db.Exec("DELETE FROM evtstatus WHERE szHeatId IN ('99099120','99099220','99099320')");
+        Db.Exec("DELETE FROM logging WHERE szheatid IN ('99099110','99099210','99099310')");
+        Db.Exec("DELETE FROM evtstatus WHERE szHeatId IN ('99099110','99099210','99099310')");
     }
 
     static string Hidden(string html, string id)
@@ -173,7 +173,7 @@ public class PadTests : IDisposable
         var b = new Browser("127.0.0.90");
         b.Get("Pad/SheetFinalRateStore.aspx?mrk=81&rnk=7&hid=" + Single + "&cpl=921&szLogPrefix=" + Uri.EscapeDataString("903,90,'W','" + Single + "'"));
         Assert.Equal("7", Mark(Single, 921, 81));
-        Assert.Equal(0x20000L, Convert.ToInt64(Db.Scalar("SELECT fflags&0x20000 FROM dbheat WHERE uidheat=0x99099320")));
+        Assert.Equal(0x20000L, Convert.ToInt64(Db.Scalar("SELECT fflags&0x20000 FROM dbheat WHERE uidheat=0x99099310")));
         Assert.Equal("921-7", Db.Scalar("SELECT szmarks FROM logging WHERE szheatid=?", Single));
 
         var html = b.Get("Pad/SheetFinalRate.aspx?uidht=" + Single + "&idnc=0&ijdg=90");
@@ -181,7 +181,7 @@ public class PadTests : IDisposable
         Assert.Matches("id=\"v7\"[^>]*checked", html);
         Assert.DoesNotMatch("id=\"v6\"[^>]*checked", html);
 
-        Db.Exec("UPDATE dbentry SET fcheckin=0 WHERE uidht=0x99099320");
+        Db.Exec("UPDATE dbentry SET fcheckin=0 WHERE uidht=0x99099310");
         html = b.Get("Pad/SheetFinalRate.aspx?uidht=" + Single + "&idnc=0&ijdg=90");   // no couple checked in: no rating row
         Assert.DoesNotContain("id=\"compNo\"", html);
     }
@@ -211,13 +211,13 @@ public class PadTests : IDisposable
         pad.Get(q + "&ijdg=90&szMyIp=90");
         Assert.Equal(new object[] { ",91", ",90,91", "W" }, Db.Rows("SELECT szJudgesStart, szJudgesFinish, chDance FROM evtstatus WHERE szHeatId=?", Final)[0]);
         pad.Get(q + "&ijdg=91&szMyIp=91");
-        Assert.Equal(0x1000L, Convert.ToInt64(Db.Scalar("SELECT frun&0x1000 FROM dbheat WHERE uidheat=0x99099220")));
+        Assert.Equal(0x1000L, Convert.ToInt64(Db.Scalar("SELECT frun&0x1000 FROM dbheat WHERE uidheat=0x99099210")));
 
         pad.Get(q + "&ijdg=90&szMyIp=90&fin=1");
-        Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT frun&4 FROM dbheat WHERE uidheat=0x99099220")));
+        Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT frun&4 FROM dbheat WHERE uidheat=0x99099210")));
         pad.Get(q + "&ijdg=91&szMyIp=91&fin=1");
         Assert.Equal("1", Hidden(pad.Html, "GoSuccess"));
-        Assert.Equal(4L, Convert.ToInt64(Db.Scalar("SELECT frun&4 FROM dbheat WHERE uidheat=0x99099220")));   // dance 0 done
+        Assert.Equal(4L, Convert.ToInt64(Db.Scalar("SELECT frun&4 FROM dbheat WHERE uidheat=0x99099210")));   // dance 0 done
         Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT count(*) FROM evtstatus WHERE szHeatId=?", Final)));
     }
 
@@ -240,6 +240,17 @@ public class PadTests : IDisposable
         pad.Get(q + "&ijdg=90&szMyIp=90&fin=1");
         pad.Get(q + "&ijdg=91&szMyIp=91&fin=1");
         Assert.Equal("data: C:uidheat=0x" + Final, stat.Next("C:"));
+    }
+
+    [Fact]
+    public void RecallAnswerInSkatingReachesScreensListeningForRecalls()
+    {
+        using var stat = new EventStream("127.0.0.96", "EventStatInit.aspx?prefs=PR");
+        EventStream.Trigger(() => new Browser().Get("Pad/PanelStatus.aspx?dstamp=0"), stat);
+        var b = new Browser();
+        b.Get("Skating.aspx?szHeatId=" + Recall);
+        b.Post(("recallOK", "OK"));
+        Assert.Equal("data: R:H", stat.Next("R:"));
     }
 
     [Fact]
@@ -282,7 +293,7 @@ public class PadTests : IDisposable
     public void NextEventGoesToOnePadOrToEveryPadOfItsJudges()
     {
         var c = Controller();
-        Db.Exec("UPDATE dbheat SET frun=1|4 WHERE uidheat=0x99099120");   // dance 0 done: the next is dance 1
+        Db.Exec("UPDATE dbheat SET frun=1|4 WHERE uidheat=0x99099110");   // dance 0 done: the next is dance 1
         Command(c, "PadNextEvent", "91," + Recall + ",-1");
         var p = Pad("91");
         Assert.Equal(new object[] { Recall, 1, "WT" }, new object[] { p[4], Convert.ToInt32(p[5]), p[6] });

@@ -435,7 +435,6 @@ public class ReportsTests
         b.Post(("ChkTo", "Sponsor"), ("ChkFor", "R10 donation"), ("ChkAmt", "100.50"), ("Button1", "Record Payment"));
         var r = Assert.Single(Own());
         Assert.Equal((3L, 0L, "Sponsor", 100.50m), ((long)r[0], (long)r[1], (string)r[2], (decimal)r[3]));
-        b.Get("CheckReg/");
         Assert.Contains("<td>Sponsor</td><td>R10 donation</td><td>100.50</td>", b.Html);
     }
 
@@ -446,6 +445,7 @@ public class ReportsTests
         b.Post(("ChkTo", "Caterer"), ("ChkFor", "R10 lunch"), ("ChkAmt", "75.25"), ("Button2", "Record Expense"));
         var r = Assert.Single(Own());
         Assert.Equal((2L, "Caterer", 75.25m), ((long)r[0], (string)r[2], (decimal)r[3]));
+        Assert.Contains("<td>Caterer</td><td>R10 lunch</td><td>75.25</td>", b.Html);
     }
 
     [Fact]
@@ -481,7 +481,6 @@ public class ReportsTests
     {
         var b = Register();
         b.Post(("ChkTo", "Hotel"), ("ChkFor", "R10 rent"), ("ChkAmt", "250"), ("Button2", "Record Expense"));
-        b.Get("CheckReg/");
         var id = (int)Own()[0][5];
         var row = Regex.Matches(b.Html, "__doPostBack\\(&#39;DGChecks&#39;,&#39;Edit\\$(\\d+)&#39;\\)\">Edit</a></td><td>[^<]*</td><td>[^<]*</td><td>([^<]*)</td>")
             .First(m => m.Groups[2].Value == "Hotel").Groups[1].Value;
@@ -498,7 +497,6 @@ public class ReportsTests
     {
         var b = Register();
         b.Post(("ChkTo", "Mistake"), ("ChkFor", "R10 oops"), ("ChkAmt", "1"), ("Button2", "Record Expense"));
-        b.Get("CheckReg/");
         var del = Regex.Match(b.Html, "Are you sure you want to delete this record: \\\\r\\\\nMistake[^>]*__doPostBack\\(&#39;([^&]*DelButton)&#39;");
         Assert.True(del.Success);
         b.PostBack(del.Groups[1].Value);

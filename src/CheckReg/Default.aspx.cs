@@ -108,6 +108,7 @@ namespace Onsite_Server.CheckReg {
 			if( MassageFields() ) {
 				cmdInsert.CommandText	+= "0,3)";
 				cmdInsert.ExecuteNonQuery();
+				DGChecks.DataBind();
 			}
 		}
 
@@ -124,6 +125,7 @@ namespace Onsite_Server.CheckReg {
 			if( MassageFields() ) {
 				cmdInsert.CommandText	+= "0,2)";
 				cmdInsert.ExecuteNonQuery();
+				DGChecks.DataBind();
 			}
 		}
 

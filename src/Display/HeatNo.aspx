@@ -7,8 +7,5 @@
 <asp:Label ID="lblheatno" runat="server" />
 <asp:Label ID="lblTime" runat="server" />
 </form>
-<script type="text/javascript">
-setTimeout(function () { location.replace(location.href); }, 30000);
-</script>
 </body>
 </html>

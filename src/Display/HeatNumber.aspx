@@ -13,7 +13,6 @@
 <script type="text/javascript">
 var h = document.getElementById('docHeight');
 if (h.value == '0') { h.value = window.innerHeight; document.forms[0].submit(); }
-else setTimeout(function () { location.replace(location.href); }, 30000);
 </script>
 </body>
 </html>

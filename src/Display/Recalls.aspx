@@ -16,7 +16,6 @@
 <script type="text/javascript">
 var w = document.getElementById('docWidth'), h = document.getElementById('docHeight');
 if (w.value == '') { w.value = window.innerWidth; if (h) h.value = window.innerHeight; document.forms[0].submit(); }
-else setTimeout(function () { location.replace(location.href); }, 30000);
 </script>
 </body>
 </html>
