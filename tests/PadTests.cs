@@ -247,6 +247,7 @@ public class PadTests : IDisposable
     {
         using var stat = new EventStream("127.0.0.96", "EventStatInit.aspx?prefs=PR");
         EventStream.Trigger(() => new Browser().Get("Pad/PanelStatus.aspx?dstamp=0"), stat);
+        Db.Exec("UPDATE dbheat SET wcrecall=2 WHERE uidheat=0x99099110");
         var b = new Browser();
         b.Get("Skating.aspx?szHeatId=" + Recall);
         b.Post(("recallOK", "OK"));

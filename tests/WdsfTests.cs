@@ -32,10 +32,12 @@ public class WdsfTests : IDisposable
         Cleanup();
         Directory.CreateDirectory(Store());
         Write("users", """[{"User":"onsite","Password":"onsite"}]""");
-        Write("competitions", """
-            [{"Id":1201,"Name":"Open Adult Standard","Location":"Boston","Date":"2000-01-01T00:00:00","Status":"Planned"},
-             {"Id":1202,"Name":"Open Adult Latin","Location":"Paris","Date":"2000-01-02T00:00:00","Status":"Planned"},
-             {"Id":1203,"Name":"Later Open","Location":"Boston","Date":"2005-01-01T00:00:00","Status":"Planned"}]
+        // on the event's first and last day, and a year after it
+        var days = Db.Rows("SELECT DATE_FORMAT(dstart,'%Y-%m-%d'), DATE_FORMAT(dend,'%Y-%m-%d'), DATE_FORMAT(DATE_ADD(dend, INTERVAL 1 YEAR),'%Y-%m-%d') FROM _pelvito.gdbevent WHERE szid='dem'")[0];
+        Write("competitions", $$"""
+            [{"Id":1201,"Name":"Open Adult Standard","Location":"Boston","Date":"{{days[0]}}","Status":"Planned"},
+             {"Id":1202,"Name":"Open Adult Latin","Location":"Paris","Date":"{{days[1]}}","Status":"Planned"},
+             {"Id":1203,"Name":"Later Open","Location":"Boston","Date":"{{days[2]}}","Status":"Planned"}]
             """);
         Write("persons", """
             [{"Min":1201001,"Name":"John","Surname":"Smith","Country":"Germany","Type":"Adjudicator"},
@@ -94,7 +96,7 @@ public class WdsfTests : IDisposable
     static Browser Linked(string status = "Registering")
     {
         Db.Exec("UPDATE dbheat SET IDSFID=1201 WHERE uidheat=?", Heat);
-        Write("competitions", "[{\"Id\":1201,\"Name\":\"Open\",\"Location\":\"Boston\",\"Date\":\"2000-01-01T00:00:00\",\"Status\":\"" + status + "\"}]");
+        Write("competitions", "[{\"Id\":1201,\"Name\":\"Open\",\"Location\":\"Boston\",\"Status\":\"" + status + "\"}]");
         var b = Page();
         b.PostBack("lstEvents", "", ("lstEvents", Hex));
         return b;

@@ -32,6 +32,25 @@
 <asp:HiddenField ID="pxHeight" runat="server" />
 <asp:HiddenField ID="wHeatNo" runat="server" />
 <asp:HiddenField ID="szLogging" runat="server" />
+<div id="frames"></div>
 </form>
+<script type="text/javascript">
+// one placement frame (or rating sheet) per heat of the final, each told what to log with its marks
+(function () {
+  var v = function (id) { return document.getElementById(id).value; };
+  for (var i = 0; i < 9; i++) {
+    var h = v('FinalID' + i);
+    if (!h) continue;
+    var f = document.createElement('iframe');
+    f.setAttribute('data-h', h);
+    f.src = (v('FSR' + i) == '1' ? 'SheetFinalRate.aspx' : 'FinalDef.aspx') + '?uidht=' + h + '&ijdg=' + v('iJudge') + '&idnc=' + v('iDance');
+    f.onload = function () {
+      var l = this.contentDocument.getElementById('szLogging');
+      if (l) l.value = v('wHeatNo') + ',' + v('iJudge') + ",'" + v('iDance') + "','" + this.getAttribute('data-h') + "'";
+    };
+    document.getElementById('frames').appendChild(f);
+  }
+})();
+</script>
 </body>
 </html>

@@ -27,12 +27,22 @@ function PadListen() {
 <asp:HiddenField ID="fRunFinal" runat="server" />
 <asp:HiddenField ID="WkspHeight" runat="server" />
 <div id="padInfo"></div>
+<iframe id="padWork"></iframe>
 <asp:Label ID="lblChkSum" runat="server" />
 <asp:PlaceHolder ID="idScripts2" runat="server">
 <script type="text/javascript">
-document.getElementById('padInfo').innerText = 'Pad ' + document.getElementById('szMyIP').value + ': '
-  + document.getElementById('szCurJudge').value + ' ' + document.getElementById('szNextHeat').value;
-PadListen();
+(function () {
+  var v = function (id) { return document.getElementById(id).value; };
+  document.getElementById('padInfo').innerText = 'Pad ' + v('szMyIP') + ': ' + v('szCurJudge') + ' ' + v('szNextHeat');
+  // the intro screen, or the final's placement frame for the current heat and dance
+  var f = document.getElementById('padWork');
+  if (v('fRunFinal') == 'true')
+    f.src = 'Final.aspx?uidht=' + v('szCurHeatId') + '&idnc=' + v('iCurDance') + '&ijdg=' + v('iCurJudge');
+  else if (v('fRunFinal') == 'intro')
+    f.src = 'PadIntro.aspx?szTop=' + encodeURIComponent(v('szCurJudge')) + '&szBtm=' + encodeURIComponent(v('szNextHeat'))
+      + (v('iCurJudge') ? '&jId=' + v('iCurJudge') : '');
+  PadListen();
+})();
 </script>
 </asp:PlaceHolder>
 </form>
