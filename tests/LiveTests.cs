@@ -34,10 +34,8 @@ public class LiveTests : IDisposable
     {
         using (var c = Db.Open("_pelvito"))
             new OdbcCommand("UPDATE gdbevent SET fflags=" + (fOn ? "fflags|0x00100000" : "fflags&~0x00100000") + " WHERE szid='dem'", c).ExecuteNonQuery();
-        Run("bash", Path.Combine(Top, "scripts", "start.sh"));
+        Run("bash", Path.Combine(Folders.Top, "scripts", "start.sh"));
     }
-
-    static string Top => Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
 
     static void Run(string file, string args)
     {

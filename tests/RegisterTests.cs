@@ -65,9 +65,7 @@ public class RegisterTests
 
     static string MailTo(string addr)
     {
-        var dir = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "src", "App_Data"))) dir = Path.GetDirectoryName(dir);
-        var f = new DirectoryInfo(Path.Combine(dir, "src", "App_Data", "mail")).GetFiles("*.eml")
+        var f = new DirectoryInfo(Folders.Mail).GetFiles("*.eml")
             .OrderByDescending(x => x.LastWriteTimeUtc).Select(x => File.ReadAllText(x.FullName))
             .FirstOrDefault(t => t.Contains("To: " + addr));
         return f ?? "";

@@ -8,7 +8,7 @@ namespace Onsite.Tests;
 public class RegistrationTests
 {
     const long M1 = 105000001, M2 = 105000002;   // central members
-    const string Mail = "/work/main/src/App_Data/mail";
+    static readonly string Mail = Folders.Mail;
 
     // accounts 5001 (Ann, three competitors) and 5002; heats 0x55555501 (W, $25) and 0x55555502 (T, $30)
     static void Setup()

@@ -15,6 +15,7 @@ public class ScheduleTests : IDisposable
     public ScheduleTests()
     {
         Dispose();
+        Db.Exec("INSERT IGNORE INTO mpbid_sty (bid,szlabel) VALUES (1,'G7 style'),(2,'G7 style')");   // the style bytes of this file's heats
         Db.Exec("INSERT INTO dbheat (uidheat,wcurses,wdefses,sznotes,ltime,stime,etime,wcsecadj,crounds,iround,wpkgdisc) VALUES (7,7,7,'G7 Session',36000,60,90,120,6,6,1)");
         Db.Exec("INSERT INTO dbheat (uidheat,wcurses,wdefses,wcurord,wdeford,szdances,frun) VALUES " +
             "(?,7,7,458746,458746,'WTF',1),(?,7,7,458747,458747,'W',1),(?,7,7,458748,458748,'T',1),(?,7,7,458749,458749,'F',1)", W1, W2, T2, F2);

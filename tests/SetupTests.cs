@@ -260,13 +260,6 @@ public class SetupTests : IDisposable
         Assert.Matches("<option selected=\"selected\" value=\"" + wid + "\"[^>]*>Zeta4, Dee<", b.Html);
     }
 
-    static string MailDir()
-    {
-        var d = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(d.FullName, "src", "web.config"))) d = d.Parent;
-        return Path.Combine(d.FullName, "src", "App_Data", "mail");
-    }
-
     [Fact]
     public void OfficialsEmailChangeIsSavedAndMailed()
     {
@@ -281,7 +274,7 @@ public class SetupTests : IDisposable
         var since = DateTime.UtcNow.AddSeconds(-2);
         b.Post(("offEmail", "ann.new4@x.example"), ("btnOffEmail", "Update e-mail"));
         Assert.Equal("ann.new4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofficial WHERE wid=4001"));
-        var mail = Directory.GetFiles(MailDir(), "*.eml").Where(f => File.GetLastWriteTimeUtc(f) >= since)
+        var mail = Directory.GetFiles(Folders.Mail, "*.eml").Where(f => File.GetLastWriteTimeUtc(f) >= since)
             .Select(File.ReadAllText).Single(t => t.Contains("ann.new4@x.example"));
         Assert.Contains("ann.old4@x.example", mail);
         Assert.Contains("With Password: secret1", mail);

@@ -119,6 +119,13 @@ public class Browser
     }
 }
 
+/// <summary>The checkout's folders, found from the test assembly's place (tests/bin/...).</summary>
+public static class Folders
+{
+    public static readonly string Top = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
+    public static readonly string Mail = Path.Combine(Top, "src", "App_Data", "mail");
+}
+
 /// <summary>The event's database (dem) as the site sees it, for each test's own rows and checks.</summary>
 public static class Db
 {

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -15,8 +14,7 @@ public class WdsfTests : IDisposable
     const string Hex = "44400C02";
     static readonly string[] Files = { "users", "competitions", "persons", "couples", "officials", "participants" };
 
-    static string Store([CallerFilePath] string file = "") =>
-        Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../src/App_Data/wdsf"));
+    static string Store() => Path.Combine(Folders.Top, "src", "App_Data", "wdsf");
 
     static void Write(string file, string json) => File.WriteAllText(Path.Combine(Store(), file + ".json"), json);
 
