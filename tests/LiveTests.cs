@@ -8,7 +8,7 @@ namespace Onsite.Tests;
 /// <summary>Live posting: changes made through the pages are queued in changelog and replayed on the online
 /// results server (its stand-in: a second MariaDB on port 3307) when EventList's "post now" (Active) wakes
 /// the live sentinel.</summary>
-public class LiveTests : IDisposable
+public class LiveTests : IDisposable, IClassFixture<FreshDatabase>
 {
     const long Heat = 0x0D0D0120;
 

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Onsite.Tests;
 
-public class LoginTests
+public class LoginTests : IClassFixture<FreshDatabase>
 {
     [Fact]
     public void SeededUserReachesTheChosenPageWithPrivCookie()

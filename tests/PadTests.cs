@@ -6,7 +6,7 @@ namespace Onsite.Tests;
 
 /// <summary>Judge pads (Pad/*), the pad controller (Controler/*) and the event streams (ComPadInit, EventStatInit).
 /// Pads 90-95 are clients bound to 127.0.0.90-95; judges 90 and 91; heats of session 9.</summary>
-public class PadTests : IDisposable
+public class PadTests : IDisposable, IClassFixture<FreshDatabase>
 {
     const string Recall = "99099110", Final = "99099210", Single = "99099310", Grp1 = "99099410", Grp2 = "99099510";
     const string Heats = "0x99099110,0x99099210,0x99099310,0x99099410,0x99099510";

@@ -5,7 +5,7 @@ using Xunit;
 namespace Onsite.Tests;
 
 /// <summary>Competitor accounts (Register/*) and the registrar's desk (Registrar/*).</summary>
-public class RegisterTests
+public class RegisterTests : IClassFixture<FreshDatabase>
 {
     const string Email = "ann6001@example.com";
     const long Lead = 6001, Follow = 6002, MLead = 100006001, MFollow = 100006002;   // membership ids are >= 100000000

@@ -5,7 +5,7 @@ using Xunit;
 namespace Onsite.Tests;
 
 /// <summary>Staff and account registration: Registration/regform2, acctEntry, acctreport, accttix, EntryCheck.</summary>
-public class RegistrationTests
+public class RegistrationTests : IClassFixture<FreshDatabase>
 {
     const long M1 = 105000001, M2 = 105000002;   // central members
     static readonly string Mail = Folders.Mail;

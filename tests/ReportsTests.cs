@@ -6,7 +6,7 @@ namespace Onsite.Tests;
 
 // Reports/*, Common/PrintHeat, solosheets, printChecks and CheckReg/*. Ids 10000-10999, heats of session 10
 // with age byte 0x1A.
-public class ReportsTests
+public class ReportsTests : IClassFixture<FreshDatabase>
 {
     const long ProAm = 0x801A2810, AmW = 0x401A2810, AmC = 0x401A2820, Solo = 0x801A2890, Rot = 0x401A2830;
 

@@ -7,7 +7,7 @@ namespace Onsite.Tests;
 /// <summary>Scheduling and the running order: Schedule/*, EventList, event and heat details, judges, breaks,
 /// quick entry, couples, entry lists. Session 7; heats 0x77001xx-0x77004xx (div 7, age 0x70); competitors,
 /// officials 7000-7999; judges 71-73.</summary>
-public class ScheduleTests : IDisposable
+public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
 {
     const long W1 = 0x7700101, W2 = 0x7700102, T2 = 0x7700202, F2 = 0x7700302;   // WTF multi-dance, three single dances
     const string Own = "(uidheat=7 OR wcurses=7 OR uidbase BETWEEN 0x7700000 AND 0x77FFFFF OR uidheat BETWEEN 0x7700000 AND 0x77FFFFF OR (uidheat>=0xEE000000 AND wcurses=7))";

@@ -6,7 +6,7 @@ namespace Onsite.Tests;
 /// <summary>Scoring: ScoresheetDB, Skating (calculation and recall tie), Common/Manual and Manual2.
 /// Heats of session 8: 0x0108nn01 (skill byte nn per test), rounds 0x08E2nn; couples 8xx (leads 8nnn);
 /// officials 8001-8002. Marks: one character per judge slot (wjid-10) and dance, judge by judge.</summary>
-public class ScoringTests
+public class ScoringTests : IClassFixture<FreshDatabase>
 {
     static long H(int n) => 0x01080001 + (n << 8);
     static long R(int n) => 0x08E200 + n;

@@ -6,7 +6,7 @@ namespace Onsite.Tests;
 
 /// <summary>Login landing, SysMenu, Setup, Package, Debug, errorlog, cleanup, Confirm and Chair.
 /// Rows: ids 4001-4099, session 4 (dbheat uidheat 4), heat numbers 49xx, judge 49, pad 204, names ending in 4.</summary>
-public class SetupTests : IDisposable
+public class SetupTests : IDisposable, IClassFixture<FreshDatabase>
 {
     static readonly string Evt = "gdbevent WHERE szid='dem'";
 

@@ -126,6 +126,19 @@ public static class Folders
     public static readonly string Mail = Path.Combine(Top, "src", "App_Data", "mail");
 }
 
+/// <summary>Each test class starts on the schema and seed alone, as the start command loads them.</summary>
+public class FreshDatabase
+{
+    public FreshDatabase()
+    {
+        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash",
+            "-c \"mysql -e 'DROP DATABASE IF EXISTS _pelvito; DROP DATABASE IF EXISTS dem; CREATE DATABASE dem'"
+            + " && mysql < db/central.sql && mysql dem < db/event.sql && mysql < db/seed.sql\"") { WorkingDirectory = Folders.Top });
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new Exception("the databases could not be loaded");
+    }
+}
+
 /// <summary>The event's database (dem) as the site sees it, for each test's own rows and checks.</summary>
 public static class Db
 {

@@ -8,7 +8,7 @@ namespace Onsite.Tests;
 /// and removes). A WDSF heat of session 12 in two rounds: 0x44400C02 (round 1) and 0x0C4402 (final); couples
 /// 121-124 (leads 12001, 12003, ...); judges 32 and 33 (letters W, X: mark slots 22 and 23, two dances each)
 /// and a WDSF chair.</summary>
-public class WdsfTests : IDisposable
+public class WdsfTests : IDisposable, IClassFixture<FreshDatabase>
 {
     const long Heat = 0x44400C02, Final = 0x0C4402;
     const string Hex = "44400C02";
