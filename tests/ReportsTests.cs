@@ -421,7 +421,9 @@ public class ReportsTests : IClassFixture<FreshDatabase>
 
     static Browser Register()
     {
-        Sql("DELETE FROM dbpayment WHERE szCategory LIKE 'R10 %'");
+        Sql("DELETE FROM dbpayment WHERE szCategory LIKE 'R10 %' OR szCategory='R10first'");
+        // an earlier check, so that the page offers the next check number (an empty register leaves it to the user)
+        Sql("INSERT INTO dbpayment (lpown, wamount, szdesc, szCategory) VALUES (1, 10000, 'R10', 'R10first')");
         return Staff("CheckReg/");
     }
 
