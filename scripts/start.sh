@@ -14,12 +14,9 @@ export MONO_IOMAP=all
 # the database
 mysqladmin ping >/dev/null 2>&1 || service mariadb start >/dev/null
 mysql -e "ALTER USER root@localhost IDENTIFIED VIA unix_socket OR mysql_native_password USING PASSWORD('')"
-if [ "$1" = "--fresh" ]; then
-  mysql -e 'DROP DATABASE IF EXISTS _pelvito; DROP DATABASE IF EXISTS dem'
-fi
-if ! mysql -e 'USE _pelvito' 2>/dev/null; then
+if [ "$1" = "--fresh" ] || ! mysql -e 'USE _pelvito' 2>/dev/null; then
+  mysql -e 'DROP DATABASE IF EXISTS _pelvito; DROP DATABASE IF EXISTS dem; CREATE DATABASE dem'
   mysql < db/central.sql
-  mysql -e 'CREATE DATABASE dem'
   mysql dem < db/event.sql
   mysql < db/seed.sql
 fi
@@ -49,11 +46,14 @@ if [ -n "$evt" ]; then
 fi
 
 # the site: Mono's fastcgi server behind nginx
-pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null && sleep 1 || true
-nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=tcp:127.0.0.1:9000 /loglevels=Error \
-  > "$run/fastcgi.log" 2>&1 &
+pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null || true
+for i in $(seq 1 50); do pgrep -f 'fastcgi-mono-server4.exe' >/dev/null || break; sleep 0.2; done
+rm -f "$run/fastcgi.sock"   # a unix socket: a restart needn't wait for a TCP port's closed connections to expire
+nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=unix:"$run/fastcgi.sock" /loglevels=Error \
+  >> "$run/fastcgi.log" 2>&1 &
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
+user root;
 error_log $run/nginx-error.log;
 events { worker_connections 256; }
 http {
@@ -65,7 +65,7 @@ http {
     # a folder's address gets its slash here (Mono's own redirect drops the port)
     if (-d \$request_filename) { rewrite ^(.*[^/])\$ \$1/ permanent; }
     location / {
-      fastcgi_pass 127.0.0.1:9000;
+      fastcgi_pass unix:$run/fastcgi.sock;
       include /etc/nginx/fastcgi_params;
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO "";
@@ -84,4 +84,5 @@ for i in $(seq 1 60); do
   curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && break
   sleep 1
 done
+curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx || { echo "start: the site did not answer (see $run/)" >&2; exit 1; }
 echo "start: the site is on http://127.0.0.1:8080/"

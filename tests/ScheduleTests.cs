@@ -173,10 +173,9 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     {
         Db.Exec("UPDATE dbheat SET wheatno=700+(uidheat>>8&0xF), stime=IF(uidheat=?,50000,0) WHERE wcurses=7 AND uidheat>0xFFFFFF", F2);
         Db.Exec("UPDATE dbheat SET frun=0 WHERE uidheat=?", T2);
-        var web = FindWebConfig();
         try
         {
-            SetLock(true, web);
+            SetLock(true);
             var b = Open("Schedule/default.aspx");
             Assert.DoesNotContain("btnBestGroup", b.Html);     // grouping tools are hidden while locked
             b.Get("Schedule/recalc.aspx?ses=7");
@@ -188,23 +187,16 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         }
         finally
         {
-            SetLock(false, web);
+            SetLock(false);
         }
     }
 
-    static string FindWebConfig()
-    {
-        for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-            if (File.Exists(Path.Combine(d.FullName, "src", "web.config")))
-                return Path.Combine(d.FullName, "src", "web.config");
-        throw new FileNotFoundException("src/web.config");
-    }
-
-    static void SetLock(bool fLock, string web)
+    static void SetLock(bool fLock)
     {
         using (var c = Db.Open("_pelvito"))
             new System.Data.Odbc.OdbcCommand("UPDATE gdbevent SET fflags=" + (fLock ? "fflags|0x40" : "fflags&~0x40") + " WHERE szid='dem'", c).ExecuteNonQuery();
-        File.SetLastWriteTimeUtc(web, DateTime.UtcNow);       // Mono restarts the site, and start-up reads the lock again
+        // the start command restarts the site, and start-up reads the lock again
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "scripts/start.sh") { WorkingDirectory = Folders.Top, RedirectStandardOutput = true }).WaitForExit();
         using var http = new HttpClient { BaseAddress = new Uri(Browser.Root), Timeout = TimeSpan.FromSeconds(10) };
         for (var until = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < until; Thread.Sleep(1000))
         {

@@ -126,16 +126,17 @@ public static class Folders
     public static readonly string Mail = Path.Combine(Top, "src", "App_Data", "mail");
 }
 
-/// <summary>Each test class starts on the schema and seed alone, as the start command loads them.</summary>
+/// <summary>Each test class starts on the schema and seed alone and on a site started anew on them, as the
+/// start command gives them (a site restarted while the databases were reloading would not find its event).</summary>
 public class FreshDatabase
 {
     public FreshDatabase()
     {
-        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash",
-            "-c \"mysql -e 'DROP DATABASE IF EXISTS _pelvito; DROP DATABASE IF EXISTS dem; CREATE DATABASE dem'"
-            + " && mysql < db/central.sql && mysql dem < db/event.sql && mysql < db/seed.sql\"") { WorkingDirectory = Folders.Top });
+        var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "scripts/start.sh --fresh")
+            { WorkingDirectory = Folders.Top, RedirectStandardOutput = true });
+        p.StandardOutput.ReadToEnd();
         p.WaitForExit();
-        if (p.ExitCode != 0) throw new Exception("the databases could not be loaded");
+        if (p.ExitCode != 0) throw new Exception("the site could not be started on fresh databases");
     }
 }
 
