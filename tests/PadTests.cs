@@ -291,6 +291,31 @@ public class PadTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void PuttingAPadsNextJudgeAndHeatLiveLetsItMarkTheHeat()
+    {
+        var c = Controller();
+        Command(c, "AddPad", "92");
+        Command(c, "AssignPadJudge", "iNextJudge=91, szNextJudge='91) Judgeone' WHERE szPadID='92'");
+        Command(c, "PadNextEvent", "92," + Final + ",-1");
+        var pad = new Browser("127.0.0.92");
+        Assert.Equal("intro", Hidden(pad.Get("Pad/"), "fRunFinal"));   // only next: nothing to mark yet
+
+        // the pad menu's "Next live" button, as the view's script sends it
+        Assert.Contains("&PadLive=Next+live", c.Html);
+        Command(c, "AssignPadJudge", "iCurJudge=iNextJudge, szCurJudge=szNextJudge, szCurHeatId=szNextHeatId, szCurHeatLbl=szNextHeatLbl, "
+            + "szCurDances=szNextDances, iCurDance=iNextDance WHERE szPadID='92'");
+        var html = pad.Get("Pad/");
+        Assert.Equal("91) Bob Judgeone", Hidden(html, "szCurJudge"));
+        Assert.Equal(Final, Hidden(html, "szCurHeatId"));
+        Assert.Equal("true", Hidden(html, "fRunFinal"));
+        Assert.Equal("82", Hidden(html, "iCurMark"));   // (91-10)*1 dance + dance 0 + 1
+
+        pad.Get("Pad/FinalDefStore.aspx?hid=" + Final + "&imrk=82&cPlc=4&Plc1=913&Plc2=912&Plc3=911&szLogPrefix="
+            + Uri.EscapeDataString("902,91,'W','" + Final + "'"));
+        Assert.Equal(new[] { "3", "2", "1" }, new[] { 911, 912, 913 }.Select(n => Mark(Final, n, 82)));
+    }
+
+    [Fact]
     public void NextEventGoesToOnePadOrToEveryPadOfItsJudges()
     {
         var c = Controller();

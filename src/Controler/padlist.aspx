@@ -21,7 +21,7 @@ function PadAssigned(id, name, pad) {
 function PadCheck(pad) { ComPad(parseInt(pad, 10), '4'); }
 function menuShowPad(pad, row) {
   curPad = pad;
-  Frame('padmenu.aspx?t=Pad+' + pad + '&DefaultAssign=Default+judge&ClearPadAssn=Back+to+intro&ChangeFloor=Clear+floor'
+  Frame('padmenu.aspx?t=Pad+' + pad + '&PadLive=Next+live&DefaultAssign=Default+judge&ClearPadAssn=Back+to+intro&ChangeFloor=Clear+floor'
     + '&RemovePad=Remove+pad&SendMsg=Message:');
 }
 function menuShow(menu) {
@@ -36,6 +36,8 @@ function MessageHandler(id, msg) {
   document.getElementById('menuFrame').style.display = 'none';
   if (def[id]) Cmd('AssignDefPad', def[id]);
   else if (id == 'SendMsg') ComPad(curPad, msg);
+  else if (id == 'PadLive') Cmd('AssignPadJudge', "iCurJudge=iNextJudge, szCurJudge=szNextJudge, szCurHeatId=szNextHeatId, szCurHeatLbl=szNextHeatLbl, "
+    + "szCurDances=szNextDances, iCurDance=iNextDance WHERE szPadID='" + curPad + "'");
   else if (id == 'SetNextEvent') { var h = prompt('Heat id (hex)'); if (h) Cmd('SetNextEvent', h + ',-1'); }
   else if (curPad != 999) Cmd(id, curPad);
   else Cmd(id, '');
