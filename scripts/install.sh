@@ -19,6 +19,10 @@ lower_case_table_names=1
 sql_mode=NO_ENGINE_SUBSTITUTION
 bind-address=127.0.0.1
 CNF
+# a server that the package started before these settings takes them at a restart
+if mysqladmin ping >/dev/null 2>&1 && [ "$(mysql -N -e 'SELECT @@lower_case_table_names')" != 1 ]; then
+  service mariadb restart >/dev/null
+fi
 # the live sentinel looks up the results site's host name: it resolves to this machine
 grep -q 'www.results.example' /etc/hosts || echo '127.0.0.1 www.results.example' >> /etc/hosts
 echo "install: done"
