@@ -121,6 +121,31 @@ public class PadTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void RecallSheetOfARoundListsCouplesAndItsTicksAreStored()
+    {
+        Db.Exec("INSERT INTO jpadlist (szPadId,iCurJudge,szCurHeatId,iCurDance) VALUES ('93',91,?,1)", Recall);
+        Db.Exec("UPDATE dbheat SET wcrecall=2 WHERE uidheat=0x99099110");
+        Db.Exec("UPDATE dbentry SET fcheckin=0 WHERE uidht=0x99099110 AND wcno=904");
+        var b = new Browser("127.0.0.93");
+        Assert.Equal("false", Hidden(b.Get("Pad/"), "fRunFinal"));
+        Assert.Contains("'SheetRecall.aspx?uidht=' + v('szCurHeatId') + '&ijdg=' + v('iCurJudge') + '&idnc=' + v('iCurDance')", b.Html);
+
+        var html = b.Get("Pad/SheetRecall.aspx?uidht=" + Recall + "&ijdg=91&idnc=1");
+        Assert.Equal("164", Hidden(html, "iMark"));   // (91-10)*2 dances + dance 1 + 1
+        Assert.Contains(">Tango<", html);
+        Assert.Contains("id=\"cRecall\">2<", html);
+        Assert.Equal(new[] { "901", "902", "903" }, Regex.Matches(html, "id=\"Cpl(\\d+)\" abbr=\"0\"").Select(m => m.Groups[1].Value));
+
+        // the script sends the ticked couples with the sheet's mark and log prefix
+        b.Get("Pad/SheetRecallStore.aspx?mrk=164&hid=" + Recall + "&rec=901,903,&log=" + Uri.EscapeDataString(Hidden(html, "szLogging")));
+        Assert.Matches("id=\"chkSumVal\">901:\\d+<", b.Html);
+        Assert.Equal(new[] { "1", "0", "1" }, new[] { 901, 902, 903 }.Select(c => Mark(Recall, c, 164)));
+        Assert.Equal("901,903", Db.Scalar("SELECT szmarks FROM logging WHERE szheatid=? AND jid=91 AND chdance='1'", Recall));
+        html = b.Get("Pad/SheetRecall.aspx?uidht=" + Recall + "&ijdg=91&idnc=1");
+        Assert.Equal(new[] { "1", "0", "1" }, Regex.Matches(html, "id=\"Cpl\\d+\" abbr=\"(\\d)\"").Select(m => m.Groups[1].Value));
+    }
+
+    [Fact]
     public void FinalFrameListsHeatDanceAndCouples()
     {
         var html = new Browser("127.0.0.90").Get("Pad/Final.aspx?uidht=" + Final + "&idnc=0&ijdg=90");

@@ -34,10 +34,12 @@ function PadListen() {
 (function () {
   var v = function (id) { return document.getElementById(id).value; };
   document.getElementById('padInfo').innerText = 'Pad ' + v('szMyIP') + ': ' + v('szCurJudge') + ' ' + v('szNextHeat');
-  // the intro screen, or the final's placement frame for the current heat and dance
+  // the intro screen, or the final's placement frame (or the recall sheet) for the current heat and dance
   var f = document.getElementById('padWork');
   if (v('fRunFinal') == 'true')
     f.src = 'Final.aspx?uidht=' + v('szCurHeatId') + '&idnc=' + v('iCurDance') + '&ijdg=' + v('iCurJudge');
+  else if (v('fRunFinal') == 'false')
+    f.src = 'SheetRecall.aspx?uidht=' + v('szCurHeatId') + '&ijdg=' + v('iCurJudge') + '&idnc=' + v('iCurDance');
   else if (v('fRunFinal') == 'intro')
     f.src = 'PadIntro.aspx?szTop=' + encodeURIComponent(v('szCurJudge')) + '&szBtm=' + encodeURIComponent(v('szNextHeat'))
       + (v('iCurJudge') ? '&jId=' + v('iCurJudge') : '');
