@@ -46,11 +46,6 @@ if [ -n "$evt" ]; then
 fi
 
 # the site: Mono's fastcgi server behind nginx
-pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null || true
-for i in $(seq 1 50); do pgrep -f 'fastcgi-mono-server4.exe' >/dev/null || break; sleep 0.2; done
-rm -f "$run/fastcgi.sock"   # a unix socket: a restart needn't wait for a TCP port's closed connections to expire
-nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=unix:"$run/fastcgi.sock" /loglevels=Error \
-  >> "$run/fastcgi.log" 2>&1 &
 cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 user root;
@@ -80,9 +75,20 @@ if [ -f "$run/nginx.pid" ] && kill -0 "$(cat "$run/nginx.pid")" 2>/dev/null; the
 else
   nginx -c "$run/nginx.conf"
 fi
-for i in $(seq 1 60); do
-  curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && break
-  sleep 1
+# start the fastcgi server; under Mono a fresh server now and then can't change an ODBC connection's database
+# (the driver answers HY001) until it is restarted, so check a page that does, and start it again if needed
+cur=$(mysql -N -e 'SELECT szid FROM _pelvito.gdbevent WHERE fflags&0xFF000000!=0 LIMIT 1')
+for try in 1 2 3; do
+  pkill -f 'fastcgi-mono-server4.exe' 2>/dev/null || true
+  for i in $(seq 1 50); do pgrep -f 'fastcgi-mono-server4.exe' >/dev/null || break; sleep 0.2; done
+  rm -f "$run/fastcgi.sock"   # a unix socket: a restart needn't wait for a TCP port's closed connections to expire
+  nohup fastcgi-mono-server4 /applications=/:"$top/src" /socket=unix:"$run/fastcgi.sock" /loglevels=Error \
+    >> "$run/fastcgi.log" 2>&1 &
+  for i in $(seq 1 60); do
+    curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && break
+    sleep 1
+  done
+  curl -sf -o /dev/null "http://127.0.0.1:8080/Register/default.aspx?event=$cur" && break
 done
-curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx || { echo "start: the site did not answer (see $run/)" >&2; exit 1; }
+curl -sf -o /dev/null "http://127.0.0.1:8080/Register/default.aspx?event=$cur" || { echo "start: the site did not answer (see $run/)" >&2; exit 1; }
 echo "start: the site is on http://127.0.0.1:8080/"
