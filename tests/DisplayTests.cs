@@ -110,6 +110,18 @@ public class DisplayTests : IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void CouplesShowsNothingBetweenHeatsAndTheHeatOnceItIsOnTheFloor()
+    {
+        Db.Exec("UPDATE dbheat SET frun=1 WHERE uidheat=0x4040301B");
+        var b = Show("Display/Couples.aspx");
+        Assert.DoesNotContain("Adam Ash", b.Html);
+        Db.Exec("UPDATE dbheat SET frun=0x1001 WHERE uidheat=0x4040301B");
+        b.Get("Display/Couples.aspx");
+        b.Post(("docWidth", "1200"), ("docHeight", "900"));
+        Assert.Contains("111] Adam Ash, Beth Birch", Text(b.Html));
+    }
+
+    [Fact]
     public void RecallsListsTheComingRoundsWithTheirCouples()
     {
         var text = Text(Show("Display/Recalls.aspx").Html);
@@ -216,6 +228,28 @@ public class DisplayTests : IClassFixture<FreshDatabase>
             Assert.StartsWith("/" + folder + "/", b.Url.AbsolutePath);
             Assert.Contains(mark, b.Html);
         }
+    }
+
+    [Fact]
+    public async Task AnOpenStreamHoldsUpNoOtherPageOfItsBrowser()
+    {
+        var b = new Browser();
+        b.Login("emcee");
+        Assert.NotNull(b.Cookie("ASP.NET_SessionId"));
+        using var http = new HttpClient(new SocketsHttpHandler { CookieContainer = b.Cookies }) { BaseAddress = new Uri(Browser.Root) };
+        using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
+        foreach (var stream in new[] { "EventStatInit.aspx?prefs=E", "Pad/ComPadInit.aspx?CallerIP=1" })
+        {
+            var listening = http.GetAsync(stream, HttpCompletionOption.ResponseHeadersRead, cts.Token);
+            await Task.Delay(1500);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            b.Get("Current.aspx");
+            b.Post(("docWidth", "1200"), ("docHeight", "900"));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5), stream + " held up the page");
+            Assert.Contains("1101", Text(b.Html));
+            Assert.False(listening.IsCompleted && !listening.IsCompletedSuccessfully);
+        }
+        cts.Cancel();
     }
 
     [Fact]

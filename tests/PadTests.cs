@@ -358,6 +358,11 @@ public class PadTests : IDisposable, IClassFixture<FreshDatabase>
         Assert.Equal(Final, Pad("90")[4]);
         Assert.Equal(Final, Pad("91")[4]);
         Assert.Contains("[902]", c.Html);
+
+        Db.Exec("UPDATE dbheat SET szjudges='90,91' WHERE uidheat=9");   // a session with its panel
+        Command(c, "SetNextEvent", "9,-1");
+        foreach (var pad in new[] { "90", "91" })
+            Assert.Equal(new object[] { "9", "Session Nine" }, new[] { Pad(pad)[4], Pad(pad)[7] });
     }
 
     [Fact]

@@ -223,12 +223,14 @@ public class RegisterTests : IClassFixture<FreshDatabase>
         Setup();
         Db.Exec("INSERT INTO dbentry (uidht, uidgp, lidlead, lidfollow, leown, weventfee, wfeedue) VALUES (0xE6E6E601,0xE6E6E601,6001,6002,6001,25,25),(0xE6E6E602,0xE6E6E602,6001,6002,6001,30,30)");
         Db.Exec("INSERT INTO dbpayment (lpown, wamount, drecieved, szdesc) VALUES (6001,20,'2026-01-01','Check 6')");
+        Db.Exec("UPDATE dbacct SET wdiscount=10 WHERE lacctid=6001");
         var b = LogIn();
         b.Get("Register/acctreport.aspx");
         var t = Regex.Replace(b.Html, "<[^>]+>", " ");
         Assert.Matches(@"Entry Fees Total:\s+\$55", t);
         Assert.Contains("Check 6 $20.00", t);
-        Assert.Matches(@"Amount Due:\s+\$35", t);
+        Assert.Matches(@"Account Discount Applied \(10%\):\s+-\$5", t);
+        Assert.Matches(@"Amount Due:\s+\$30", t);
         Assert.Contains("Entered With: Fay Follow6", t);
     }
 

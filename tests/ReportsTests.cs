@@ -451,18 +451,24 @@ public class ReportsTests : IClassFixture<FreshDatabase>
     }
 
     [Fact]
-    public void PrintCheckRecordsItWithTheNextNumberAndOpensThePrintPage()
+    public void PrintCheckRecordsTheOfferedOrTypedNumberAndOpensThePrintPage()
     {
         var b = Register();
-        b.Post(("ChkNo", "10001"), ("ChkTo", "Band"), ("ChkFor", "R10 music"), ("ChkAmt", "1200"), ("Button3", "Print Check"));
-        var next = Convert.ToInt64(Db.Scalar("SELECT max(wamount) FROM dbpayment WHERE lpown IN (1,2,3) AND wpaymentId<?", Own()[0][5]) ?? 10000L) + 1;
+        var offered = long.Parse(Field(b, "ChkNo"));
+        Assert.Equal(Convert.ToInt64(Db.Scalar("SELECT max(wamount) FROM dbpayment WHERE lpown IN (1,2,3)")) + 1, offered);
+        b.Post(("ChkTo", "Band"), ("ChkFor", "R10 music"), ("ChkAmt", "1200"), ("Button3", "Print Check"));
         var r = Assert.Single(Own());
-        Assert.Equal((1L, next, "Band", 1200m), ((long)r[0], (long)r[1], (string)r[2], (decimal)r[3]));
+        Assert.Equal((1L, offered, "Band", 1200m), ((long)r[0], (long)r[1], (string)r[2], (decimal)r[3]));
         Assert.Equal(("Band", "R10 music", "1200"), (Field(b, "szWhoRet"), Field(b, "szForRet"), Field(b, "szAmtRet")));
+        Assert.Equal((offered + 1).ToString(), Field(b, "ChkNo"));
         b.Get("CheckReg/PrintCheck.aspx?szWho=Band&szFor=R10%20music&szAmt=1200&szDate=" + Field(b, "szDateRet"));
         var t = Text(b.Html);
         Assert.Contains("ONE THOUSAND TWO HUNDRED", t);
         Assert.Contains("Band $1200.00 R10 music", t);
+
+        b.Get("CheckReg/");
+        b.Post(("ChkNo", "1077"), ("ChkTo", "Hall"), ("ChkFor", "R10 hall"), ("ChkAmt", "300"), ("Button3", "Print Check"));
+        Assert.Equal(1077L, (long)Own()[1][1]);
     }
 
     [Fact]
@@ -473,8 +479,10 @@ public class ReportsTests : IClassFixture<FreshDatabase>
         Assert.Contains("Amount must be numeric", Field(b, "szMsg"));
         b.Post(("szMsg", ""), ("ChkDate", "not a date"), ("ChkAmt", "5"), ("Button2", "Record Expense"));
         Assert.Contains("Cannot parse date", Field(b, "szMsg"));
+        b.Post(("szMsg", ""), ("ChkNo", "12a"), ("ChkDate", "2026-03-04"), ("Button3", "Print Check"));
+        Assert.Contains("Check Number must be numeric", Field(b, "szMsg"));
         Assert.Empty(Own());
-        b.Post(("szMsg", ""), ("ChkDate", "2026-03-04"), ("Button2", "Record Expense"));   // a typed date is kept
+        b.Post(("szMsg", ""), ("ChkNo", "10001"), ("Button2", "Record Expense"));   // a typed date is kept
         Assert.Equal("2026-03-04", Assert.Single(Own())[4]);
     }
 

@@ -206,6 +206,8 @@ public class SetupTests : IDisposable, IClassFixture<FreshDatabase>
     {
         Roster();
         var b = At("Setup");
+        Assert.DoesNotContain("btnOffCreate", b.Html);   // the roster's buttons that the code hides
+        Assert.DoesNotContain("btnOffEmail", b.Html);
         b.PostBack("lstPELVITO", "", ("lstPELVITO", "4001"), ("lstPanel", null));
         Assert.Equal("Ann", Field(b, "offFirst"));
         Assert.Equal("Zeta4", Field(b, "offLast"));
@@ -248,36 +250,6 @@ public class SetupTests : IDisposable, IClassFixture<FreshDatabase>
         b.Post(("lstPanel", "4001"), ("lstPELVITO", null), ("btnOffDel", "Delete"));
         Assert.Equal(new[] { "4002" }, Row("SELECT wid FROM dbofficial WHERE wid BETWEEN 4001 AND 4099"));
         Assert.Single(Panel(b));
-    }
-
-    [Fact]
-    public void NewOfficialIsAddedToTheRosterAndSelected()
-    {
-        Roster();
-        var b = At("Setup");
-        b.Post(("lstPELVITO", null), ("lstPanel", null), ("offFirst", "Dee"), ("offLast", "Zeta4"), ("btnOffCreate", "Add to record"));
-        var wid = Convert.ToInt64(Db.Scalar("SELECT wid FROM _pelvito.gdbofficial WHERE szfirst='Dee' AND szlast='Zeta4'"));
-        Assert.Matches("<option selected=\"selected\" value=\"" + wid + "\"[^>]*>Zeta4, Dee<", b.Html);
-    }
-
-    [Fact]
-    public void OfficialsEmailChangeIsSavedAndMailed()
-    {
-        Roster();
-        Db.Exec("UPDATE _pelvito.gdbofficial SET szemail='ann.old4@x.example', szpwd='xjhwjy6' WHERE wid=4001");
-        var b = At("Setup");
-        b.PostBack("lstPELVITO", "", ("lstPELVITO", "4001"), ("lstPanel", null));
-        b.Post(("offEmail", "not-an-address"), ("btnOffEmail", "Update e-mail"));
-        Assert.Contains("Invalid Email Address", b.Html);
-        Assert.Equal("ann.old4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofficial WHERE wid=4001"));
-
-        var since = DateTime.UtcNow.AddSeconds(-2);
-        b.Post(("offEmail", "ann.new4@x.example"), ("btnOffEmail", "Update e-mail"));
-        Assert.Equal("ann.new4@x.example", Db.Scalar("SELECT szemail FROM _pelvito.gdbofficial WHERE wid=4001"));
-        var mail = Directory.GetFiles(Folders.Mail, "*.eml").Where(f => File.GetLastWriteTimeUtc(f) >= since)
-            .Select(File.ReadAllText).Single(t => t.Contains("ann.new4@x.example"));
-        Assert.Contains("ann.old4@x.example", mail);
-        Assert.Contains("With Password: secret1", mail);
     }
 
     // ---------------- Package ----------------

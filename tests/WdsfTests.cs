@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Onsite.Tests;
 
-/// <summary>WDSF/Default.aspx against the WDSF stand-in's store (src/App_Data/wdsf, JSON files each test writes
+/// <summary>WDSF/Default.aspx against the WDSF stand-in's store (src/App_Data/wdsf: its shipped users.json, and JSON files each test writes
 /// and removes). A WDSF heat of session 12 in two rounds: 0x44400C02 (round 1) and 0x0C4402 (final); couples
 /// 121-124 (leads 12001, 12003, ...); judges 32 and 33 (letters W, X: mark slots 22 and 23, two dances each)
 /// and a WDSF chair.</summary>
@@ -12,7 +12,7 @@ public class WdsfTests : IDisposable, IClassFixture<FreshDatabase>
 {
     const long Heat = 0x44400C02, Final = 0x0C4402;
     const string Hex = "44400C02";
-    static readonly string[] Files = { "users", "competitions", "persons", "couples", "officials", "participants" };
+    static readonly string[] Files = { "competitions", "persons", "couples", "officials", "participants" };
 
     static string Store() => Path.Combine(Folders.Top, "src", "App_Data", "wdsf");
 
@@ -29,7 +29,6 @@ public class WdsfTests : IDisposable, IClassFixture<FreshDatabase>
     {
         Cleanup();
         Directory.CreateDirectory(Store());
-        Write("users", """[{"User":"onsite","Password":"onsite"}]""");
         // on the event's first and last day, and a year after it
         var days = Db.Rows("SELECT DATE_FORMAT(dstart,'%Y-%m-%d'), DATE_FORMAT(dend,'%Y-%m-%d'), DATE_FORMAT(DATE_ADD(dend, INTERVAL 1 YEAR),'%Y-%m-%d') FROM _pelvito.gdbevent WHERE szid='dem'")[0];
         Write("competitions", $$"""

@@ -50,10 +50,11 @@ namespace Onsite_Server.CheckReg {
 			DSChecks.ConnectionString	= cmd.Connection.ConnectionString;
 
 			cmd.CommandText	= "SELECT MAX(wamount) FROM dbpayment WHERE lpown IN (1,2,3)";
-			try {
-				int i = Int32.Parse(cmd.ExecuteScalar().ToString()) + 1;
-				ChkNo.Text	= i.ToString();
-			} catch {}
+			if( !IsPostBack )
+				try {
+					int i = Int32.Parse(cmd.ExecuteScalar().ToString()) + 1;
+					ChkNo.Text	= i.ToString();
+				} catch {}
 			cmd.CommandText	= "SELECT DATE_FORMAT(CURDATE(),'%Y-%m-%d')";
 			if( !IsPostBack )
 				ChkDate.Text	= cmd.ExecuteScalar().ToString();
@@ -148,6 +149,7 @@ namespace Onsite_Server.CheckReg {
 				szForRet.Value	= ChkFor.Text;
 				szDateRet.Value	= szdate;
 				szAmtRet.Value	= chkam.ToString();
+				ChkNo.Text	= (chknum + 1).ToString();
 			}
 		}
 

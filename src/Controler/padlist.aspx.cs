@@ -60,7 +60,7 @@ namespace Onsite_Server.Controler
                 //check for name
                 if (uidheat.Length < 5)
                 {
-                    cmd.CommandText = "SELECT szNotes, '',szJudges,0 FROM dbheat WHERE uidheat=0x" + uidheat;
+                    cmd.CommandText = "SELECT szJudges, '', '', 0, hex(uidheat), 0 FROM dbheat WHERE uidheat=0x" + uidheat;
                 }
                 else
                 {

@@ -8,7 +8,7 @@
 <asp:Table ID="tblNums" runat="server" />
 <asp:HiddenField ID="docHeight" runat="server" />
 <asp:HiddenField ID="docWidth" runat="server" />
-<asp:HiddenField ID="cCouples" runat="server" />
+<asp:HiddenField ID="cCouples" runat="server" Value="0" />
 </form>
 <script type="text/javascript">
 var w = document.getElementById('docWidth'), h = document.getElementById('docHeight');

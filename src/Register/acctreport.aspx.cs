@@ -262,7 +262,7 @@ namespace Onsite_Server.Register
 
                     wAcctDisc = 0;
                     if (lidComp == 0)
-                        Global.CalcAcctDisc(lidAcct, cmd.Connection);
+                        wAcctDisc = Global.CalcAcctDisc(lidAcct, cmd.Connection);
 
                     szMail += "<br><table cellpadding=1 cellspacing=1 >";
                     szMail += "<tr> <td colspan=4>" + szH2 + "Financial Summary:" + szHE + "</td></tr>";

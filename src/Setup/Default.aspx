@@ -120,11 +120,9 @@ window.onload = function () { var m = document.getElementById('szMsg'); if (m &&
     </asp:PlaceHolder>
     <asp:Button ID="btnSeq" runat="server" Text="Renumber" OnClick="OffSeq" /></td>
   <td>First <asp:TextBox ID="offFirst" runat="server" /> Last <asp:TextBox ID="offLast" runat="server" />
-    <asp:PlaceHolder ID="btnAddOff" runat="server"></asp:PlaceHolder>
-    <asp:Button ID="btnOffCreate" runat="server" Text="Add to record" OnClick="offCreate" /><br />
+    <asp:PlaceHolder ID="btnAddOff" runat="server"><asp:Button ID="btnOffCreate" runat="server" Text="Add to record" OnClick="offCreate" /></asp:PlaceHolder><br />
     E-mail <asp:TextBox ID="offEmail" runat="server" />
-    <asp:PlaceHolder ID="btnUpdEmail" runat="server"></asp:PlaceHolder>
-    <asp:Button ID="btnOffEmail" runat="server" Text="Update e-mail" OnClick="offUpdate" /></td></tr>
+    <asp:PlaceHolder ID="btnUpdEmail" runat="server"><asp:Button ID="btnOffEmail" runat="server" Text="Update e-mail" OnClick="offUpdate" /></asp:PlaceHolder></td></tr>
 </table>
 </form>
 </body>
