@@ -3,7 +3,7 @@
 set -e
 export DEBIAN_FRONTEND=noninteractive
 need=""
-for p in mono-complete mono-fastcgi-server4 nginx-light mariadb-server unixodbc odbc-mariadb; do
+for p in mono-complete mono-fastcgi-server4 nginx-light mariadb-server unixodbc odbc-mariadb chromium chromium-driver; do
   dpkg -s "$p" >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then

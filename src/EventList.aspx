@@ -2,6 +2,7 @@
 <!DOCTYPE html>
 <html>
 <head id="Head1" runat="server"><title>Event List</title>
+<style type="text/css">[checked=true] { background: #8cf; }</style>
 <script type="text/javascript">
 var iMouseDown = -1;
 function F(id) { return document.getElementById(id); }
@@ -10,9 +11,14 @@ function ToTop() { window.scrollTo(0, 0); }
 function ExpComp() { PostCallBack('ExpComp', '0'); }
 function FloorAssign() { selSave(); F('szSelGrp').value = F('selFloor').value; PostCallBack('FloorAssign', '0'); }
 function Row(r) { return document.querySelector('[onclick="cClk(' + r + ')"]'); }
-function cClk(r) { var row = Row(r); if (row) F('RowSel').value = row.getAttribute('HeatId'); }
+var hiRow = null;
+function cClk(r) { var row = Row(r); if (!row) return; if (hiRow) hiRow.style.outline = ''; hiRow = row; row.style.outline = '2px solid blue'; F('RowSel').value = row.getAttribute('HeatId'); }
+function Tgt() { return F('RowSel').value ? '0x' + F('RowSel').value : ''; }
 function eClk(id) { }
-window.addEventListener('load', function () { var w = F('szWarning'); if (w.value != '') { alert(w.value); w.value = ''; } });
+window.addEventListener('load', function () {
+  var w = F('szWarning'); if (w.value != '') { alert(w.value); w.value = ''; }
+  var r = F('RowSel').value; F('RowSel').value = ''; cClk(r);   // the server names the hilited row by its number
+});
 </script>
 <asp:PlaceHolder ID="scrollonactive" runat="server"><script type="text/javascript">window.onload = function () { var a = document.querySelector('.active'); if (a) a.scrollIntoView(); };</script></asp:PlaceHolder>
 <asp:PlaceHolder ID="selScripts" runat="server" Visible="false"><script type="text/javascript">
@@ -59,21 +65,21 @@ function aClk(r) {
 <asp:TableHeaderRow ID="CutPasteGroup" runat="server" Visible="false">
 <asp:TableHeaderCell ID="btnPost" runat="server" />
 <asp:TableHeaderCell ID="cellMod" runat="server">
-<input type="button" value="Move" onclick="selSave();PostCallBack('Move',F('RowSel').value ? '0x' + F('RowSel').value : '')" />
-<input type="button" value="Group" onclick="selSave();PostCallBack('Group',F('RowSel').value ? '0x' + F('RowSel').value : '')" />
+<input type="button" value="Move" onclick="selSave();PostCallBack('Move',Tgt())" />
+<input type="button" value="Group" onclick="selSave();PostCallBack('Group',Tgt())" />
 <input type="button" value="Ungroup" onclick="selSave();PostCallBack('UnGroup','')" />
-<asp:PlaceHolder ID="ShowQABtn" runat="server" Visible="false"><input type="button" value="Quick group" onclick="selSave();PostCallBack('GroupQ','')" /></asp:PlaceHolder>
+<asp:PlaceHolder ID="ShowQABtn" runat="server" Visible="false"><input type="button" value="Quick group" onclick="selSave();PostCallBack('GroupQ',Tgt())" /></asp:PlaceHolder>
 <asp:PlaceHolder ID="ShowDetBtn" runat="server" Visible="false"><input type="button" value="Panel" onclick="PostCallBack('PanelInsert','')" /></asp:PlaceHolder>
 <asp:PlaceHolder ID="menOnsite" runat="server">
 <input type="button" value="Split" onclick="PostCallBack('SplitEvent','')" />
 <input type="button" value="Finish" onclick="selSave();PostCallBack('Finish','')" />
-<input type="button" value="Active" onclick="selSave();PostCallBack('Active','')" />
-<input type="button" value="Peoples" onclick="selSave();PostCallBack('Peoples','')" />
-<input type="button" value="Open" onclick="selSave();PostCallBack('OpenMark','')" />
-<input type="button" value="Combine" onclick="selSave();PostCallBack('CombineRes','')" />
+<input type="button" value="Active" onclick="selSave();PostCallBack('Active',Tgt())" />
+<input type="button" value="Peoples" onclick="selSave();PostCallBack('Peoples',Tgt())" />
+<input type="button" value="Open" onclick="selSave();PostCallBack('OpenMark',Tgt())" />
+<input type="button" value="Combine" onclick="selSave();PostCallBack('CombineRes',Tgt())" />
 <input type="button" value="Recalc" onclick="PostCallBack('Recalc','')" />
 </asp:PlaceHolder>
-<span id="ClrMrks" runat="server"><input type="button" value="Clear marks" onclick="selSave();PostCallBack('ClearMarks','')" /></span>
+<span id="ClrMrks" runat="server"><input type="button" value="Clear marks" onclick="selSave();PostCallBack('ClearMarks',Tgt())" /></span>
 <asp:DropDownList ID="selFloor" runat="server" />
 </asp:TableHeaderCell>
 </asp:TableHeaderRow>

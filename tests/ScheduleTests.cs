@@ -132,6 +132,44 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         Assert.Equal(1, N("SELECT frun FROM dbheat WHERE uidheat=?", T2));
     }
 
+    [Fact]
+    public void ScheduleFromTheMenuWorksOnTheSessionPickedInItsRunningOrder()
+    {
+        Db.Exec("INSERT INTO dbheat (uidheat,wcurses,wdefses,sznotes,stime) VALUES (1,1,1,'G7 first',30)");
+        using var c = new Chrome();
+        c.Login();
+        c.Open("Common/SysMenu.aspx");
+        c.Click("#SelectPage option[value='../Schedule']");
+        c.Submit("#lstSessions option[value='7']", "#SSheet");
+        string[] boxes = { "iCurSes", "txtSingle", "txtMulti", "txtSolo", "txtHeat", "txtGrp", "txtCFloor" };
+        string Boxes() => string.Join(",", boxes.Select(id => c.Find("#" + id).GetDomProperty("value")));
+        c.Until(() => Boxes() == "7,60,90,120,6,6,1", "session 7's timings in the boxes");
+
+        var single = c.Find("#txtSingle");
+        single.SendKeys(OpenQA.Selenium.Keys.Control + "a");
+        single.SendKeys("45" + OpenQA.Selenium.Keys.Tab);
+        c.Until(() => N("SELECT stime FROM dbheat WHERE uidheat=7") == 45, "the typed timing saved on session 7");
+        Assert.Equal(30, N("SELECT stime FROM dbheat WHERE uidheat=1"));
+        c.Until(() => Boxes() == "7,45,90,120,6,6,1", "the running order again");
+
+        void Select() { foreach (var h in new[] { W1, W2, T2, F2 }) c.Click($"[selid='0x{h:X}']", "#SSheet"); }
+        Select();
+        c.Submit("#btnBestGroup");
+        Assert.True(Group(W2) > 0);
+        Assert.Equal(Group(W2), Group(T2));
+        Assert.Equal(0, Group(F2));
+
+        c.Until(() => Boxes().StartsWith("7,"), "the running order again");
+        c.Submit("#btnRev");
+        Assert.Equal(0, Group(W2));
+
+        c.Until(() => Boxes().StartsWith("7,"), "the running order again");
+        Select();
+        c.Submit("#btnCompGroup");
+        Assert.Contains("Total Heats: 4 MaxCouples: 6", c.Alert());
+        Assert.Equal(Group(W2), Group(T2));
+    }
+
     // ---- sessdetails, recalc and the timing rules
 
     [Fact]
@@ -255,16 +293,6 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
-    public void QuickGroupGroupsSelectedSingleDances()
-    {
-        var b = Open("EventList.aspx?fSchedule=1");
-        Act(b, "GroupQ", "0x7700101", "0x7700102,0x7700202,0x7700302,");
-        Assert.True(Group(W2) > 0);
-        Assert.Equal(Group(W2), Group(T2));
-        Assert.Equal(0, Group(F2));
-    }
-
-    [Fact]
     public void PanelInsertAddsAJudgingPanelRowBeforeTheHeat()
     {
         var b = Open("EventList.aspx?fSchedule=1");
@@ -277,14 +305,9 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
-    public void ToggleFlagsFloorsFinishAndActive()
+    public void FloorsFinishAndActiveGroup()
     {
         var b = Open("EventList.aspx?fSchedule=1");
-        Act(b, "Peoples", "0x7700101");
-        Act(b, "OpenMark", "0x7700101");
-        Assert.Equal(0xC0000, N("SELECT fflags FROM dbheat WHERE uidheat=?", W1));
-        Act(b, "Peoples", "0x7700101");
-        Assert.Equal(0x80000, N("SELECT fflags FROM dbheat WHERE uidheat=?", W1));
         Act(b, "FloorAssign", "", "0x7700102,0x7700202,", "2");
         Assert.Equal(0x200000, N("SELECT fflags FROM dbheat WHERE uidheat=?", T2));
         Act(b, "Finish", "", "0x7700302,");
@@ -300,17 +323,6 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
-    public void ClearMarksResetsTheHeatsResults()
-    {
-        Db.Exec("UPDATE dbheat SET frun=3, stime=5, etime=6 WHERE uidheat=?", T2);
-        Db.Exec("UPDATE dbentry SET adjmarks='1111', iplace=1, sznotes='1,' WHERE uidht=?", T2);
-        var b = Open("EventList.aspx?fSchedule=1");
-        Act(b, "ClearMarks", "0x7700202");
-        Assert.Equal("1,0,0", string.Join(",", Db.Rows("SELECT frun,stime,etime FROM dbheat WHERE uidheat=?", T2)[0]));
-        Assert.Equal("|0|", string.Join(",", Db.Rows("SELECT adjmarks,iplace,sznotes FROM dbentry WHERE uidht=?", T2)[0]).Replace(",", "|"));
-    }
-
-    [Fact]
     public void SplitEventMakesSingleDanceRoundsAndRecalcTimesThem()
     {
         var b = Open("EventList.aspx?fSchedule=1");
@@ -323,16 +335,66 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         Assert.Equal(36000 + 3 * 90 + 90, Time(Convert.ToInt64(rows[1][1])));   // after the heat itself and the W round
     }
 
+    // the running order in a browser: its buttons act on the clicked row and the ticked heats
+    static Chrome RunningOrder(string options = "")
+    {
+        var c = new Chrome();
+        c.Login();
+        c.Open("EventList.aspx?fSchedule=1" + options);
+        return c;
+    }
+
+    static void ClickRow(Chrome c, long heat) => c.Click($"tr[heatid='{heat:X}']");
+
+    static void Tick(Chrome c, params long[] heats)
+    {
+        foreach (var h in heats)
+            c.Click($"[selid='0x{h:X}']");
+    }
+
+    static void Press(Chrome c, string button) => c.Submit($"input[value='{button}']");
+
     [Fact]
-    public void CombineResultsBuildsOneHeatFromFinishedHeats()
+    public void RunningOrderButtonsActOnTheClickedRow()
+    {
+        Db.Exec("UPDATE dbheat SET stime=5, etime=6 WHERE uidheat=?", T2);
+        Db.Exec("UPDATE dbentry SET adjmarks='1111', iplace=1, sznotes='1,' WHERE uidht=?", T2);
+        using var c = RunningOrder();
+        Tick(c, W2, T2, F2);
+        ClickRow(c, W1);
+        Press(c, "Quick group");
+        Assert.True(Group(W2) > 0);
+        Assert.Equal(Group(W2), Group(T2));
+        Assert.Equal(0, Group(F2));
+
+        ClickRow(c, W1);
+        Press(c, "Peoples");
+        Assert.Equal(0x40000, N("SELECT fflags FROM dbheat WHERE uidheat=?", W1));
+        Press(c, "Open");                                       // the row stays hilited
+        Assert.Equal(0xC0000, N("SELECT fflags FROM dbheat WHERE uidheat=?", W1));
+
+        ClickRow(c, F2);
+        Press(c, "Active");
+        Assert.Equal(0x1001, N("SELECT frun FROM dbheat WHERE uidheat=?", F2));
+        ClickRow(c, T2);
+        Press(c, "Clear marks");
+        Assert.Equal("1,0,0", string.Join(",", Db.Rows("SELECT frun,stime,etime FROM dbheat WHERE uidheat=?", T2)[0]));
+        Assert.Equal("|0|", string.Join("|", Db.Rows("SELECT adjmarks,iplace,sznotes FROM dbentry WHERE uidht=?", T2)[0]));
+    }
+
+    [Fact]
+    public void CombineBuildsOneHeatFromTheTickedFinishedHeats()
     {
         Db.Exec("INSERT INTO dbentry (uidht,uidgp,lidlead,lidfollow,wcno) VALUES (?,?,7001,7002,701),(?,?,7005,7006,703)", T2, T2, T2, T2);
         Db.Exec("DELETE FROM dbentry WHERE uidht=? AND lidlead=7003", T2);
         Db.Exec("UPDATE dbheat SET frun=2 WHERE uidheat IN (?,?)", W2, T2);
         Db.Exec("UPDATE dbentry SET iplace=IF(lidlead=7001,1,2), sznotes=IF(lidlead=7001,'1,1,2','2,2,1') WHERE uidht=?", W2);
         Db.Exec("UPDATE dbentry SET iplace=IF(lidlead=7001,2,1), sznotes=IF(lidlead=7001,'2,2,2','1,1,1') WHERE uidht=?", T2);
-        var b = Open("EventList.aspx?fSchedule=1");
-        Act(b, "CombineRes", "0x7700302", "0x7700102,0x7700202,");
+        using var c = RunningOrder("&fShowEntDet=1&fShowFinished=1");
+        c.Submit("#chkShowHidden");                             // the finished heats shown
+        Tick(c, W2, T2);
+        ClickRow(c, F2);
+        Press(c, "Combine");
         var hid = N("SELECT uidheat FROM dbheat WHERE uidheat>=0xEE000000 AND wcurses=7");
         Assert.Equal(0xEE700161, hid);
         Assert.Equal("TW", S("SELECT szdances FROM dbheat WHERE uidheat=?", hid));

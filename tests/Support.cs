@@ -190,3 +190,89 @@ public static class Db
         return cmd;
     }
 }
+
+/// <summary>Headless Chromium (Debian's chromium and chromedriver) for jobs that run through a page's own script:
+/// it runs the script, frames and cookies as a user's browser does.</summary>
+public sealed class Chrome : IDisposable
+{
+    public readonly OpenQA.Selenium.Chrome.ChromeDriver Driver;
+    readonly string profile = Directory.CreateTempSubdirectory("onsite-chrome").FullName;
+
+    public Chrome()
+    {
+        // an alert stays open until the test reads it
+        var options = new OpenQA.Selenium.Chrome.ChromeOptions { BinaryLocation = "/usr/bin/chromium", UnhandledPromptBehavior = OpenQA.Selenium.UnhandledPromptBehavior.Ignore };
+        options.AddArguments("--headless", "--no-sandbox", "--disable-gpu", "--disable-quic", "--no-first-run", "--disable-background-networking",
+            "--disable-component-update", "--disable-sync", "--user-data-dir=" + profile);
+        Driver = new OpenQA.Selenium.Chrome.ChromeDriver(OpenQA.Selenium.Chrome.ChromeDriverService.CreateDefaultService("/usr/bin", "chromedriver"), options);
+    }
+
+    public void Open(string path) => Driver.Navigate().GoToUrl(Browser.Root + path);
+
+    /// <summary>Logs in through the login page with the seeded user.</summary>
+    public void Login()
+    {
+        Open("Default.aspx");
+        Driver.FindElement(OpenQA.Selenium.By.Id("edUsername")).SendKeys("admin");
+        Driver.FindElement(OpenQA.Selenium.By.Id("edPwd1")).SendKeys("admin");
+        Submit("#Button1");
+    }
+
+    /// <summary>An element of the page, or of the frame that the selector <paramref name="frame"/> finds.</summary>
+    public OpenQA.Selenium.IWebElement Find(string css, string frame = null)
+    {
+        OpenQA.Selenium.IWebElement found = null;
+        Until(() =>
+        {
+            Driver.SwitchTo().DefaultContent();
+            if (frame != null)
+                Driver.SwitchTo().Frame(Driver.FindElement(OpenQA.Selenium.By.CssSelector(frame)));
+            found = Driver.FindElement(OpenQA.Selenium.By.CssSelector(css));
+            return true;
+        }, css);
+        return found;
+    }
+
+    public void Click(string css, string frame = null) => Find(css, frame).Click();
+
+    /// <summary>Clicks what posts the page (or the frame) and waits until the new one is there.</summary>
+    public void Submit(string css, string frame = null)
+    {
+        var old = Find("html", frame);
+        Click(css, frame);
+        Until(() => Stale(old), "the page after " + css);
+    }
+
+    static bool Stale(OpenQA.Selenium.IWebElement e)
+    {
+        try { return e.TagName == null; }
+        catch (OpenQA.Selenium.StaleElementReferenceException) { return true; }
+        catch (OpenQA.Selenium.UnhandledAlertException) { return true; }   // the new page's alert
+    }
+
+    /// <summary>The text of the alert that the page shows, which is then closed.</summary>
+    public string Alert()
+    {
+        string text = null;
+        Until(() => { var a = Driver.SwitchTo().Alert(); text = a.Text; a.Accept(); return true; }, "an alert");
+        return text;
+    }
+
+    /// <summary>Waits until the condition holds (a page or frame loading after a click).</summary>
+    public void Until(Func<bool> condition, string what)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(20); !Try(condition); Thread.Sleep(100))
+            if (DateTime.UtcNow > until) throw new TimeoutException(what);
+    }
+
+    static bool Try(Func<bool> condition)
+    {
+        try { return condition(); } catch (OpenQA.Selenium.WebDriverException) { return false; }
+    }
+
+    public void Dispose()
+    {
+        Driver.Quit();
+        Directory.Delete(profile, true);
+    }
+}

@@ -22,7 +22,7 @@ Floors <asp:TextBox ID="txtCFloor" runat="server" AutoPostBack="true" OnTextChan
 <asp:Button ID="btnRev" runat="server" Text="Revert" OnClick="Revert" />
 </div>
 <div id="LockBtnDiv" runat="server"><asp:Button ID="btnLock" runat="server" Text="Lock" OnClick="LockSched" /></div>
-<div id="SSheetDiv" runat="server"></div>
+<div id="SSheetDiv" runat="server"><iframe id="SSheet" style="width:100%;height:80vh"></iframe></div>
 <asp:HiddenField ID="heatIdCur" runat="server" Value="0" />
 <asp:HiddenField ID="iCurSes" runat="server" />
 <asp:HiddenField ID="iRowSel" runat="server" />
@@ -32,6 +32,31 @@ Floors <asp:TextBox ID="txtCFloor" runat="server" AutoPostBack="true" OnTextChan
 <asp:HiddenField ID="ScrPosRef" runat="server" />
 <asp:HiddenField ID="cLinesShow" runat="server" />
 <asp:HiddenField ID="szLogout" runat="server" />
+<script type="text/javascript">
+function F(id) { return document.getElementById(id); }
+function Sheet() { return F('SSheet').contentWindow; }
+// the running order shows the chosen session (this page's, once it has one); its session and timings fill the boxes
+var fFirst = true;
+F('SSheet').onload = function () {
+  var d = Sheet().document, ses = d.getElementById('lstSessions'), cur = F('iCurSes').value;
+  if (!ses) return;
+  if (fFirst && cur && ses.value != cur && ses.querySelector('option[value="' + cur + '"]')) { fFirst = false; ses.value = cur; ses.onchange(); return; }
+  fFirst = false;
+  F('iCurSes').value = ses.value;
+  var box = { txtSingle: 'csSingle', txtMulti: 'csMulti', txtSolo: 'csSolo', txtHeat: 'ccHeat', txtGrp: 'ccFinal', txtCFloor: 'cSplitFl' };
+  for (var t in box) F(t).value = d.getElementById(box[t]).value;
+};
+F('SSheet').src = '../EventList.aspx?fSchedule=1';
+// what this page posts: the heats selected in the running order and its hilited row
+theForm.onsubmit = function () {
+  var w = Sheet(), d = w.document;
+  if (!d.getElementById('szSelHeat')) return true;
+  w.selSave();
+  F('szSelHeat').value = d.getElementById('szSelHeat').value;
+  F('heatIdCur').value = d.getElementById('RowSel').value || '0';
+  return true;
+};
+</script>
 </form>
 </body>
 </html>
