@@ -68,3 +68,19 @@ INSERT IGNORE INTO dem.mpbid_sty (bid, szlabel)
   SELECT b, CASE b >> 4 WHEN 1 THEN 'Standard' WHEN 2 THEN 'Latin' WHEN 3 THEN 'Smooth' WHEN 4 THEN 'Rhythm'
     WHEN 5 THEN IF(b = 80, 'Ten Dance', 'Nine Dance') WHEN 6 THEN 'Night Club' WHEN 7 THEN 'Country' ELSE 'Solo' END
   FROM n WHERE b NOT BETWEEN 82 AND 95;
+
+-- The demo event's own data, which a real event gets from the central system: one session (uidheat 1: ltime its
+-- start, stime/etime/wcsecadj the single, multi and solo timings, crounds couples per heat, iround couples per floor,
+-- wpkgdisc floors), the heats it offers in it (Amateur Adult Bronze Standard: single dances, style low nibble 2 and
+-- up, and one multi-dance, low nibble 0; frun 0 until a couple is entered) and three officials on the central roster.
+INSERT IGNORE INTO dem.dbheat (uidheat, wcurses, wdefses, szNotes, ltime, stime, etime, wcsecadj, crounds, iround, wpkgdisc) VALUES
+  (1, 1, 1, 'Saturday Afternoon', 46800, 90, 90, 120, 6, 7, 1);
+INSERT IGNORE INTO dem.dbheat (uidheat, wcurses, wdefses, wcurord, wdeford, wheatno, szDances, wfees) VALUES
+  (0x40402812, 1, 1, 0x10001, 0x10001, 101, 'W', 25),
+  (0x40402813, 1, 1, 0x10002, 0x10002, 102, 'T', 25),
+  (0x40402814, 1, 1, 0x10003, 0x10003, 103, 'F', 25),
+  (0x40402810, 1, 1, 0x10004, 0x10004, 104, 'WTF', 60);
+INSERT IGNORE INTO _pelvito.gdbofficial (wid, szfirst, szlast, szFrom) VALUES
+  (1, 'Anna', 'Adler', 'Boston'),
+  (2, 'Bruno', 'Berg', 'Chicago'),
+  (3, 'Clara', 'Cole', 'Denver');

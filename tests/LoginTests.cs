@@ -15,6 +15,16 @@ public class LoginTests : IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void FreshSiteOpensTheRunningOrderOnTheDemoSession()
+    {
+        var b = new Browser();
+        b.Login("Setup");
+        b.Get("EventList.aspx");
+        Assert.Equal(System.Net.HttpStatusCode.OK, b.Status);
+        Assert.Contains("<option selected=\"selected\" value=\"1\">1) Saturday Afternoon</option>", b.Html);
+    }
+
+    [Fact]
     public void WrongPasswordIsRefused()
     {
         var b = new Browser();

@@ -104,6 +104,20 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void StaffCreatesAnAccountFromTheRegistrationPage()
+    {
+        var b = new Browser();
+        b.Login();
+        b.Get("Registrar/");
+        Assert.Contains("<iframe name=\"regform\" src=\"../Registration/regform2.aspx\"", b.Html);
+        b.Get("Registration/regform2.aspx");
+        b.Post(("btnNew", "Create New Account"));
+        b.Post(("edFirstName", "Dana"), ("edLastName", "New5"), ("btnSave", "Save"));   // no discount typed
+        Assert.Equal(HttpStatusCode.OK, b.Status);
+        Assert.Equal(b.Cookie("AcctID"), One("SELECT lacctid FROM dbacct WHERE szlast='New5' AND wdiscount=0").ToString());
+    }
+
+    [Fact]
     public void SaveAccountDetailsUpdatesAccountAndStudioOfItsCompetitors()
     {
         Setup();

@@ -135,7 +135,7 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     [Fact]
     public void ScheduleFromTheMenuWorksOnTheSessionPickedInItsRunningOrder()
     {
-        Db.Exec("INSERT INTO dbheat (uidheat,wcurses,wdefses,sznotes,stime) VALUES (1,1,1,'G7 first',30)");
+        long first = N("SELECT stime FROM dbheat WHERE uidheat=1");   // the demo session
         using var c = new Chrome();
         c.Login();
         c.Open("Common/SysMenu.aspx");
@@ -149,7 +149,7 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         single.SendKeys(OpenQA.Selenium.Keys.Control + "a");
         single.SendKeys("45" + OpenQA.Selenium.Keys.Tab);
         c.Until(() => N("SELECT stime FROM dbheat WHERE uidheat=7") == 45, "the typed timing saved on session 7");
-        Assert.Equal(30, N("SELECT stime FROM dbheat WHERE uidheat=1"));
+        Assert.Equal(first, N("SELECT stime FROM dbheat WHERE uidheat=1"));
         c.Until(() => Boxes() == "7,45,90,120,6,6,1", "the running order again");
 
         void Select() { foreach (var h in new[] { W1, W2, T2, F2 }) c.Click($"[selid='0x{h:X}']", "#SSheet"); }
@@ -341,6 +341,7 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         var c = new Chrome();
         c.Login();
         c.Open("EventList.aspx?fSchedule=1" + options);
+        c.Submit("#lstSessions option[value='7']");
         return c;
     }
 
@@ -387,10 +388,10 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
     {
         Db.Exec("INSERT INTO dbentry (uidht,uidgp,lidlead,lidfollow,wcno) VALUES (?,?,7001,7002,701),(?,?,7005,7006,703)", T2, T2, T2, T2);
         Db.Exec("DELETE FROM dbentry WHERE uidht=? AND lidlead=7003", T2);
-        Db.Exec("UPDATE dbheat SET frun=2 WHERE uidheat IN (?,?)", W2, T2);
         Db.Exec("UPDATE dbentry SET iplace=IF(lidlead=7001,1,2), sznotes=IF(lidlead=7001,'1,1,2','2,2,1') WHERE uidht=?", W2);
         Db.Exec("UPDATE dbentry SET iplace=IF(lidlead=7001,2,1), sznotes=IF(lidlead=7001,'2,2,2','1,1,1') WHERE uidht=?", T2);
         using var c = RunningOrder("&fShowEntDet=1&fShowFinished=1");
+        Db.Exec("UPDATE dbheat SET frun=2 WHERE uidheat IN (?,?)", W2, T2);   // finished after the session was picked
         c.Submit("#chkShowHidden");                             // the finished heats shown
         Tick(c, W2, T2);
         ClickRow(c, F2);

@@ -32,5 +32,6 @@ function lstToTxtMemb() { var l = document.getElementById('lstMembs'); document.
 </asp:PlaceHolder>
 <asp:HiddenField ID="szAlert" runat="server" /><asp:HiddenField ID="lstInval" runat="server" />
 </form>
+<iframe id="acctFrame" src="acctsel.aspx" style="width:32%;height:90vh"></iframe><iframe name="regform" src="../Registration/regform2.aspx" style="width:66%;height:90vh"></iframe>
 </body>
 </html>

@@ -72,7 +72,7 @@ function pageInit() { var m = el('returnErr'); if (m && m.value.length > 0) { al
 <tr><td>Country</td><td><asp:TextBox ID="edCountry" runat="server" /><asp:RegularExpressionValidator ID="ExprTxt8" runat="server" ControlToValidate="edCountry" EnableClientScript="false" /></td></tr>
 <tr><td>Phone</td><td><asp:TextBox ID="edPhone" runat="server" /><asp:RegularExpressionValidator ID="ExprPh1" runat="server" ControlToValidate="edPhone" EnableClientScript="false" /></td></tr>
 <asp:PlaceHolder ID="rowNotes" runat="server"><tr><td>Notes</td><td><asp:TextBox ID="edNotes" runat="server" TextMode="MultiLine" /><asp:RegularExpressionValidator ID="ExprTxt9" runat="server" ControlToValidate="edNotes" EnableClientScript="false" /></td></tr></asp:PlaceHolder>
-<asp:PlaceHolder ID="lblDisc" runat="server"><tr><td>Discount %</td><td><asp:TextBox ID="editDisc" runat="server" /><asp:RegularExpressionValidator ID="ExprNum1" runat="server" ControlToValidate="editDisc" EnableClientScript="false" /></td></tr></asp:PlaceHolder>
+<asp:PlaceHolder ID="lblDisc" runat="server"><tr><td>Discount %</td><td><asp:TextBox ID="editDisc" runat="server" Text="0" /><asp:RegularExpressionValidator ID="ExprNum1" runat="server" ControlToValidate="editDisc" EnableClientScript="false" /></td></tr></asp:PlaceHolder>
 <tr><td><asp:Label ID="lblPwd1" runat="server" Text="Password" /></td><td><asp:TextBox ID="edPwd1" runat="server" TextMode="Password" /></td></tr>
 <tr><td><asp:Label ID="lblPwd2" runat="server" Text="Repeat" /></td><td><asp:TextBox ID="edPwd2" runat="server" TextMode="Password" /></td></tr>
 <tr><td colspan="2"><asp:Button ID="btnSave" runat="server" Text="Save" OnClick="SaveAcctInfo" />
