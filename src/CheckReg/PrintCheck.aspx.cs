@@ -55,6 +55,11 @@ namespace Onsite_Server.CheckReg {
 				case 8000:	szOut += "EIGHT THOUSAND ";	break;
 				case 9000:	szOut += "NINE THOUSAND ";	break;
 				case 10000:	szOut += "TEN THOUSAND ";	break;
+				default:
+					if ( wDol >= 1000 ) {
+						string szTh = SzTextAmount( wDol / 1000 );
+						szOut += szTh.Substring( 0, szTh.Length - " and no/100".Length ) + "THOUSAND ";
+					}	break;
 			}
 			wDol	%= 1000;
 
