@@ -188,13 +188,13 @@ namespace Onsite_Server.Common
                 else if (!this.adjClear.Checked)
                 {
                     string szDances = "INSERT INTO dbheat (szDances, szprizeval, wcurses, uidBase, fRun, wHeatNo, szjudges, uidheat, wcurord, iround, sznotes ) VALUES (";
-                    szDances = szDances + "'" + str + "','" + str4 + "', " + num3 + ", " + uidheat + ", 1, " + wfees + ", '" + str3 + "', ";
+                    szDances = szDances + "'" + SqlText(str) + "','" + SqlText(str4) + "', " + num3 + ", " + uidheat + ", 1, " + wfees + ", '" + SqlText(str3) + "', ";
                     string szNotes = "";
                     int num8 = 0;
                     if (flag)
                     {
                         szNotes = Global.GetEventDesc(str6, false, false);
-                        szNotes = szNotes.Substring(szNotes.IndexOf(']') + 1);
+                        szNotes = SqlText(szNotes.Substring(szNotes.IndexOf(']') + 1));
                         num5 = (num4 + (cRnds * 2)) + 1;
                     }
                     else
@@ -216,7 +216,7 @@ namespace Onsite_Server.Common
                             this.m_NextBreak++;
                             num5--;
                         }
-                        cmd.CommandText = szDances + this.m_NextRound + "," + num5 + ", " + (num2 - num8) + ",'" + str5 + "')";
+                        cmd.CommandText = szDances + this.m_NextRound + "," + num5 + ", " + (num2 - num8) + ",'" + SqlText(str5) + "')";
                         Global.ExecuteNonQuery(cmd);
                         num5--;
                         num2++;
@@ -242,7 +242,7 @@ namespace Onsite_Server.Common
                 }
                 if (flag)
                 {
-                    cmd.CommandText = "UPDATE dbheat SET crounds=1,iround=0,wheatno=" + wfees + ",szDances='" + str + "' WHERE uidheat <" + 0x1ffffUL + " AND uidBase=" + uidheat;
+                    cmd.CommandText = "UPDATE dbheat SET crounds=1,iround=0,wheatno=" + wfees + ",szDances='" + SqlText(str) + "' WHERE uidheat <" + 0x1ffffUL + " AND uidBase=" + uidheat;
                     Global.ExecuteNonQuery(cmd);
                 }
             }
@@ -425,7 +425,7 @@ namespace Onsite_Server.Common
             }
             else
             {
-                this.lblHeat.Text = base.Request.QueryString["szTitle"];
+                this.lblHeat.Text = HttpUtility.HtmlEncode(base.Request.QueryString["szTitle"]);
                 this.lblHeat.Attributes.Add("onclick", "parent.ShowDetails()");
                 if (base.Request.QueryString["close"] != null)
                 {
@@ -578,7 +578,7 @@ namespace Onsite_Server.Common
                 str = str + "(" + this.txtSch8.Text + ")";
             }
             cmd.CommandText = "UPDATE dbheat SET ";
-            cmd.CommandText = cmd.CommandText + "szNotes='" + str2 + "', ";
+            cmd.CommandText = cmd.CommandText + "szNotes='" + SqlText(str2) + "', ";
             cmd.CommandText = cmd.CommandText + "wHeatNo=0" + SqlNumber(this.txtHeatNo.Text) + ", ";
             cmd.CommandText = cmd.CommandText + "szDances='" + SqlText(this.txtDances.Text.Replace("'", "`")) + "', ";
             cmd.CommandText = cmd.CommandText + "wcsecAdj=(0" + SqlNumber(this.txtTimeAdj.Text) + "*60), ";
@@ -589,7 +589,7 @@ namespace Onsite_Server.Common
             Global.ExecuteNonQuery(cmd);
             cmd.CommandText = "UPDATE dbheat SET ";
             OdbcCommand command2 = cmd;
-            command2.CommandText = command2.CommandText + "szNotes='" + str2 + "' WHERE uidheat>" + 0x1ffffUL + " AND uidbase!=0 AND uidbase=0x" + SqlHex(this.szHeatId.Value);
+            command2.CommandText = command2.CommandText + "szNotes='" + SqlText(str2) + "' WHERE uidheat>" + 0x1ffffUL + " AND uidbase!=0 AND uidbase=0x" + SqlHex(this.szHeatId.Value);
             Global.ExecuteNonQuery(cmd);
         }
     }
