@@ -59,7 +59,7 @@ namespace Onsite_Server.Common
         {
             GetOpenCon();
 
-            lblTitle.Text = Request.QueryString["desc"];
+            lblTitle.Text = HttpUtility.HtmlEncode(Request.QueryString["desc"]);
             szHeatId.Value = Request.QueryString["hid"];
             szWarning.Value = "";
             // set the master add flag no matter what, so that open-events in not created accidentall,y
@@ -163,8 +163,13 @@ namespace Onsite_Server.Common
             }
         }
 
-        static int lidlead;  // this is static so that so that as long as the form stays open,
+        // this is kept in view state so that as long as the form stays open,
         // you can keek on changeing Follows wothout changeing Leads
+        int lidlead
+        {
+            get { object o = ViewState["lidlead"]; return o == null ? 0 : (int)o; }
+            set { ViewState["lidlead"] = value; }
+        }
 
         protected void ForceAddEntry(object sender, EventArgs e)
         {
