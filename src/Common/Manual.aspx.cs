@@ -279,7 +279,7 @@ namespace Onsite_Server.Common
             {
                 i1 = odbcRdr.GetInt32(0);
                 lstNums.Value += "," + i1;
-                string m = odbcRdr.GetString(1)??"";
+                string m = odbcRdr.IsDBNull(1) ? "" : odbcRdr.GetString(1);
                 if (m.Length > 3)
                 {
                     for (ic = 0; ic < cJudges; ic++)
