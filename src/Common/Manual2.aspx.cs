@@ -139,7 +139,7 @@ namespace Onsite_Server.Common
                         try
                         {
                             cmdEntrants.CommandText = "SELECT adjmarks FROM dbentry WHERE wcno = " + rgsMarks[x].wcno + " and uidht = 0x" + szHid;
-                            rgchMarks = cmdEntrants.ExecuteScalar().ToString().ToCharArray();
+                            rgchMarks = Convert.ToString(cmdEntrants.ExecuteScalar()).PadRight((int)lrgs_Length, '0').ToCharArray();
                             if (rgchMarks.Length == 0)
                             {
                                 rgchMarks = new char[lrgs_Length];
