@@ -51,7 +51,7 @@ namespace Onsite_Server.Common
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            lblDesc.Text = Request.QueryString["desc"];
+            lblDesc.Text = HttpUtility.HtmlEncode(Request.QueryString["desc"]);
             long uidht = long.Parse(Request.QueryString["hid"]);
             long lidlead = long.Parse(Request.QueryString["lidno"]);
 
