@@ -143,8 +143,7 @@ namespace Onsite_Server.Common
         protected string PersonalSched(int wJid, string szName)
         {
             string retval = "";
-            string szDB = Global.szEvt();
-            OdbcCommand odbcTime = new OdbcCommand("SELECT DATE_FORMAT(NOW(),'%m-%d-%y %I:%i%p')", new OdbcConnection("Driver={MySQL ODBC 5.1 Driver};  SERVER=localhost; UID=root; DATABASE=" + szDB));
+            OdbcCommand odbcTime = new OdbcCommand("SELECT DATE_FORMAT(NOW(),'%m-%d-%y %I:%i%p')", Global.conEvent());
             odbcTime.Connection.Open();
             string szTime = "Printed: " + odbcTime.ExecuteScalar().ToString();
             retval = "<h3 style='page-break-before:always'>Schedule for " + szName + "</h3>";
