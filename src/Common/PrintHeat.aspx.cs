@@ -407,6 +407,7 @@ namespace Onsite_Server.Common
                 if (dr1.GetString(1) != lastdance)
                 {
                     lastdance = dr1.GetString(1);
+                    iheat = -1;
                     if (dr.Cells.Count > 0)
                     {
                         tblByHeat.Rows.Add(dr);
