@@ -174,6 +174,8 @@ namespace Onsite_Server.common {
 					if ( iCh < rgListCur.Count && iCh >= 0 )
 						((ListItem)(rgListCur[iCh])).fChecked = true;
 				} catch { }
+				if ( szChk.IndexOf(',') < 0 )
+					break;
 				szChk = szChk.Substring( szChk.IndexOf(',') + 1 );
 			}
 			return true;
