@@ -27,8 +27,8 @@ public class printChecks : System.Web.UI.Page
 	 +"<div style='position:absolute; top:526pt; left:0pt;  '>txtFor</div>" 
 	 +"</div>"; 
 
-    static int[] rgCashVals = new int[8];
-    static int cCash = 0;
+    private int[] rgCashVals = new int[8];
+    private int cCash = 0;
 	static private string[] rgszPlace = {"1st", "2nd", "3rd", "4th", "5th", "6th", "7th", "8th" };
 
 	private OdbcConnection odbcCon;
@@ -121,6 +121,13 @@ public class printChecks : System.Web.UI.Page
 			break;
 		case 10000:
 			szTAmt = "TEN THOUSAND ";
+			break;
+		default:
+			if (ll >= 1000)
+			{
+				String szTh = SzTextAmount(ll / 1000);
+				szTAmt = szTh.Substring(0, szTh.Length - " and no/100".Length) + "THOUSAND ";
+			}
 			break;
 		}
 		ll = ll % 1000;
@@ -363,7 +370,7 @@ public class printChecks : System.Web.UI.Page
 					insertCmd.Parameters.AddWithValue("szCategory", szFor);
 					insertCmd.ExecuteNonQuery();
 
-					fCont = odbcRd.Read() && iPl <= cCash;
+					fCont = odbcRd.Read() && odbcRd.GetInt32(0) <= cCash + 1;
 
 					if (fCont)
 						Response.Write("<div style='page-break-after:always;'></div>");
