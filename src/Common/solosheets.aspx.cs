@@ -62,7 +62,14 @@ namespace Onsite_Server.Common
             string szHidList = Regex.Replace(hids, "[^0-9A-Fa-fxX,]", "").Trim(new char[] {','});
 
             OdbcCommand cmd = new OdbcCommand("SELECT DISTINCT szJudges FROM dbheat WHERE uidheat IN (" + szHidList + ")", GetOpenCon());
-            string szJudgeIds = cmd.ExecuteScalar().ToString();
+            string szJudgeIds = "";
+            OdbcDataReader drJudges = cmd.ExecuteReader();
+            while (drJudges.Read())
+            {
+                if (!drJudges.IsDBNull(0))
+                    szJudgeIds += "," + drJudges.GetString(0);
+            }
+            drJudges.Close();
             cmd.CommandText = "SELECT hex(uidht), concat(if(her.chType='A','Student: ','Teacher: '),her.szFirst,' ',her.szLast) , concat(if(him.chType='A','Student: ','Teacher: '),him.szFirst,' ',him.szLast) "+
                 "FROM dbentry, dbcomp AS him, dbcomp AS her, dbheat WHERE uidht IN (" + szHidList + ") AND uidht=uidheat AND (uidht&0xFF>0x80) AND him.lidno=lidlead AND her.lidno=lidfollow order by wcurord";
             OdbcDataReader dr = cmd.ExecuteReader();
@@ -70,8 +77,8 @@ namespace Onsite_Server.Common
             {
                 szJudges += "<table width=100%>\n<tr height=30px><th colspan=3>" + Global.GetEventDesc(dr.GetString( 0 ), false, false) + "</th></tr>\n";
                 string szLeadName, szFollowName;
-                szLeadName = dr.GetString(1);
-                szFollowName = dr.GetString(2);
+                szLeadName = HttpUtility.HtmlEncode(dr.GetString(1));
+                szFollowName = HttpUtility.HtmlEncode(dr.GetString(2));
                 if (szLeadName.IndexOf("Teacher") >= 0)
                 {
                     szJudges += "<tr height=30px><td width=200px>" + szFollowName + "</td><td>&nbsp;</td><td width=200px>Judge: JudgeIDHere</td></tr>\n";
@@ -86,11 +93,13 @@ namespace Onsite_Server.Common
                 }
             dr.Close();
             form1.InnerHtml = "";
+            if (SqlIntList(szJudgeIds).Length == 0)
+                return;
             cmd.CommandText = "SELECT concat(wjid,') ',szlast), concat(szfirst,' ',szlast) FROM dbofficial WHERE wjid IN (" + SqlIntList(szJudgeIds) + ") ORDER BY wjid";
             dr = cmd.ExecuteReader();
             while (dr.Read())
             {
-                form1.InnerHtml += szJudges.Replace("JudgeIDHere", dr.GetString(0)).Replace("JudgeNameHere", dr.GetString(1));
+                form1.InnerHtml += szJudges.Replace("JudgeIDHere", HttpUtility.HtmlEncode(dr.GetString(0))).Replace("JudgeNameHere", HttpUtility.HtmlEncode(dr.GetString(1)));
             }
         }
     }
