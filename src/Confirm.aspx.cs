@@ -34,9 +34,10 @@ namespace Onsite_Server
             cd.Parameters.AddWithValue("em", sEmail);
             cd.Parameters.AddWithValue("ky", sRand);
             cd.Connection.Open();
-            OdbcDataReader dAdr = cd.ExecuteReader();
+            OdbcDataReader dAdr = null;
             try
             {
+                dAdr = cd.ExecuteReader();
                 if (dAdr.Read() == true)
                 {
                     cd.CommandText = "INSERT into gdbacct (szFirst, szLast, szEmail, szPwd, szidlist) VALUES"
@@ -71,6 +72,11 @@ namespace Onsite_Server
                 errorPanel.Visible = true;
                 txtError.InnerText = exp.Message;
                 successPanel.Visible = false;
+            }
+            finally
+            {
+                if (dAdr != null) dAdr.Close();
+                con.Close();
             }
         }
     }
