@@ -42,7 +42,8 @@ namespace Onsite_Server.Controler
                 OdbcCommand cmd = GetOpenCon().CreateCommand();
 
                 // Load off next pad and active judges
-                padId.Text = Request.QueryString["iPad"] ?? "";
+                string pad = Request.QueryString["iPad"] ?? "";
+                padId.Text = HttpUtility.HtmlEncode(pad);
 
                 // Set up query with active judge for exclusion
                 string excl = "";
@@ -73,7 +74,7 @@ namespace Onsite_Server.Controler
                     tr.ID = "mi" + ID;
                     tr.Attributes.Add("onmouseover", "mover('mi" + ID + "')");
                     tr.Attributes.Add("onmouseout", "mout('mi" + ID + "')");
-                    tr.Attributes.Add("onclick", "parent.PadAssigned('" + ID + "','"+Name+"','" + padId.Text + "')");
+                    tr.Attributes.Add("onclick", "parent.PadAssigned('" + ID + "','"+HttpUtility.JavaScriptStringEncode(Name)+"','" + HttpUtility.JavaScriptStringEncode(pad) + "')");
 
                     tc.Text = Name;
                     tr.Cells.Add(tc);
