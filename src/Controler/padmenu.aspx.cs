@@ -13,7 +13,7 @@ namespace Onsite_Server.Controler
             int Last = Request.QueryString.Count;
 
             // Title is first in QueryString
-            evTitle.Text = Request.QueryString[0];
+            evTitle.Text = HttpUtility.HtmlEncode(Request.QueryString[0]);
 
             for (int i = 1; i < Last; i++)
             {
@@ -45,7 +45,7 @@ namespace Onsite_Server.Controler
                 else if (b.ID.Substring(0, 3).CompareTo("lbl") == 0)
                 {
                     tc.ColumnSpan = 2;
-                    tc.Text = Request.QueryString[i];
+                    tc.Text = HttpUtility.HtmlEncode(Request.QueryString[i]);
                     tc.HorizontalAlign = HorizontalAlign.Center;
                 }
 
