@@ -179,7 +179,7 @@ namespace Onsite_Server
 
                         tblNames.Style.Add("border-spacing", "10px");
 
-                        mycommand8.CommandText = "SELECT cast(wCno as char) FROM dbEntry WHERE uidht=0x" + m_szHeatId + " AND fCheckin!=0 AND fCheckin&" + 16 + "=0  Order by wcno";
+                        mycommand8.CommandText = "SELECT cast(wCno as char) FROM dbEntry, dbheat WHERE uidht=uidheat AND " + m_szFilt + " AND fCheckin!=0 AND fCheckin&" + 16 + "=0  Order by wcno";
                         odbcDR = mycommand8.ExecuteReader();
 
                         tr = new TableRow();
