@@ -70,16 +70,17 @@ namespace Onsite_Server.Debug
                 int iKillID = System.Int32.Parse(ipAddr.Value);
                 if (chType.Value == "Request")
                 {
-                    Global.m_rgResponseStat[iKillID].Close();
+                    if (Global.m_rgResponseStat[iKillID] != null) Global.m_rgResponseStat[iKillID].Close();
                     Global.m_rgResponseStat[iKillID] = null;
                     Global.m_rgszStatPref[iKillID] = "";
                 }
                 else if (chType.Value == "Pad")
                 {
-                    Global.m_rgResponsePad[iKillID].Close();
+                    if (Global.m_rgResponsePad[iKillID] != null) Global.m_rgResponsePad[iKillID].Close();
                     Global.m_rgResponsePad[iKillID] = null;
                     Global.m_rgiPadCtrl[iKillID] = 0;
                 }
+                chType.Value = "";
             }
             for (int i = 0; i < 256; i++)
             {
