@@ -87,7 +87,7 @@ namespace Onsite_Server.Elegibilty
                     OdbcCommand cmdBase = new OdbcCommand("SELECT count(*) FROM _pelvito.ndbusadance WHERE widno=?", Global.conBase());
                     cmdBase.Connection.Open();
                     try { cmdBase.Connection.ChangeDatabase(szBase); }
-                    catch { Messages.Text = "Event Database '" + szBase + "' does not exist"; }
+                    catch { Messages.Text = "Event Database '" + szBase + "' does not exist"; cmdBase.Connection.Close(); return; }
 
                     cmdBase.Parameters.AddWithValue("newno", szNewNo);
                     cmdBase.Parameters.AddWithValue("oldno", szOldNo);
