@@ -378,7 +378,7 @@ namespace Onsite_Server
 									dance5.Text = szDances[i] + "&nbsp;&nbsp;";
 									dance5.Visible = true;
 									if (dance5.Checked)
-										m_iCurDance = 0;
+										m_iCurDance = 5;
 									else
 										dance5.Attributes.Add("onclick", "document.forms[0].submit()");
 									break;
@@ -386,7 +386,7 @@ namespace Onsite_Server
 									dance6.Text = szDances[i] + "&nbsp;&nbsp;";
 									dance6.Visible = true;
 									if (dance6.Checked)
-										m_iCurDance = 1;
+										m_iCurDance = 6;
 									else
 										dance6.Attributes.Add("onclick", "document.forms[0].submit()");
 									break;
@@ -394,7 +394,7 @@ namespace Onsite_Server
 									dance7.Text = szDances[i] + "&nbsp;&nbsp;";
 									dance7.Visible = true;
 									if (dance7.Checked)
-										m_iCurDance = 2;
+										m_iCurDance = 7;
 									else
 										dance7.Attributes.Add("onclick", "document.forms[0].submit()");
 									break;
@@ -402,7 +402,7 @@ namespace Onsite_Server
 									dance8.Text = szDances[i] + "&nbsp;&nbsp;";
 									dance8.Visible = true;
 									if (dance8.Checked)
-										m_iCurDance = 3;
+										m_iCurDance = 8;
 									else
 										dance8.Attributes.Add("onclick", "document.forms[0].submit()");
 									break;
@@ -410,7 +410,7 @@ namespace Onsite_Server
 									dance9.Text = szDances[i] + "&nbsp;&nbsp;";
 									dance9.Visible = true;
 									if (dance9.Checked)
-										m_iCurDance = 4;
+										m_iCurDance = 9;
 									else
 										dance9.Attributes.Add("onclick", "document.forms[0].submit()");
 									break;
@@ -696,7 +696,7 @@ namespace Onsite_Server
 								//
 								//
 								// count of dancers not scratched
-                                scheck.CommandText = "SELECT count(*) FROM dbentry WHERE uidht=" + m_uidheat + " AND lrotation%100=" + hidx + " AND 0=fcheckin&16";
+                                scheck.CommandText = "SELECT count(*) FROM dbentry WHERE uidht=" + m_uidheat + " AND truncate((lrotation/" + (int)Math.Pow(100D, m_iCurDance) + ")%100,0)=" + hidx + " AND 0=fcheckin&16";
 
 								if (m_fShowAll)
 									tc.Text = "<input type=checkbox id=chkd" + m_iCurHeat + " > === Heat " + m_iCurHeat + " (" + scheck.ExecuteScalar().ToString() + ") ===";
@@ -796,7 +796,7 @@ namespace Onsite_Server
 						tc = new TableCell();
 						if (!m_fDone || m_fMaster) {
 							if (m_fMaster) {
-                                tc.Attributes.Add("onclick", "Modify('" + m_uidheat + "' ,'" + r2.GetInt64(4) + "','" + r2.GetString(0) + "] " + r2.GetString(1) + ", " + r2.GetString(2) + "')");
+                                tc.Attributes.Add("onclick", "Modify('" + m_uidheat + "' ,'" + r2.GetInt64(4) + "','" + r2.GetString(0) + "] " + HttpUtility.JavaScriptStringEncode(r2.GetString(1)) + ", " + HttpUtility.JavaScriptStringEncode(r2.GetString(2)) + "')");
 								tc.Text = "Modify";
 								tc.CssClass = "gbtn";
 							} else if (m_fRegistrar) {
