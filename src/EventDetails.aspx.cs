@@ -126,7 +126,7 @@ namespace Onsite_Server
                 odbR = odbC.ExecuteReader(CommandBehavior.SingleRow);
                 if (odbR.Read())
                 {
-                    lblTitle.Text = '[' + odbR.GetString(13) + "] " + Request.QueryString["szEvTitle"];
+                    lblTitle.Text = '[' + odbR.GetString(13) + "] " + Server.HtmlEncode(Request.QueryString["szEvTitle"]);
 
                     cpl = "uidht=0x" + hid;
                     // Couple counts are shown only for ids longer than four hex digits; the count
