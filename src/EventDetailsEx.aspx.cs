@@ -354,16 +354,24 @@ namespace Onsite_Server
             }
         }
         /// <summary>
-        /// Returns a random order for each comparison, so results vary between calls.
+        /// Orders values by a random key drawn once per value, so the order is random but stays
+        /// consistent within one sort.
         /// </summary>
         public class RandSort : IComparer
         {
             private Random rd = new Random();
+            private Hashtable keys = new Hashtable();
             int IComparer.Compare(Object x, Object y)
             {
                 if (x.Equals(y)) return 0;
-                if (rd.Next(100) < 50) return -1;
-                return 1;
+                int c = Key(x).CompareTo(Key(y));
+                if (c != 0) return c;
+                return Int64.Parse(x.ToString()).CompareTo(Int64.Parse(y.ToString()));
+            }
+            private double Key(Object o)
+            {
+                if (!keys.ContainsKey(o)) keys[o] = rd.NextDouble();
+                return (double)keys[o];
             }
         }
     }
