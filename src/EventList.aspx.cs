@@ -342,7 +342,7 @@ namespace Onsite_Server
                   objCell.CssClass = "thJD";
 
                objCell.Text = rdr.GetString(0);
-               objCell.Attributes.Add("onmousedown", "jMdn('" + rdr.GetString(1) + "')");
+               objCell.Attributes.Add("onmousedown", "jMdn('" + HttpUtility.JavaScriptStringEncode(rdr.GetString(1)) + "')");
                objCell.Attributes.Add("onmouseup", "jMup('')");
                HeaderRow.Cells.Add(objCell);
                iJudge++;
@@ -1781,11 +1781,11 @@ namespace Onsite_Server
       protected void ToggleActive()
       {
          OdbcCommand odbcCmd = new OdbcCommand("", odbcCon);
-         odbcCmd.CommandText = "UPDATE dbheat SET frun=frun&0xFFF WHERE uidheat!=" + EventTgt.Value;
-         Global.ExecuteNonQuery(odbcCmd);
-
          odbcCmd.CommandText = "SELECT uidgroup FROM dbheat WHERE uidheat=" + EventTgt.Value;
          String grp = odbcCmd.ExecuteScalar().ToString();
+
+         odbcCmd.CommandText = "UPDATE dbheat SET frun=frun&0xFFF WHERE uidheat!=" + EventTgt.Value + ((grp == "0") ? "" : " AND uidgroup!=" + grp);
+         Global.ExecuteNonQuery(odbcCmd);
          if (grp == "0")
          {
             odbcCmd.CommandText = "UPDATE dbheat SET frun=frun^4096 WHERE uidheat=" + EventTgt.Value;
