@@ -244,7 +244,7 @@ namespace Onsite_Server.Package
 
         private void FillSeatList()
         {
-            OdbcCommand odbcC = new OdbcCommand("SELECT DISTINCT szSectId FROM dbtix where wsectno>0 ORDER BY szpackage", GetOpenCon());
+            OdbcCommand odbcC = new OdbcCommand("SELECT DISTINCT szSectId FROM dbtix where wsectno>0 ORDER BY szSectId", GetOpenCon());
             OdbcDataReader odbcDR = odbcC.ExecuteReader();
             lstPkgSeat.Items.Clear();
             while (odbcDR.Read())
@@ -529,11 +529,11 @@ namespace Onsite_Server.Package
             szCmdUpd += " AND szsectid=?";
             szCmdUpd += " AND szsession=?";
             rgUpdArgs = new object[] {
-                e.NewValues[1].ToString(),
-                e.NewValues[3].ToString(),
-                e.NewValues[4].ToString(),
-                e.NewValues[5].ToString(),
-                e.NewValues[9].ToString(),
+                (e.NewValues[1] == null) ? "0" : e.NewValues[1].ToString(),
+                (e.NewValues[3] == null) ? "0" : e.NewValues[3].ToString(),
+                (e.NewValues[4] == null) ? "0" : e.NewValues[4].ToString(),
+                (e.NewValues[5] == null) ? "0" : e.NewValues[5].ToString(),
+                (e.NewValues[9] == null) ? "0" : e.NewValues[9].ToString(),
                 (e.NewValues[10] == null) ? "" : e.NewValues[10].ToString().Substring(0, Math.Min(e.NewValues[10].ToString().Length, 25)),
                 e.OldValues[0].ToString(),
                 e.OldValues[1].ToString(),
