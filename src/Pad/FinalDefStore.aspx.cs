@@ -1,5 +1,6 @@
 using System;
 using System.Web;
+using System.Text.RegularExpressions;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -25,7 +26,9 @@ namespace Onsite_Server.Pad
             string szQueryFirst, szQueryLast;
             try
             {
-                szQueryFirst = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + Request.QueryString["imrk"] + ",1,'";
+                if (!Regex.IsMatch(szHeatId, @"^[0-9A-Fa-f]+\z"))
+                    throw new FormatException();
+                szQueryFirst = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + int.Parse(Request.QueryString["imrk"]).ToString() + ",1,'";
                 szQueryLast = "') where uidht=0x" + szHeatId + " AND wcno=";
                 for (int i = 1; i < iPlcCnt; i++)
                 {
@@ -48,12 +51,14 @@ namespace Onsite_Server.Pad
             try
             {
                 string szWheatNo = szLogSelect.Substring(0, szLogSelect.IndexOf(','));
-                chkSumVal.Text = szLogSelect.Substring(0, szLogSelect.IndexOf(',')) + ":";
+                chkSumVal.Text = HttpUtility.HtmlEncode(szLogSelect.Substring(0, szLogSelect.IndexOf(','))) + ":";
                 szLogSelect = szLogSelect.Substring(szLogSelect.IndexOf(',') + 1);
                 string szJid = szLogSelect.Substring(0, szLogSelect.IndexOf(','));
                 szLogSelect = szLogSelect.Substring(szLogSelect.IndexOf(',') + 1);
                 string szChDance = szLogSelect.Substring(0, szLogSelect.IndexOf(','));
                 string szHeatId2 = szLogSelect.Substring(szLogSelect.IndexOf(',') + 1);
+                if (!IsSqlLiteral(szWheatNo) || !IsSqlLiteral(szJid) || !IsSqlLiteral(szChDance) || !IsSqlLiteral(szHeatId2))
+                    throw new FormatException();
 
                 string szLogWhere = " jid = " + szJid + " AND szheatid=" + szHeatId2 + " AND chdance=";
                 odbcCommand.CommandText = "UPDATE logging SET szChkSum='' WHERE" + szLogWhere + szChDance;
@@ -85,6 +90,11 @@ namespace Onsite_Server.Pad
             catch { }
 
             odbcCommand.Connection.Close();
+        }
+
+        internal static bool IsSqlLiteral(string sz)
+        {
+            return Regex.IsMatch(sz, @"^\s*(-?[0-9]+(\.[0-9]+)?|0x[0-9A-Fa-f]+|'[^'\\]*'|""[^""\\]*"")\s*\z");
         }
     }
 }
