@@ -128,12 +128,8 @@ namespace Onsite_Server.Pad
         protected void ShowSched(string wJid)
         {
             IntroDiv.Visible = false;
-            string szEvtFilt = Global.szEvt();
             SchedDiv.Style.Add("z-index", "2");
-            OdbcCommand sqCom = new OdbcCommand("", new OdbcConnection("Driver={MySQL ODBC 5.1 Driver};" +
-                                                                   @"  SERVER=localhost;" +
-                                                                   @" UID=root;" +
-                                                                   @" DATABASE=" + szEvtFilt));
+            OdbcCommand sqCom = new OdbcCommand("", Global.conEvent());
             sqCom.Connection.Open();
 
             SchedDiv.InnerHtml = "<h4>Your Upcoming Schedule</h4>";
@@ -220,6 +216,9 @@ namespace Onsite_Server.Pad
             {
                 SchedDiv.InnerHtml += szSchPart.Replace("TEnd", "E.O.S.");
             }
+
+            sqRet.Close();
+            sqCom.Connection.Close();
 
             SchedDiv.InnerHtml += "</table><br>*Current time is an indicator of any changes in the schedule." +
                 "<br>Check with the chair before adjusting your personal time.";
