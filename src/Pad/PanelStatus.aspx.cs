@@ -97,12 +97,14 @@ namespace Onsite_Server.Pad
             fInBCPanel = true;
 
             // Broadcast Judge Panel Status
-            string szOut = szJudgeActivity();
-            szMyIp = szMyIp.PadLeft(3, '0');
-            int iBcIp = int.Parse(szMyIp);
+            string szOut;
+            int iBcIp;
             int iStat = 0;
             try
             {
+                szOut = szJudgeActivity();
+                szMyIp = szMyIp.PadLeft(3, '0');
+                iBcIp = int.Parse(szMyIp);
                 for (iStat = 1; iStat < 256; iStat++)
                 {
                     if (Global.m_rgszStatPref[iStat] != null &&
@@ -154,6 +156,16 @@ namespace Onsite_Server.Pad
             fInBCPanel = false;
         }
 
+        private static bool IsHexId(string sz)
+        {
+            if (string.IsNullOrEmpty(sz)) return false;
+            foreach (char ch in sz)
+            {
+                if (!Uri.IsHexDigit(ch)) return false;
+            }
+            return true;
+        }
+
         private System.Data.Odbc.OdbcConnection GetOpenCon()
         {
             if (odbcCon == null || odbcCon.State != System.Data.ConnectionState.Open)
@@ -192,13 +204,16 @@ namespace Onsite_Server.Pad
 
                 if (Request.QueryString["dstamp"] != null)
                 {
-                    odbcCommand.CommandText = "DELETE FROM evtstatus WHERE dstamp=" + Request.QueryString["dstamp"];
+                    odbcCommand.CommandText = "DELETE FROM evtstatus WHERE dstamp=?";
+                    odbcCommand.Parameters.AddWithValue("@dstamp", Request.QueryString["dstamp"]);
                     odbcCommand.ExecuteNonQuery();
                 }
                 else
                 {
                     string szHeatId = Request.QueryString["uidht"];
                     string szJudgeActivity = Request.QueryString["ijdg"];
+                    if (!IsHexId(szHeatId)) throw new ArgumentException("uidht");
+                    szJudgeActivity = (szJudgeActivity ?? "").Replace("\\", "\\\\").Replace("'", "''");
                     szMyIp = Request.QueryString["szMyIp"];
                     int iDanceNo = int.Parse(Request.QueryString["idnc"]);
 
