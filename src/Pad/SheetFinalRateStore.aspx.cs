@@ -16,15 +16,24 @@ namespace Onsite_Server.Pad
             {
                 System.Data.Odbc.OdbcCommand odbcCommand = new System.Data.Odbc.OdbcCommand("", Global.conEvent());
                 odbcCommand.Connection.Open();
-                odbcCommand.CommandText = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + Request.QueryString["mrk"] + ",1,'" + Request.QueryString["rnk"] + "') " +
-                 "where uidht=0x" + Request.QueryString["hid"] + " AND wcno=" + Request.QueryString["cpl"];
+                if (!IsHex(Request.QueryString["hid"]))
+                    throw new ArgumentException("hid");
+                odbcCommand.CommandText = "UPDATE dbentry SET adjmarks=INSERT(adjmarks,?,1,?) " +
+                 "where uidht=0x" + Request.QueryString["hid"] + " AND wcno=?";
+                odbcCommand.Parameters.AddWithValue("@mrk", Request.QueryString["mrk"]);
+                odbcCommand.Parameters.AddWithValue("@rnk", Request.QueryString["rnk"]);
+                odbcCommand.Parameters.AddWithValue("@cpl", Request.QueryString["cpl"]);
                 Global.ExecuteNonQuery(odbcCommand);
+                odbcCommand.Parameters.Clear();
 
                 odbcCommand.CommandText = "UPDATE dbheat SET fflags=fflags|" + 0x00020000 + " WHERE uidheat=0x" + Request.QueryString["hid"];
                 Global.ExecuteNonQuery(odbcCommand);
 
+                if (!Array.TrueForAll(Request.QueryString["szLogPrefix"].Split(','), FinalDefStore.IsSqlLiteral))
+                    throw new FormatException();
                 odbcCommand.CommandText = "INSERT INTO logging (wheatno, jid, chdance, szheatid, szmarks) VALUES (" +
-                    Request.QueryString["szLogPrefix"] + ",'" + Request.QueryString["cpl"] + "-" + Request.QueryString["rnk"] + "')";
+                    Request.QueryString["szLogPrefix"] + ",?)";
+                odbcCommand.Parameters.AddWithValue("@szmarks", Request.QueryString["cpl"] + "-" + Request.QueryString["rnk"]);
                 odbcCommand.ExecuteNonQuery();
 
                 odbcCommand.Connection.Close();
@@ -33,6 +42,14 @@ namespace Onsite_Server.Pad
             {
                 Global.WriteSystemLog(ex);
             }
+        }
+
+        private static bool IsHex(string s)
+        {
+            if (string.IsNullOrEmpty(s)) return false;
+            foreach (char c in s)
+                if (!Uri.IsHexDigit(c)) return false;
+            return true;
         }
     }
 }
