@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
@@ -20,7 +21,7 @@ namespace Onsite_Server.Pad
             string szRecall = Request.QueryString["rec"];
             string szLogSelect = Request.QueryString["log"];
             string szLogPrefix = szLogSelect;
-            if (iMark >= 0 && szRecall.Length > 2)
+            if (iMark >= 0 && szRecall.Length > 2 && Regex.IsMatch(szHeatId ?? "", "^[0-9A-Fa-f]+$") && Regex.IsMatch(szRecall, @"^[0-9,\s]+$"))
             {
 
                 System.Data.Odbc.OdbcCommand odbcCommand = new System.Data.Odbc.OdbcCommand("", Global.conEvent());
@@ -39,6 +40,8 @@ namespace Onsite_Server.Pad
 
                 try
                 {
+                    if (!Array.TrueForAll(szLogSelect.Split(','), FinalDefStore.IsSqlLiteral))
+                        throw new FormatException();
                     string szWheatNo = szLogSelect.Substring(0, szLogSelect.IndexOf(','));
                     szLogSelect = szLogSelect.Substring(szLogSelect.IndexOf(',') + 1);
                     string szJid = szLogSelect.Substring(0, szLogSelect.IndexOf(','));
