@@ -627,25 +627,28 @@ namespace Onsite_Server.Pad
                         sqCell.Text = "&nbsp;";
                         sqRow.Cells.Add(sqCell);
 
-                        sqCell = new TableCell();
-                        // Places start at 2 because place 1 is already in the markup table.
-                        sqCell.Text = iPlc + ": ";
-                        sqCell.CssClass = "plc";
-                        sqCell.HorizontalAlign = HorizontalAlign.Right;
-                        sqRow.Cells.Add(sqCell);
+                        if (iPlc < iCpl)
+                        {
+                            sqCell = new TableCell();
+                            // Places start at 2 because place 1 is already in the markup table.
+                            sqCell.Text = iPlc + ": ";
+                            sqCell.CssClass = "plc";
+                            sqCell.HorizontalAlign = HorizontalAlign.Right;
+                            sqRow.Cells.Add(sqCell);
 
-                        sqCell = new TableCell();
-                        sqCell.HorizontalAlign = HorizontalAlign.Center;
-                        sqCell.BorderStyle = BorderStyle.Solid;
-                        sqCell.BorderWidth = 1;
-                        sqCell.Width = 80;
-                        sqCell.Style.Add("cursor", "pointer");
-                        sqCell.ID = "Plc" + iPlc;
-                        sqCell.Attributes.Add("onclick", "cClk('" + sqCell.ID + "')");
-                        sqCell.Attributes.Add("abbr", "0");
-                        sqCell.Text = "&nbsp;";
-                        sqRow.Cells.Add(sqCell);
-                        iPlc++;
+                            sqCell = new TableCell();
+                            sqCell.HorizontalAlign = HorizontalAlign.Center;
+                            sqCell.BorderStyle = BorderStyle.Solid;
+                            sqCell.BorderWidth = 1;
+                            sqCell.Width = 80;
+                            sqCell.Style.Add("cursor", "pointer");
+                            sqCell.ID = "Plc" + iPlc;
+                            sqCell.Attributes.Add("onclick", "cClk('" + sqCell.ID + "')");
+                            sqCell.Attributes.Add("abbr", "0");
+                            sqCell.Text = "&nbsp;";
+                            sqRow.Cells.Add(sqCell);
+                            iPlc++;
+                        }
 
                         TblFinal.Rows.Add(sqRow);
                     }
