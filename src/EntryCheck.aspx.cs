@@ -57,8 +57,8 @@ namespace Onsite_Server
                     int iround = rs.GetInt32(1);
                     int nEntries = rs.GetInt32(2);
                     int uidGrp = rs.GetInt32(3);
-                    String szWhere = "uidht=?";
-                    String szWhereArg = hid.Value;
+                    String szWhere = uidGrp > 0 ? "uidht IN (SELECT uidheat FROM dbheat WHERE uidgroup=" + uidGrp + ")" : "uidht=?";
+                    String szWhereArg = uidGrp > 0 ? null : hid.Value;
                     rs.Close();
                     cmd.Parameters.Clear();
                     if( Global.fLock() )

@@ -64,7 +64,7 @@ namespace Onsite_Server.Register
                 int uidGrp = rdr.GetInt32(3);
                 // Duplicate check scope defaults to this heat; a grouped heat widens it to every
                 // entry in the group.
-                string f = "uidht=" + hid.Value;
+                string f = uidGrp > 0 ? "uidht IN (SELECT uidheat FROM dbheat WHERE uidgroup=" + uidGrp + ")" : "uidht=" + hid.Value;
                 rdr.Close();
 
                 // Capacity and schedule rules apply only when Global.fLock() is true; otherwise
