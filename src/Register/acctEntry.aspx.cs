@@ -654,7 +654,9 @@ namespace Onsite_Server.Register
 				nType = (UInt64)r1.GetInt16(0) * 3u & 3u;
 				nType ^= ((UInt64)r1.GetInt16(1) * 3u & 3u) << 4;
 				nType ^= ((UInt64)r1.GetInt16(2) * 3u & 3u) << 8;
+				nType ^= ((UInt64)r1.GetInt16(3) * 3u & 3u) << 12;
 				nType ^= ((UInt64)r1.GetInt16(4) * 3u & 3u) << 16;
+				nType ^= ((UInt64)r1.GetInt16(5) * 3u & 3u) << 20;
 				nType ^= ((UInt64)r1.GetInt16(6) * 3u & 3u) << 24;
 			}
 			r1.Close();
@@ -1068,7 +1070,8 @@ namespace Onsite_Server.Register
 					cmd.CommandText = "UPDATE dbentry, dbheat " +
 						" SET wfeedue=wfees, weventfee=wfees, fexcept=fflags&0x700, fweb=1, " +
 						" fRun=fRun|1, wcno=" + cmd.ExecuteScalar().ToString() +
-						" WHERE uidht=uidheat AND wfeedue=-1";
+						" WHERE uidht=uidheat AND wfeedue=-1 AND dbentry.leown=" + Int64.Parse(AcctID) +
+						" AND dbentry.lidlead=" + lid + " AND dbentry.lidfollow=" + fid;
 				}
 				else
 				{
@@ -1076,11 +1079,13 @@ namespace Onsite_Server.Register
 						" SET wfeedue=wfees, weventfee=wfees, fexcept=fflags&0x700, " +
 						" fcheckin=fcheckin|" + 3 + ", " +
 						" fRun=fRun|1, wcno=" + cmd.ExecuteScalar().ToString() +
-						" WHERE uidht=uidheat AND wfeedue=-1";
+						" WHERE uidht=uidheat AND wfeedue=-1 AND dbentry.leown=" + Int64.Parse(AcctID) +
+						" AND dbentry.lidlead=" + lid + " AND dbentry.lidfollow=" + fid;
 				}
 				Global.ExecuteNonQuery(cmd);
 
-				cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1";
+				cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1 AND leown=" + Int64.Parse(AcctID) +
+					" AND lidlead=" + lid + " AND lidfollow=" + fid;
 				Global.ExecuteNonQuery(cmd);
 
 				fPostBack.Value = "1";
@@ -1089,6 +1094,14 @@ namespace Onsite_Server.Register
 			catch (Exception exc)
 			{
 				Global.WriteSystemLog(exc);
+				szMsg.Value += "Entry could not be completed: " + exc.Message + "\n";
+				try
+				{
+					cmd.Parameters.Clear();
+					cmd.CommandText = "DELETE FROM dbentry WHERE wfeedue=-1 AND lidlead=" + lid + " AND lidfollow=" + fid + " AND leown=" + Int64.Parse(AcctID);
+					Global.ExecuteNonQuery(cmd);
+				}
+				catch { }
 			}
 
 		}	// --- End of Sub AddEntry ---
