@@ -233,7 +233,7 @@ namespace Onsite_Server.Register
 
             if (nHotel > 0)
             {
-                cmd.CommandText = "SELECT DAYOFWEEK(dstart)-1, (dend-dstart)+1 from " +
+                cmd.CommandText = "SELECT DAYOFWEEK(dstart)-1, DATEDIFF(dend,dstart)+1 from " +
                     "_pelvito.gdbevent WHERE szid=?";
                 cmd.Parameters.Clear();
                 cmd.Parameters.AddWithValue("@event", Global.szEvt());
