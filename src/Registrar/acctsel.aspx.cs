@@ -17,6 +17,7 @@ namespace Onsite_Server.Registrar {
 
 		string AcctID = "0";
 		int iCurSel = -1;
+		static readonly object acctFillLock = new object();
 
 		private OdbcConnection GetOpenCon() {
 			if (odbcCon == null || (odbcCon.State != System.Data.ConnectionState.Open)) {
@@ -192,6 +193,7 @@ namespace Onsite_Server.Registrar {
 
 		// called whenever any of the lstAccount list refresh controls change
 		public void lstAcctFill(Object sender, EventArgs e) {
+			lock (acctFillLock) {
 			string cs = "";
 		
 			// add datetime filter
@@ -261,7 +263,9 @@ namespace Onsite_Server.Registrar {
 				cmd.ExecuteNonQuery();
 				if (cs.Length > 0)
 					cs += " AND ";
-				cs += "fDue > 0" + int.Parse("0"+this.editBalDue.Text) + " ";
+				int iBalDue;
+				Int32.TryParse(this.editBalDue.Text, out iBalDue);
+				cs += "fDue > 0" + iBalDue + " ";
 			}
 
 			// add online filter
@@ -336,6 +340,7 @@ namespace Onsite_Server.Registrar {
 			cmd.ExecuteNonQuery();} catch {}
 			try {cmd.CommandText = "ALTER TABLE dbacct DROP COLUMN fMod ";
 			cmd.ExecuteNonQuery();} catch {}
+			}
 		}
 		public void chkModChanged(Object sender, EventArgs e) {
 			lstAcctFill(null, null);
