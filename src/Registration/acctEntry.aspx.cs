@@ -489,7 +489,9 @@ namespace Onsite_Server.Registration
                 fMembVal ^= (ulong) rs.GetInt16(0) * 3 & 3;
                 fMembVal ^= ((ulong) rs.GetInt16(1) * 3 & 3) << 4;
                 fMembVal ^= ((ulong) rs.GetInt16(2) * 3 & 3) << 8;
+                fMembVal ^= ((ulong) rs.GetInt16(3) * 3 & 3) << 12;
                 fMembVal ^= ((ulong) rs.GetInt16(4) * 3 & 3) << 16;
+                fMembVal ^= ((ulong) rs.GetInt16(5) * 3 & 3) << 20;
                 fMembVal ^= ((ulong) rs.GetInt16(6) * 3 & 3) << 24;
             }
             rs.Close();
@@ -827,8 +829,10 @@ namespace Onsite_Server.Registration
                         + ", fRun=fRun|1, wcno="
                         + cmd.ExecuteScalar().ToString() + " WHERE uidht=uidheat AND wfeedue=-1";        
                 }
+                string szPending = " AND dbentry.lidlead=" + idLead + " AND dbentry.lidfollow=" + idFollow + " AND dbentry.leown=" + long.Parse(AcctID);
+                cmd.CommandText += szPending;
                 Global.ExecuteNonQuery(cmd);
-                cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1";
+                cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1" + szPending;
                 Global.ExecuteNonQuery(cmd);
 
                 fPostBack.Value = "1";
@@ -836,6 +840,12 @@ namespace Onsite_Server.Registration
             catch (Exception ex)
             {
                 Global.WriteSystemLog(ex);
+                szMsg.Value += "Entry could not be completed: " + ex.Message + "\n";
+                try {
+                    cmd.Parameters.Clear();
+                    cmd.CommandText = "DELETE FROM dbentry WHERE wfeedue=-1 AND lidlead=" + idLead + " AND lidfollow=" + idFollow + " AND leown=" + long.Parse(AcctID);
+                    Global.ExecuteNonQuery(cmd);
+                } catch { }
             }
         }
 
@@ -850,6 +860,7 @@ namespace Onsite_Server.Registration
             string szFld = "";
             szFld = ((Button)sender).ID; //text field modified
             szFld = szFld.Substring(3);
+            if (szFld == "AAU") szFld = "AAUL";
             char idx = szFld[szFld.Length - 1];
             string idno = "";
             string szLast = "";
