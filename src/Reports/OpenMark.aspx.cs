@@ -166,7 +166,7 @@ namespace Onsite_Server.Reports
                 }
 
                 int idxJudge = 0, idxDance = 0, iMark = 0;
-                Response.Write("[{heatid:\"" + szHeatId + "\", couple:\"" + szCNo + "\" }");
+                Response.Write("[{heatid:\"" + HttpUtility.HtmlEncode(szHeatId) + "\", couple:\"" + HttpUtility.HtmlEncode(szCNo) + "\" }");
                 try
                 {
                     foreach (String szCheckJudge in rgszJudge)
