@@ -1639,7 +1639,7 @@ namespace Onsite_Server.Reports
             cdb.ExecuteNonQuery();
             cdb.CommandText = "UPDATE dbentry, dbcomp SET fcheck=0 WHERE lidno=lidfollow";
             cdb.ExecuteNonQuery();
-            cdb.CommandText = "UPDATE dbsale, dbcomp SET fcheck=0 WHERE lidno in (szMembList)";
+            cdb.CommandText = "UPDATE dbsale, dbcomp SET fcheck=0 WHERE INSTR(szMembList,concat(' ',lidno,' '))>0";
             cdb.ExecuteNonQuery();
             cdb.CommandText = "Select cast(concat(szlast,', ',szfirst,' - ',lidno)as char), lidno FROM dbcomp WHERE fcheck=1";
 
@@ -1852,6 +1852,10 @@ namespace Onsite_Server.Reports
             if (chkOnline.Checked)
             {
                 szOnline = " AND fWeb=1 ";
+            }
+            if (szPts.Length == 0)
+            {
+                return;
             }
             szPts = szPts.Substring(0, szPts.Length - 1);
             TopLbl.Value = this.lstPtSkl.SelectedItem.Text;
