@@ -178,7 +178,7 @@ namespace Onsite_Server.Reports
             }
             catch (Exception r)
             {
-                form1.InnerHtml += "<div align=center><span class=h1>Error Generating Report!!!</span><br><span class=h4>" + r.Message + "</span></div>";
+                form1.InnerHtml += "<div align=center><span class=h1>Error Generating Report!!!</span><br><span class=h4>" + Server.HtmlEncode(r.Message) + "</span></div>";
             }
         }
     }
