@@ -285,7 +285,9 @@ namespace Onsite_Server.Setup
             cmd.Parameters.AddWithValue("@szfirst", names.Length > 1 ? names[1] : "");
             cmd.Parameters.AddWithValue("@szRole", offRole.Text);
             cmd.ExecuteNonQuery();
-            Global.mcJudges = (uint)(wjid - 8);
+            if (wjid > 0) {
+                Global.mcJudges = (uint)(wjid - 8);
+            }
             FillPanel();
         }
         protected void offUp(object sender, EventArgs e) {
@@ -587,6 +589,7 @@ namespace Onsite_Server.Setup
             if (chkRestrictAcct.Checked) fl |= 0x800;
             if (rdoRate.Checked) fl |= 0x1000;
             if (chkPublish.Checked) fl |= 0x8000;
+            if (chkSaveComp.Checked) fl |= 0x40000;
             if (Global.fLock()) fl |= 0x40;
 
             sql += "fflags = '" + fl + "' ";
