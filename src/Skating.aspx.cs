@@ -126,7 +126,7 @@ namespace Onsite_Server
                 if (Request.QueryString["calc"] != null)
                 {
                     fAutoCalc = true;
-                    if (szHeatID.Length > 4)
+                    if (szHeatID.Length > 4 && System.Text.RegularExpressions.Regex.IsMatch(szHeatID, @"^uid(heat|group)=(0x[0-9A-Fa-f]+|[0-9]+)\z"))
                     {
                         CalcExtern(szHeatID);
                     }
