@@ -196,7 +196,7 @@ namespace Onsite_Server
                 int nHotel = Int32.Parse(szSel.Substring(0, szSel.IndexOf(",")));
                 if( nHotel > 0 )
                 {   // Build a set of combo box entries - deep coding
-                    cmd.CommandText = "SELECT DAYOFWEEK(dstart)-1, (dend-dstart)+1 from _pelvito.gdbevent WHERE szid='" + Global.szEvt() +"'";
+                    cmd.CommandText = "SELECT DAYOFWEEK(dstart)-1, DATEDIFF(dend,dstart)+1 from _pelvito.gdbevent WHERE szid='" + Global.szEvt() +"'";
                     rs = cmd.ExecuteReader();            //  Date Select ------------
                     if( rs.Read() )
                     {
