@@ -45,7 +45,7 @@ namespace Onsite_Server
             protected void DoCleanup(object sender, EventArgs e)
             {
                 String szField = selField.SelectedValue;
-                if( szField == "" ) return;
+                if( szField == "" || lstFrom.SelectedItem == null ) return;
                 OdbcCommand cmd = new OdbcCommand("UPDATE dbacct SET "+ szField + "=? WHERE " + szField +"=?",  GetOpenCon());
                 cmd.Parameters.AddWithValue("@to", txtTo.Text);
                 cmd.Parameters.AddWithValue("@from", lstFrom.SelectedItem.Text);
