@@ -190,6 +190,10 @@ public class PadTests : IDisposable, IClassFixture<FreshDatabase>
         html = b.Get("Pad/FinalDef.aspx?uidht=" + Final + "&idnc=0&ijdg=90");
         Assert.Equal("Plc2,911,Plc1,912,Plc3,913,", Hidden(html, "szMovePlc"));
         Assert.DoesNotMatch("id=\"Cpl\\d\"[^>]*>91\\d<", html);
+
+        html = b.Get("Pad/FinalDef.aspx?uidht=" + Single + "&idnc=0&ijdg=90");   // one couple, one place
+        Assert.Equal("1", Hidden(html, "cRowsD"));
+        Assert.DoesNotContain("id=\"Plc2\"", html);
     }
 
     [Fact]

@@ -303,17 +303,20 @@ public class RegisterTests : IClassFixture<FreshDatabase>
     {
         Setup();
         Db.Exec("INSERT INTO dbentry (uidht, uidgp, lidlead, lidfollow, leown) VALUES (0xE6E6E601,0xE6E6E601,6001,6002,6001)");
-        string Check(string lead, string follow)
+        string Check(string lead, string follow, string heat = "0xE6E6E601")
         {
             var b = new Browser();
             b.Cookies.Add(new Cookie("lidLead", lead, "/", "127.0.0.1"));
             b.Cookies.Add(new Cookie("lidFollow", follow, "/", "127.0.0.1"));
-            b.Get("Register/EntryCheck.aspx?szItem=0xE6E6E601");
+            b.Get("Register/EntryCheck.aspx?szItem=" + heat);
             return Regex.Match(b.Html, "id=\"lblErr\">([^<]*)").Groups[1].Value;
         }
         Assert.Equal("*Lead is already entered in heat or group 6002 6005", Check("6002", "6005"));
         Assert.Equal("*Follow is already entered in heat or group 6005 6001", Check("6005", "6001"));
         Assert.Equal("", Check("6005", "6006"));
+        Db.Exec("UPDATE dbheat SET uidgroup=6666 WHERE uidheat IN (0xE6E6E601,0xE6E6E602)");   // grouped, schedule unlocked
+        Assert.StartsWith("*Lead is already entered", Check("6002", "6005"));
+        Assert.StartsWith("*Lead is already entered", Check("6002", "6005", "0xE6E6E602"));   // the entry in the other heat of the group
     }
 
     [Fact]

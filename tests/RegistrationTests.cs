@@ -619,6 +619,28 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
         }
     }
 
+    [Fact]
+    public void ValidNdcaMembershipLetsThePublicEnter()
+    {
+        Setup();
+        Member(M1, "Nd", "Lead");
+        Member(M2, "Nd", "Follow");
+        Db.Exec("UPDATE _pelvito.subscribers SET deNDCA='2099-01-01' WHERE widno IN (?,?)", M1, M2);
+        Db.Exec("INSERT INTO dbcomp (lidno, lcown, szfirst, szlast) VALUES (?,5001,'Nd','Lead'),(?,5001,'Nd','Follow')", M1, M2);
+        Db.Exec("UPDATE mpbid_div SET fMembReq=0x3000 WHERE bid=0x55");
+        try
+        {
+            var b = EntryPage(Public(5001));
+            b.PostBack("btnAddEntry", M1 + "," + M2, ("lstStyle", "0x55555501"));
+            Assert.DoesNotContain("id=\"divFixMemb\"", b.Html);
+            Assert.NotNull(One("SELECT uidht FROM dbentry WHERE lidfollow=?", M2));
+        }
+        finally
+        {
+            Db.Exec("UPDATE mpbid_div SET fMembReq=0 WHERE bid=0x55");
+        }
+    }
+
     // ---- acctreport, accttix, EntryCheck
 
     [Fact]
@@ -698,5 +720,11 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
             if (warn == null) Assert.DoesNotContain("divWarn", b.Html);
             else Assert.Contains(warn, b.Html);
         }
+        Db.Exec("UPDATE dbheat SET uidgroup=5555 WHERE uidheat IN (0x55555501,0x55555502)");   // grouped, schedule unlocked
+        b.Cookies.Add(new Cookie("lidLead", "5001", "/", "127.0.0.1"));
+        b.Get("EntryCheck.aspx?szItem=" + 0x55555501);
+        Assert.Contains("*Lead is already entered", b.Html);   // lead 5001's entry in the heat itself
+        b.Get("EntryCheck.aspx?szItem=" + 0x55555502);
+        Assert.Contains("*Lead is already entered", b.Html);   // and in the other heat of the group
     }
 }

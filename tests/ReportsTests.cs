@@ -417,6 +417,18 @@ public class ReportsTests : IClassFixture<FreshDatabase>
         Assert.Equal(("Cy Able", 50m), ((string)rows[1][0], (decimal)rows[1][1]));
     }
 
+    [Fact]
+    public void PrizeChecksStopAtTheLastPaidPlaceAfterATie()
+    {
+        Seed();
+        Sql("DELETE FROM dbpayment WHERE lpown=1 AND szCategory LIKE '%[1001]%'",
+            "UPDATE dbentry SET iPlace=1 WHERE uidht=0x801A2810 AND wcno=100",
+            "INSERT INTO dbentry (uidht,uidgp,lidlead,lidfollow,wcno,iPlace,adjMarks,fCheckin) VALUES (0x801A2810,0x801A2810,10005,10004,101,3,'',0)");
+        var t = Text(new Browser().Get("Common/printChecks.aspx?hid=801A2810"));
+        Assert.DoesNotContain("3rd Place", t);   // two prizes, shared by the tie for 1st
+        Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT count(*) FROM dbpayment WHERE lpown=1 AND szCategory LIKE '%[1001]%'")));
+    }
+
     // ---------------- CheckReg ----------------
 
     static Browser Register()
@@ -465,6 +477,8 @@ public class ReportsTests : IClassFixture<FreshDatabase>
         var t = Text(b.Html);
         Assert.Contains("ONE THOUSAND TWO HUNDRED", t);
         Assert.Contains("Band $1200.00 R10 music", t);
+        b.Get("CheckReg/PrintCheck.aspx?szWho=Band&szFor=R10%20tour&szAmt=12500&szDate=12/14/2026");
+        Assert.Contains("TWELVE THOUSAND FIVE HUNDRED and no/100", Text(b.Html));
 
         b.Get("CheckReg/");
         b.Post(("ChkNo", "1077"), ("ChkTo", "Hall"), ("ChkFor", "R10 hall"), ("ChkAmt", "300"), ("Button3", "Print Check"));

@@ -315,6 +315,8 @@ public class ScheduleTests : IDisposable, IClassFixture<FreshDatabase>
         Db.Exec("UPDATE dbheat SET uidgroup=7777 WHERE uidheat IN (?,?)", W2, T2);
         Act(b, "Active", "0x7700202");
         Assert.Equal(0x1001, N("SELECT frun FROM dbheat WHERE uidheat=?", W2));     // the whole group is active
+        Act(b, "Active", "0x7700202");
+        Assert.Equal(0, N("SELECT count(*) FROM dbheat WHERE uidgroup=7777 AND frun&4096"));   // and off again as one
         Act(b, "ShowActive", "0");
         Act(b, "ExpComp", "0");
         Assert.Equal("↑", Hidden(b.Html, "ListExp"));
