@@ -1,4 +1,4 @@
-// Stand-in for PELVITOLib, the product maker's own library (once named O2CMLib), which can't be had here.
+// Stand-in for PELVITOLib, the product maker's own library, which can't be had here.
 // It keeps only the members the site calls: the online results server's connection, the master sign-in
 // (which always refuses), a reversible cipher of its own, the mail client and the WDSF client.
 using System;
