@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Onsite.Tests;
 
-/// <summary>The floor, emcee, on-deck and music screens (issue 11): session 11, competitors 11001-11008.</summary>
+/// <summary>The floor, emcee, on-deck and music screens: session 11, competitors 11001-11008.</summary>
 public class DisplayTests : IClassFixture<FreshDatabase>
 {
     // 1101 is on the floor (floor A), 1102 comes next (floor B), then a break and the round 1103;
