@@ -93,7 +93,7 @@ namespace Onsite_Server
             return odbcCon;
         }
 
-        private static bool IsHexId(string szId)
+        internal static bool IsHexId(string szId)
         {
             if (string.IsNullOrEmpty(szId)) return false;
             foreach (char ch in szId)

@@ -26,7 +26,7 @@ namespace Onsite_Server.Pad
             string szQueryFirst, szQueryLast;
             try
             {
-                if (!Regex.IsMatch(szHeatId, @"^[0-9A-Fa-f]+\z"))
+                if (!Skating.IsHexId(szHeatId))
                     throw new FormatException();
                 szQueryFirst = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + int.Parse(Request.QueryString["imrk"]).ToString() + ",1,'";
                 szQueryLast = "') where uidht=0x" + szHeatId + " AND wcno=";

@@ -156,16 +156,6 @@ namespace Onsite_Server.Pad
             fInBCPanel = false;
         }
 
-        private static bool IsHexId(string sz)
-        {
-            if (string.IsNullOrEmpty(sz)) return false;
-            foreach (char ch in sz)
-            {
-                if (!Uri.IsHexDigit(ch)) return false;
-            }
-            return true;
-        }
-
         private System.Data.Odbc.OdbcConnection GetOpenCon()
         {
             if (odbcCon == null || odbcCon.State != System.Data.ConnectionState.Open)
@@ -212,7 +202,7 @@ namespace Onsite_Server.Pad
                 {
                     string szHeatId = Request.QueryString["uidht"];
                     string szJudgeActivity = Request.QueryString["ijdg"];
-                    if (!IsHexId(szHeatId)) throw new ArgumentException("uidht");
+                    if (!Skating.IsHexId(szHeatId)) throw new ArgumentException("uidht");
                     szJudgeActivity = (szJudgeActivity ?? "").Replace("\\", "\\\\").Replace("'", "''");
                     szMyIp = Request.QueryString["szMyIp"];
                     int iDanceNo = int.Parse(Request.QueryString["idnc"]);

@@ -64,7 +64,7 @@ namespace Onsite_Server.Pad
             if (szHeatId.Value == "0") return;
             UInt32 fFlags = 0;
             string szHeatIdTemp = szHeatId.Value;
-            if (!System.Text.RegularExpressions.Regex.IsMatch(szHeatIdTemp, "^[0-9A-Fa-f]+$")) return;
+            if (!Skating.IsHexId(szHeatIdTemp)) return;
             int iJudge = int.Parse(Request.QueryString["ijdg"])-10;
             int iDanceNo = int.Parse(Request.QueryString["idnc"])+1;
 

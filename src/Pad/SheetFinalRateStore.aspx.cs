@@ -16,7 +16,7 @@ namespace Onsite_Server.Pad
             {
                 System.Data.Odbc.OdbcCommand odbcCommand = new System.Data.Odbc.OdbcCommand("", Global.conEvent());
                 odbcCommand.Connection.Open();
-                if (!IsHex(Request.QueryString["hid"]))
+                if (!Skating.IsHexId(Request.QueryString["hid"]))
                     throw new ArgumentException("hid");
                 odbcCommand.CommandText = "UPDATE dbentry SET adjmarks=INSERT(adjmarks,?,1,?) " +
                  "where uidht=0x" + Request.QueryString["hid"] + " AND wcno=?";
@@ -42,14 +42,6 @@ namespace Onsite_Server.Pad
             {
                 Global.WriteSystemLog(ex);
             }
-        }
-
-        private static bool IsHex(string s)
-        {
-            if (string.IsNullOrEmpty(s)) return false;
-            foreach (char c in s)
-                if (!Uri.IsHexDigit(c)) return false;
-            return true;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Onsite_Server.Pad
             string szRecall = Request.QueryString["rec"];
             string szLogSelect = Request.QueryString["log"];
             string szLogPrefix = szLogSelect;
-            if (iMark >= 0 && szRecall.Length > 2 && Regex.IsMatch(szHeatId ?? "", "^[0-9A-Fa-f]+$") && Regex.IsMatch(szRecall, @"^[0-9,\s]+$"))
+            if (iMark >= 0 && szRecall.Length > 2 && Skating.IsHexId(szHeatId) && Regex.IsMatch(szRecall, @"^[0-9,\s]+$"))
             {
 
                 System.Data.Odbc.OdbcCommand odbcCommand = new System.Data.Odbc.OdbcCommand("", Global.conEvent());
