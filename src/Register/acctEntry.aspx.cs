@@ -1070,8 +1070,7 @@ namespace Onsite_Server.Register
 					cmd.CommandText = "UPDATE dbentry, dbheat " +
 						" SET wfeedue=wfees, weventfee=wfees, fexcept=fflags&0x700, fweb=1, " +
 						" fRun=fRun|1, wcno=" + cmd.ExecuteScalar().ToString() +
-						" WHERE uidht=uidheat AND wfeedue=-1 AND dbentry.leown=" + Int64.Parse(AcctID) +
-						" AND dbentry.lidlead=" + lid + " AND dbentry.lidfollow=" + fid;
+						" WHERE uidht=uidheat AND wfeedue=-1";
 				}
 				else
 				{
@@ -1079,13 +1078,13 @@ namespace Onsite_Server.Register
 						" SET wfeedue=wfees, weventfee=wfees, fexcept=fflags&0x700, " +
 						" fcheckin=fcheckin|" + 3 + ", " +
 						" fRun=fRun|1, wcno=" + cmd.ExecuteScalar().ToString() +
-						" WHERE uidht=uidheat AND wfeedue=-1 AND dbentry.leown=" + Int64.Parse(AcctID) +
-						" AND dbentry.lidlead=" + lid + " AND dbentry.lidfollow=" + fid;
+						" WHERE uidht=uidheat AND wfeedue=-1";
 				}
+				String szPending = " AND dbentry.leown=" + Int64.Parse(AcctID) + " AND dbentry.lidlead=" + lid + " AND dbentry.lidfollow=" + fid;
+				cmd.CommandText += szPending;
 				Global.ExecuteNonQuery(cmd);
 
-				cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1 AND leown=" + Int64.Parse(AcctID) +
-					" AND lidlead=" + lid + " AND lidfollow=" + fid;
+				cmd.CommandText = "UPDATE dbentry SET wfeedue=0 WHERE wfeedue=-1" + szPending;
 				Global.ExecuteNonQuery(cmd);
 
 				fPostBack.Value = "1";
