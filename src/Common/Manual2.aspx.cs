@@ -106,7 +106,6 @@ namespace Onsite_Server.Common
             if (IsPostBack)
             {
                 int fPad;
-                int Index;
                 int iDance = Int32.Parse(this.iDance.Value);
 
                 cmdEntrants.CommandText = "Select wcno FROM dbentry WHERE uidht=0x" + szHid + " ORDER BY wcno";
@@ -140,12 +139,6 @@ namespace Onsite_Server.Common
                         {
                             cmdEntrants.CommandText = "SELECT adjmarks FROM dbentry WHERE wcno = " + rgsMarks[x].wcno + " and uidht = 0x" + szHid;
                             rgchMarks = Convert.ToString(cmdEntrants.ExecuteScalar()).PadRight((int)lrgs_Length, '0').ToCharArray();
-                            if (rgchMarks.Length == 0)
-                            {
-                                rgchMarks = new char[lrgs_Length];
-                                for (Index = 0; Index < lrgs_Length; Index++ )
-                                    rgchMarks[Index] = '0';
-                            }
                             y = iDance - 1;
                             for (fPad = 0; fPad < iJudgesC; fPad++)
                             {
