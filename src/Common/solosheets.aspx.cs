@@ -93,9 +93,10 @@ namespace Onsite_Server.Common
                 }
             dr.Close();
             form1.InnerHtml = "";
-            if (SqlIntList(szJudgeIds).Length == 0)
+            szJudgeIds = SqlIntList(szJudgeIds);
+            if (szJudgeIds.Length == 0)
                 return;
-            cmd.CommandText = "SELECT concat(wjid,') ',szlast), concat(szfirst,' ',szlast) FROM dbofficial WHERE wjid IN (" + SqlIntList(szJudgeIds) + ") ORDER BY wjid";
+            cmd.CommandText = "SELECT concat(wjid,') ',szlast), concat(szfirst,' ',szlast) FROM dbofficial WHERE wjid IN (" + szJudgeIds + ") ORDER BY wjid";
             dr = cmd.ExecuteReader();
             while (dr.Read())
             {
