@@ -28,7 +28,7 @@ namespace Onsite_Server.Pad
             {
                 if (!Skating.IsHexId(szHeatId))
                     throw new FormatException();
-                szQueryFirst = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + int.Parse(Request.QueryString["imrk"]).ToString() + ",1,'";
+                szQueryFirst = "UPDATE dbentry SET adjmarks=INSERT(adjmarks," + int.Parse(Request.QueryString["imrk"]) + ",1,'";
                 szQueryLast = "') where uidht=0x" + szHeatId + " AND wcno=";
                 for (int i = 1; i < iPlcCnt; i++)
                 {
