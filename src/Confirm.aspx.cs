@@ -27,8 +27,7 @@ namespace Onsite_Server
             // does not cover that case.
             string sEmail = Request.QueryString["em"].ToString();
             string sRand = Request.QueryString["ky"].ToString();
-            OdbcConnection con = new OdbcConnection("Driver={MySQL ODBC 5.1 Driver};" +
-            " SERVER=localhost; UID=root; DATABASE=_pelvito");
+            OdbcConnection con = new OdbcConnection(Global.szDbConnect() + "; DATABASE=_pelvito");
             OdbcCommand cd = new OdbcCommand("SELECT distinct szFirst, szLast, szPwd "
                 + "FROM toconfirm WHERE szEmail=? and szValidate=? ", con);
             cd.Parameters.AddWithValue("em", sEmail);

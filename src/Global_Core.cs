@@ -1456,7 +1456,7 @@ namespace Onsite_Server
             {
             try
                 {
-                return new OdbcConnection("Driver={MySQL ODBC 5.1 Driver}; SERVER=localhost; UID=root; DATABASE=" + mszEvent);
+                return new OdbcConnection(szDbConnect() + "; DATABASE=" + mszEvent);
                 }
             catch (Exception ex)
                 {
@@ -1465,11 +1465,17 @@ namespace Onsite_Server
             return null;
             }
 
+        // the database server's connection, from web.config's DatabaseConnection (no database chosen)
+        public static string szDbConnect()
+            {
+            return System.Configuration.ConfigurationManager.AppSettings["DatabaseConnection"];
+            }
+
         public static OdbcConnection conBase()
             {
             try
                 {
-                return new OdbcConnection("Driver={MySQL ODBC 5.1 Driver}; SERVER=localhost; UID=root");
+                return new OdbcConnection(szDbConnect());
                 }
             catch (Exception ex)
                 {

@@ -120,8 +120,7 @@ namespace Onsite_Server.Register
                 string szLast = Global.szAsciiOnly(edLast.Text);
                 string szFirst = Global.szAsciiOnly(edFirst.Text);
                 OdbcCommand cmdLib = new OdbcCommand("SELECT * FROM _pelvito.gdbacct WHERE szEmail=? ",
-                    new OdbcConnection("Driver={MySQL ODBC 5.1 Driver};" +
-                          " SERVER=localhost; UID=root; DATABASE=_pelvito"));
+                    new OdbcConnection(Global.szDbConnect() + "; DATABASE=_pelvito"));
                 cmdLib.Parameters.AddWithValue("@email", szUser);
                 cmdLib.Connection.Open();
                 OdbcDataReader rs = cmdLib.ExecuteReader();

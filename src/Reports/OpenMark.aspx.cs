@@ -17,7 +17,7 @@ namespace Onsite_Server.Reports
             if (odbcCon == null || odbcCon.State != System.Data.ConnectionState.Open)
             {
                 if (odbcCon != null) odbcCon.Close();
-                odbcCon = new OdbcConnection("Driver={MySQL ODBC 5.1 Driver}; SERVER=localhost; UID=root; DATABASE=" + szEvent);
+                odbcCon = new OdbcConnection(Global.szDbConnect() + "; DATABASE=" + szEvent);
                 try
                 {
                     odbcCon.Open();
