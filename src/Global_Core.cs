@@ -817,6 +817,50 @@ namespace Onsite_Server
             }
         #region Page protection & Credentials
 
+        // the cookies through which the server grants rights, each sent with a keyed signature of its value
+        // (the key is made at each start); one that comes back without it counts as "0", a Priv as none
+        static readonly string[] rgszSigned = { "Priv", "Manage", "AcctID" };
+        static readonly byte[] rgbCookieKey = NewCookieKey();
+
+        static byte[] NewCookieKey()
+            {
+            byte[] rgb = new byte[32];
+            new System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(rgb);
+            return rgb;
+            }
+
+        static string SzCookieSig(string szName, string szValue)
+            {
+            using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(rgbCookieKey))
+                return BitConverter.ToString(hmac.ComputeHash(System.Text.Encoding.UTF8.GetBytes(szName + "=" + szValue))).Replace("-", "");
+            }
+
+        protected void Application_BeginRequest(object sender, EventArgs e)
+            {
+            foreach (string szName in rgszSigned)
+                {
+                HttpCookie cookie = Request.Cookies[szName], sig = Request.Cookies[szName + "Sig"];
+                if (cookie == null || (sig != null && sig.Value == SzCookieSig(szName, cookie.Value ?? "")))
+                    continue;
+                if (szName == "Priv")
+                    Request.Cookies.Remove(szName);
+                else
+                    cookie.Value = "0";
+                }
+            }
+
+        protected void Application_EndRequest(object sender, EventArgs e)
+            {
+            foreach (string szName in rgszSigned)
+                if (Array.IndexOf(Response.Cookies.AllKeys, szName) >= 0)
+                    {
+                    HttpCookie cookie = Response.Cookies[szName], sig = Response.Cookies[szName + "Sig"];
+                    sig.Value = SzCookieSig(szName, cookie.Value ?? "");
+                    sig.Expires = cookie.Expires;
+                    sig.Path = cookie.Path;
+                    }
+            }
+
         public static void VerifyCreds(long wPage)
             {
             long wPriv = 0;

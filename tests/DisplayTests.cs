@@ -193,8 +193,10 @@ public class DisplayTests : IClassFixture<FreshDatabase>
         Assert.Contains("new EventSource('../EventStatInit.aspx?prefs=E')", b.Html);
         Assert.Contains("'ResByComp.aspx?szHeatId=' + id", b.Html);
 
+        Db.Exec("DELETE FROM dblogin WHERE szuser='setup9'");
+        Db.Exec("INSERT INTO dblogin (szuser,szpwd,priv) VALUES ('setup9','setup9pw',0x02)");
         var c = new Browser();
-        c.Cookies.Add(new Uri(Browser.Root), new Cookie("Priv", "dem0x0001"));
+        c.Login("Setup", "setup9", "setup9pw");
         c.Get("emcee/");
         Assert.EndsWith("default.aspx?Warn=256", c.Url.PathAndQuery);
     }

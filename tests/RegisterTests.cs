@@ -24,6 +24,7 @@ public class RegisterTests : IClassFixture<FreshDatabase>
         Db.Exec("INSERT IGNORE INTO mpbid_div (bid, szlabel) VALUES (0xE6,'Div6')");
         Db.Exec("UPDATE mpbid_div SET fHidden=0, fMembReq=3 WHERE bid=0xE6");
         Db.Exec("INSERT IGNORE INTO mpbid_age (bid, szlabel) VALUES (0xE6,'Age6')");
+        Db.Exec("UPDATE mpbid_age SET wmin=0 WHERE bid=0xE6");
         Db.Exec("INSERT IGNORE INTO mpbid_skl (bid, szlabel) VALUES (0xE6,'Skl6')");
         Db.Exec("DELETE FROM dbacct WHERE lacctid BETWEEN 6001 AND 6009");
         Db.Exec("INSERT INTO dbacct (lacctid, szfirst, szlast) VALUES (6001,'Ann','Reg')");
@@ -209,7 +210,8 @@ public class RegisterTests : IClassFixture<FreshDatabase>
     {
         Setup();
         var b = Staff();
-        b.Cookies.Add(new Cookie("AcctID", "6001", "/", "127.0.0.1"));
+        b.Get("Registrar/acctsel.aspx");
+        b.PostBack("lstAccount", "", ("lstAccount", "6001"));
         b.Get("Register/acctEntry.aspx");
         b.PostBack("lstDiv", "", ("lstDiv", "0xE6"));
         b.PostBack("btnAddEntry", MLead + "," + MFollow, ("lstStyle", "0xE6E6E601"));
@@ -224,6 +226,8 @@ public class RegisterTests : IClassFixture<FreshDatabase>
         Db.Exec("INSERT INTO dbentry (uidht, uidgp, lidlead, lidfollow, leown, weventfee, wfeedue) VALUES (0xE6E6E601,0xE6E6E601,6001,6002,6001,25,25),(0xE6E6E602,0xE6E6E602,6001,6002,6001,30,30)");
         Db.Exec("INSERT INTO dbpayment (lpown, wamount, drecieved, szdesc) VALUES (6001,20,'2026-01-01','Check 6')");
         Db.Exec("UPDATE dbacct SET wdiscount=10 WHERE lacctid=6001");
+        Db.Exec("UPDATE dbcomp SET dbirthdate='1990-01-01' WHERE lidno=6001");
+        Db.Exec("UPDATE mpbid_age SET wmin=19 WHERE bid=0xE6");   // Al is 10 in the event's year 2000
         var b = LogIn();
         b.Get("Register/acctreport.aspx");
         var t = Regex.Replace(b.Html, "<[^>]+>", " ");
@@ -232,6 +236,7 @@ public class RegisterTests : IClassFixture<FreshDatabase>
         Assert.Matches(@"Account Discount Applied \(10%\):\s+-\$5", t);
         Assert.Matches(@"Amount Due:\s+\$30", t);
         Assert.Contains("Entered With: Fay Follow6", t);
+        Assert.Contains("CHECK AGE REQ.", t);
     }
 
     static void TicketRows(int avail)

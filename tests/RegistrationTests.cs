@@ -26,6 +26,7 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
         Db.Exec("INSERT IGNORE INTO mpbid_div (bid, szlabel) VALUES (0x55,'Div5')");
         Db.Exec("UPDATE mpbid_div SET fHidden=0, fMembReq=0 WHERE bid=0x55");
         Db.Exec("INSERT IGNORE INTO mpbid_age (bid, szlabel, wmin, wmax) VALUES (0x55,'Age5',0,999),(0x56,'Age5b',0,999)");
+        Db.Exec("UPDATE mpbid_age SET wmin=0 WHERE bid=0x55");
         Db.Exec("INSERT IGNORE INTO mpbid_skl (bid, szlabel) VALUES (0x55,'Skl5')");
         Db.Exec("INSERT INTO dbacct (lacctid, szfirst, szlast, szemail, szstudioName) VALUES (5001,'Ann','Acct','ann@reg5.example','Studio5'),(5002,'Bob','Other','bob@reg5.example','')");
         Db.Exec("INSERT INTO dbcomp (lidno, lcown, szfirst, szlast, chType, dbirthdate) VALUES (5001,5001,'Lee','Lead','A','1990-01-01'),(5002,5001,'Fay','Follow','A','1991-01-01'),(5003,5001,'Sam','Spare','A','1992-01-01')");
@@ -43,20 +44,24 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
     static string Encrypt(string s) => new string(s.Select(c => c >= 'a' && c <= 'z' ? (char)('a' + (c - 'a' + 6) % 26)
         : c >= 'A' && c <= 'Z' ? (char)('A' + (c - 'A' + 6) % 26) : c >= '0' && c <= '9' ? (char)('0' + (c - '0' + 6) % 10) : c).ToArray());
 
+    // staff pick the account in the registrar's account list
     static Browser Staff(int acct = 5001)
     {
         var b = new Browser();
         b.Login();
-        b.Cookies.Add(new Cookie("AcctID", acct.ToString(), "/", "127.0.0.1"));
+        b.Get("Registrar/acctsel.aspx");
+        b.PostBack("lstAccount", "", ("lstAccount", acct.ToString()));
         return b;
     }
 
+    // the account's holder logs in on the public login page
     static Browser Public(int acct)
     {
+        Db.Exec("INSERT IGNORE INTO _pelvito.gdbacct (lacctid, szEmail) VALUES (?,?)", acct, acct + "@login5.example");
+        Db.Exec("UPDATE _pelvito.gdbacct SET szPwd='pw5' WHERE lacctid=?", acct);
         var b = new Browser();
-        foreach (var (k, v) in new[] { ("AcctID", acct.ToString()), ("EventID", "dem"), ("Manage", "0"), ("TixOnly", "0"), ("fSchoolReqd", "0"),
-            ("fSingleParticipant", "0"), ("lidLead", "0"), ("lidFollow", "0"), ("ShowPrice", "1"), ("Locked", "0") })
-            b.Cookies.Add(new Cookie(k, v, "/", "127.0.0.1"));
+        b.Get("Register/default.aspx?event=dem");
+        b.Post(("edUsername", One("SELECT szEmail FROM _pelvito.gdbacct WHERE lacctid=?", acct).ToString()), ("edPwd1", "pw5"), ("btnLogin", "Login"));
         return b;
     }
 
@@ -126,6 +131,8 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
         b.Post(("edFirstName", "Anne"), ("edPhone", "555-0105"), ("edStudio", "Newstudio"), ("editDisc", "10"), ("btnSave", "Save"));
         Assert.Equal("Anne 555-0105 Newstudio 10", string.Join(" ", Db.Rows("SELECT szfirst, szphone, szstudioName, wdiscount FROM dbacct WHERE lacctid=5001").Single()));
         Assert.Equal("Newstudio", One("SELECT szschool FROM dbcomp WHERE lidno=5003"));
+        b.Post(("edPhone", "555-0106"), ("editDisc", ""), ("btnSave", "Save"));   // the discount box emptied
+        Assert.Equal("555-0106 0", string.Join(" ", Db.Rows("SELECT szphone, wdiscount FROM dbacct WHERE lacctid=5001").Single()));
     }
 
     [Fact]
@@ -648,6 +655,7 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
     {
         Setup();
         Db.Exec("UPDATE dbacct SET wdiscount=10 WHERE lacctid=5001");
+        Db.Exec("UPDATE mpbid_age SET wmin=19 WHERE bid=0x55");   // the couple, born 1990 and 1991, is too young in the event's year 2000
         Entry(0x55555502, 5001, 5002, fee: 30);
         Db.Exec("INSERT INTO dbsale (lsown, szpackage, szsectid, wsectno, szsession, cseats, wsubtotal) VALUES (5001,'Pkg5','Sec5',1,'1',1,20)");
         var b = Staff();
@@ -657,6 +665,7 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
         Assert.Matches("Account Discount Applied \\(10%\\):\\s+-\\$5", html);
         Assert.Matches("Amount Due:\\s+\\$45", html);
         Assert.Contains("[502]", html);   // the entry's heat (the site reads the labels of its category once, at start)
+        Assert.Contains("CHECK AGE REQ.", html);
     }
 
     [Fact]

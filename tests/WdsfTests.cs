@@ -306,15 +306,17 @@ public class WdsfTests : IDisposable, IClassFixture<FreshDatabase>
     [Fact]
     public void OnlyAScrutineerMaySendAndOthersAreSentAway()
     {
+        Db.Exec("DELETE FROM dblogin WHERE szuser IN ('chair11','setup11')");
+        Db.Exec("INSERT INTO dblogin (szuser,szpwd,priv) VALUES ('chair11','chair11pw',0x80),('setup11','setup11pw',0x02)");
         var b = new Browser();
-        b.Cookies.Add(new System.Net.Cookie("Priv", "dem0x0080", "/", "127.0.0.1"));
+        b.Login("Setup", "chair11", "chair11pw");
         b.Get("WDSF/");
         b.Post(("WDSFUser", "onsite"), ("WDSFPass", "onsite"), ("btnLogin", "Login"));
         Assert.Contains("lstEvents", b.Html);
         Assert.DoesNotContain("btnLoadOfc", b.Html);
         Assert.DoesNotContain("btnUpload", b.Html);
         b = new Browser();
-        b.Cookies.Add(new System.Net.Cookie("Priv", "dem0x0001", "/", "127.0.0.1"));
+        b.Login("Setup", "setup11", "setup11pw");
         b.Get("WDSF/");
         Assert.Contains("Warn=672", b.Url.Query);
     }
