@@ -320,6 +320,18 @@ public class PadTests : IDisposable, IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void APadLivePastItsHeatsLastDanceStillListsEveryPad()
+    {
+        Db.Exec("UPDATE dbheat SET frun=frun|4 WHERE uidheat=0x" + Single);   // its one dance is marked
+        var c = Controller();
+        Command(c, "PadNextEvent", "90," + Single + ",-1");
+        Command(c, "AssignPadJudge", "iCurJudge=iNextJudge, szCurJudge=szNextJudge, szCurHeatId=szNextHeatId, szCurHeatLbl=szNextHeatLbl, "
+            + "szCurDances=szNextDances, iCurDance=iNextDance WHERE szPadID='90'");
+        Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT iCurDance FROM jpadlist WHERE szPadId='90'")));
+        Assert.Contains("menuShowPad(91,", c.Html);
+    }
+
+    [Fact]
     public void PuttingAPadsNextJudgeAndHeatLiveLetsItMarkTheHeat()
     {
         var c = Controller();

@@ -7,6 +7,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
 using System.Data.Odbc;
+using System.Text.RegularExpressions;
 
 namespace Onsite_Server.Controler
 {
@@ -370,9 +371,21 @@ namespace Onsite_Server.Controler
                     }
                     else if (szTgt.CompareTo("AssignPadJudge") == 0)
                     {
-                        //This only changes to the indicated judge
-                        szSQL = "UPDATE jpadlist SET " + szArg;
+                        //This only changes to the indicated judge: the judge picked for the pad, or its next one made live
+                        string szSet = szArg.Remove(szArg.IndexOf(" WHERE szPadID="));
                         szArg = szArg.Substring(szArg.IndexOf("szPadID=") + 9);
+                        Match mPick = Regex.Match(szSet, "^iNextJudge=([0-9]+), szNextJudge='(.*)'$");
+                        if (mPick.Success)
+                        {
+                            szSQL = "UPDATE jpadlist SET iNextJudge=" + mPick.Groups[1].Value + ", szNextJudge=? WHERE szPadID=?";
+                            cmd.Parameters.AddWithValue("szNextJudge", mPick.Groups[2].Value.Replace("''", "'"));
+                            cmd.Parameters.AddWithValue("szPadID", szArg.Replace("'", ""));
+                        }
+                        else if (szSet == "iCurJudge=iNextJudge, szCurJudge=szNextJudge, szCurHeatId=szNextHeatId, szCurHeatLbl=szNextHeatLbl, szCurDances=szNextDances, iCurDance=iNextDance")
+                        {
+                            szSQL = "UPDATE jpadlist SET " + szSet + " WHERE szPadID=?";
+                            cmd.Parameters.AddWithValue("szPadID", szArg.Replace("'", ""));
+                        }
                         Onsite_Server.Global.SendPadMessage(Int32.Parse(szArg.Replace("'", "")), "1");
                     }
                     else if (szTgt.CompareTo("ClearPadAssn") == 0)
@@ -509,7 +522,7 @@ namespace Onsite_Server.Controler
                     pad = pad.Remove(pad.IndexOf(']')+1) + " ";
                     tc.Text = pad;
                     tc.ID = "CA" + drow.PadLeft(3,'0');
-                    if (rdr1.GetString(5).Length > 0)
+                    if (rdr1.GetString(5).Length > rdr1.GetInt64(12))
                         tc.Text += " <b>" + rdr1.GetString(5)[(int)rdr1.GetInt64(12)] + "</b>";
                     tc.Attributes.Add("abbr", rdr1.GetInt32(1) + "");  // Judge
                     tc.BorderStyle = BorderStyle.Solid;
