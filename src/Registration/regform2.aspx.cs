@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using System.Text;
 using PELVITOLib;
 using System.Web;
@@ -756,20 +757,20 @@ namespace Onsite_Server.Registration
                 html.Append("<HTML><HEAD></HEAD><BODY>");
                 html.Append(
                  "<form id='paybtn' action='https://secure.authorize.net/gateway/transact.dll' method=post>\n");
-                html.Append("<input type=hidden name='x_first_name' id='x_first_name' value='" + szFirst + "'>\n");
-                html.Append("<input type=hidden name='x_last_name' id='x_last_name' value='" + szLast + "'>\n");
+                html.Append("<input type=hidden name='x_first_name' id='x_first_name' value='" + SecurityElement.Escape(szFirst) + "'>\n");
+                html.Append("<input type=hidden name='x_last_name' id='x_last_name' value='" + SecurityElement.Escape(szLast) + "'>\n");
 
-                html.Append("<input type=hidden name='x_address' id='x_address' value='" + szStreet + "'>\n");
-                html.Append("<input type=hidden name='x_city' id='x_city' value='" + szCity + "'>\n");
-                html.Append("<input type=hidden name='x_state' id='x_state' value='" + szState + "'>\n");
-                html.Append("<input type=hidden name='x_zip' id='x_zip' value='" + szZip + "'>\n");
-                html.Append("<input type=hidden name='x_phone' id='x_phone' value='" + szPhone + "'>\n");
-                html.Append("<input type=hidden name='x_email' id='x_email' value='" + szEmail + "'>\n");
+                html.Append("<input type=hidden name='x_address' id='x_address' value='" + SecurityElement.Escape(szStreet) + "'>\n");
+                html.Append("<input type=hidden name='x_city' id='x_city' value='" + SecurityElement.Escape(szCity) + "'>\n");
+                html.Append("<input type=hidden name='x_state' id='x_state' value='" + SecurityElement.Escape(szState) + "'>\n");
+                html.Append("<input type=hidden name='x_zip' id='x_zip' value='" + SecurityElement.Escape(szZip) + "'>\n");
+                html.Append("<input type=hidden name='x_phone' id='x_phone' value='" + SecurityElement.Escape(szPhone) + "'>\n");
+                html.Append("<input type=hidden name='x_email' id='x_email' value='" + SecurityElement.Escape(szEmail) + "'>\n");
 
                 html.Append("<input type=hidden name='x_cust_id' id='x_cust_id' value='" + acctNo + "'>\n");
                 html.Append("<input type=hidden name='x_invoice_num' id='x_invoice_num' value='" + Global.szEvt() + '.' + acctNo + "'>\n");
 
-                html.Append("<input type=hidden name='x_description' id='x_description' value='" + EventName + " Entry Fees and Tickets'>\n");
+                html.Append("<input type=hidden name='x_description' id='x_description' value='" + SecurityElement.Escape(EventName) + " Entry Fees and Tickets'>\n");
                 html.Append("<input type=hidden name='x_login' id='x_login' value='" + szAccount + "'>\n");
                 html.Append("<input type=hidden name='x_amount' id='x_amount' value='" + szTotDue + "'>\n");
                 html.Append("<input type=hidden name='x_fp_sequence' id='x_fp_sequence' value='" + seqNum + "'>\n");
@@ -781,8 +782,8 @@ namespace Onsite_Server.Registration
                 html.Append("<input type=hidden name='x_color_background' id='x_color_background' value=white>\n");
                 try
                 {
-                    html.Append("<input type=hidden name='x_header_html_payment_form' id='x_header_html_payment_form' value='" + EventName + "'>\n");
-                    html.Append("<input type=hidden name='x_footer_html_payment_form' id='x_footer_html_payment_form' value='" + szCCHeader + "'>\n");
+                    html.Append("<input type=hidden name='x_header_html_payment_form' id='x_header_html_payment_form' value='" + SecurityElement.Escape(EventName) + "'>\n");
+                    html.Append("<input type=hidden name='x_footer_html_payment_form' id='x_footer_html_payment_form' value='" + SecurityElement.Escape(szCCHeader) + "'>\n");
                 }
                 finally { }
                 html.Append("<input type=hidden name='x_header2_html_payment_form' id='x_header_html_payment_form' value='Entry Fees and Tickets'>\n");
@@ -1693,11 +1694,13 @@ namespace Onsite_Server.Registration
                 str += "szstudioname ='" + Global.szAsciiOnly(edStudio.Text).Replace("'", "`") + "', ";
                 str += "szcountry ='" + Global.szAsciiOnly(edCountry.Text).Replace("'", "`") + "', ";
                 str += "sznotes ='" + Global.szAsciiOnly(edNotes.Text).Replace("'", "`") + "', ";
-                str += "wdiscount=" + editDisc.Text;
+                str += "wdiscount=?";
 
                 str += " WHERE lacctid=" + acctId;
                 comm.CommandText = str;
+                comm.Parameters.AddWithValue("@disc", editDisc.Text);
                 comm.ExecuteNonQuery();
+                comm.Parameters.Clear();
                 comm.CommandText = "update dbcomp set szschool='"+ Global.szAsciiOnly(edStudio.Text).Replace("'", "`") + "' where lcown=" + acctId;
                 comm.ExecuteNonQuery();
             }
@@ -2466,9 +2469,10 @@ namespace Onsite_Server.Registration
             OdbcCommand comm = new OdbcCommand("", GetOpenCon());
             comm.CommandText = "INSERT IGNORE INTO dbcomp (lcown, lidno, szfirst, szlast, szcity, szstate, szcountry, chtype, dbirthdate, szemail, wRegFee, szSchool) " +
                 "SELECT '" + Request.Cookies["AcctID"].Value + "', widno, szfirst, szlast, szcity, szstate, szCountry, chType, concat(wBYear,'-12-30'),?," +
-                GetRegFee(szRIN) + ",? FROM _pelvito.subscribers WHERE widno = " + szRIN;
+                GetRegFee(szRIN) + ",? FROM _pelvito.subscribers WHERE widno = ?";
             comm.Parameters.AddWithValue("@email", edCompEmail.Text);
             comm.Parameters.AddWithValue("@school", edStudio.Text);
+            comm.Parameters.AddWithValue("@widno", szRIN);
             comm.ExecuteNonQuery();
             Global.DCUpdate("comp", szRIN);
         }
@@ -2483,7 +2487,8 @@ namespace Onsite_Server.Registration
                 if (rdr.Read())
                 {
                     OdbcCommand comm2 = new OdbcCommand("SELECT YEAR(dStart) FROM _pelvito.gdbevent WHERE szid='" + Global.szEvt() + "'", GetOpenCon());
-                    comm2.CommandText = "SELECT chType, YEAR(now())-" + comm2.ExecuteScalar().ToString() + " FROM _pelvito.subscribers WHERE widno=" + szIdNo;
+                    comm2.CommandText = "SELECT chType, YEAR(now())-" + comm2.ExecuteScalar().ToString() + " FROM _pelvito.subscribers WHERE widno=?";
+                    comm2.Parameters.AddWithValue("@widno", szIdNo);
                     OdbcDataReader rdr2 = comm2.ExecuteReader();
                     if (rdr2.Read())
                     {
