@@ -200,7 +200,7 @@ namespace Onsite_Server
 
             Response.Cookies["EventID"].Value = EventID;
             Response.Cookies["UserID"].Value = UserID;
-            Response.Cookies["pwd1"].Value = pwd1;
+            Response.Cookies["pwd1"].Expires = DateTime.Now.AddDays(-1);  // the password is not kept in the browser
             Response.Cookies["Priv"].Value = szPriv;
             Response.Cookies["szTitle"].Value = szTitle;
 

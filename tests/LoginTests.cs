@@ -12,6 +12,7 @@ public class LoginTests : IClassFixture<FreshDatabase>
         Assert.EndsWith("/Setup/", b.Url.AbsolutePath);
         Assert.Equal(System.Net.HttpStatusCode.OK, b.Status);
         Assert.Equal("dem0xFFFF", b.Cookie("Priv"));
+        Assert.Null(b.Cookie("pwd1"));   // the password stays out of the browser's cookies
     }
 
     [Fact]
