@@ -53,10 +53,10 @@ namespace Onsite_Server.Reports
             OdbcCommand odbcCmd = new OdbcCommand("", GetOpenCon());
 
             //Fees on Entries made by Account
-            odbcCmd.CommandText = "DROP TABLE IF EXISTS bldtbl";
+            odbcCmd.CommandText = "DROP TEMPORARY TABLE IF EXISTS bldtbl";
             odbcCmd.ExecuteNonQuery();
 
-            odbcCmd.CommandText = "CREATE TABLE bldtbl (`id` INTEGER UNSIGNED NOT NULL DEFAULT 0, `fn`  VARCHAR(30) NOT NULL DEFAULT '',`ln`  VARCHAR(30) NOT NULL DEFAULT '',`reg` INTEGER NOT NULL DEFAULT 0,`fee` INTEGER NOT NULL DEFAULT 0,`tix` INTEGER NOT NULL DEFAULT 0,`pmt` INTEGER NOT NULL DEFAULT 0,`disc` INTEGER NOT NULL DEFAULT 0,`bal` INTEGER NOT NULL DEFAULT 0) ENGINE=Memory";
+            odbcCmd.CommandText = "CREATE TEMPORARY TABLE bldtbl (`id` INTEGER UNSIGNED NOT NULL DEFAULT 0, `fn`  VARCHAR(30) NOT NULL DEFAULT '',`ln`  VARCHAR(30) NOT NULL DEFAULT '',`reg` INTEGER NOT NULL DEFAULT 0,`fee` INTEGER NOT NULL DEFAULT 0,`tix` INTEGER NOT NULL DEFAULT 0,`pmt` INTEGER NOT NULL DEFAULT 0,`disc` INTEGER NOT NULL DEFAULT 0,`bal` INTEGER NOT NULL DEFAULT 0) ENGINE=Memory";
             odbcCmd.ExecuteNonQuery();
 
             odbcCmd.CommandText = "INSERT INTO bldtbl (id,fee) SELECT leown, sum(weventfee) from dbentry group by leown";
@@ -110,7 +110,7 @@ namespace Onsite_Server.Reports
             odbcCmd.ExecuteNonQuery();
 
             // Display it
-            odbcCmd.CommandText = @"SELECT cast(concat('<tr><td>',fn,'</td><td>',ln,'</td><td>',id,'</td><td align=right>',fee,'.00</td><td align=right>',reg,'.00</td><td align=right>',tix,'.00</td><td align=right>',disc,'.00</td><td align=right>',(fee+reg+tix-disc),'.00</td><td align=right>',pmt,'.00</td><td align=right>',bal,'.00','</td></tr>') as char)  FROM bldtbl ";
+            odbcCmd.CommandText = @"SELECT cast(concat('<tr><td>',REPLACE(REPLACE(fn,'&','&amp;'),'<','&lt;'),'</td><td>',REPLACE(REPLACE(ln,'&','&amp;'),'<','&lt;'),'</td><td>',id,'</td><td align=right>',fee,'.00</td><td align=right>',reg,'.00</td><td align=right>',tix,'.00</td><td align=right>',disc,'.00</td><td align=right>',(fee+reg+tix-disc),'.00</td><td align=right>',pmt,'.00</td><td align=right>',bal,'.00','</td></tr>') as char)  FROM bldtbl ";
             if (bDue)
                 odbcCmd.CommandText += " WHERE bal!=0 ORDER BY (bal/ABS(bal)) desc, ln, fn";
             ds = odbcCmd.ExecuteReader();
@@ -129,7 +129,7 @@ namespace Onsite_Server.Reports
             ds.Close();
             form1.InnerHtml += "</table>";
 
-            odbcCmd.CommandText = "DROP TABLE IF EXISTS bldtbl";
+            odbcCmd.CommandText = "DROP TEMPORARY TABLE IF EXISTS bldtbl";
             odbcCmd.ExecuteNonQuery();
         }
     }
