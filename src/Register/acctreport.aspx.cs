@@ -132,12 +132,12 @@ namespace Onsite_Server.Register
         }
         // --------------------------------------
         // getAge(int idno)
-        //	return birth year of idno (0 unless chType is 'A')
+        //	return the age of idno in the event's year (0 unless chType is 'A')
         // --------------------------------------
         public int getAge(uint idno)
         {
 
-            cmd3.CommandText = "SELECT if(chType!='A',0, YEAR(dbirthdate)) FROM dbcomp WHERE lidno=" + idno;
+            cmd3.CommandText = "SELECT if(chType!='A',0, " + m_endYear + "-YEAR(dbirthdate)) FROM dbcomp WHERE lidno=" + idno;
             return int.Parse(cmd3.ExecuteScalar().ToString());
         }
         //--------------------------------------
@@ -211,19 +211,19 @@ namespace Onsite_Server.Register
 
                 name = szTitle + " Accounting for: " + rs.GetString(1) + ", " + rs.GetString(0) + " (" + lidAcct + ")" +
                     " School:" + rs.GetString(8);
-                Response.Write("<title>" + name + "</title>\n");
+                Response.Write("<title>" + Server.HtmlEncode(name) + "</title>\n");
                 Response.Write("<link rel='stylesheet' href='compdb.css'>\n");
                 Response.Write("</HEAD>\n");
                 Response.Write("<BODY class=t1n>\n");
 
-                Response.Write(szH1 + "Account:" + rs.GetString(1) + ", " + rs.GetString(0) + " (" + lidAcct + ")" + szTE);
+                Response.Write(szH1 + "Account:" + Server.HtmlEncode(rs.GetString(1)) + ", " + Server.HtmlEncode(rs.GetString(0)) + " (" + lidAcct + ")" + szTE);
 
                 szMail += "<br>" + szH2 + "Contact Information: " + szTE;
-                szMail += szBS + szTab + rs.GetString(2) + szTE;
-                szMail += szBS + szTab + rs.GetString(3) + "," + rs.GetString(4) + "," + rs.GetString(5) + szTE;
+                szMail += szBS + szTab + Server.HtmlEncode(rs.GetString(2)) + szTE;
+                szMail += szBS + szTab + Server.HtmlEncode(rs.GetString(3)) + "," + Server.HtmlEncode(rs.GetString(4)) + "," + Server.HtmlEncode(rs.GetString(5)) + szTE;
                 szEmail = rs.GetString(7);
-                szMail += szBS + szTab + "Phone: " + rs.GetString(6) + " Email: " + szEmail + szTE;
-                szMail += szBS + szTab + "Studio: " + rs.GetString(8) + szTE;
+                szMail += szBS + szTab + "Phone: " + Server.HtmlEncode(rs.GetString(6)) + " Email: " + Server.HtmlEncode(szEmail) + szTE;
+                szMail += szBS + szTab + "Studio: " + Server.HtmlEncode(rs.GetString(8)) + szTE;
                 wDiscPct = (int)rs.GetInt64(9);
                 rs.Close();
 
@@ -475,7 +475,7 @@ namespace Onsite_Server.Register
                         szMail += szBS + szH3 + szDupe + ") ";
                     else
                         szMail += szBS + szH3;
-                    szMail += rs.GetString(0) + szHE + " (" + rs.GetChar(5) + ") - " + rs.GetString(4) + szTE;
+                    szMail += Server.HtmlEncode(rs.GetString(0)) + szHE + " (" + rs.GetChar(5) + ") - " + Server.HtmlEncode(rs.GetString(4)) + szTE;
 
                     cmd2.CommandText = "SELECT cast(concat(cSeats,' ', cast(concat(szsectid,' ',wsectno,' ',szpackage) as char),' Ses: ',szsession,' " +
                         (fPrice ? (szCrncy + "',wsubtotal,'.00 "): "") +"- ',sznote) as char), wsubtotal, szmemblist ";
@@ -555,7 +555,7 @@ namespace Onsite_Server.Register
 
                                 OdbcDataReader rsName = cmd4.ExecuteReader();
                                 if (rsName.Read())
-                                    szMail += szTab + "<b>Entered With: " + rsName.GetString(0) + "</b>" + szLE;
+                                    szMail += szTab + "<b>Entered With: " + Server.HtmlEncode(rsName.GetString(0)) + "</b>" + szLE;
                                 rsName.Close();
 
                                 //---Check partner for skill level issues

@@ -118,7 +118,7 @@ namespace Onsite_Server.Registration
          try
          {
             cmd3.CommandText =
-                "SELECT cast(if(chType!='A',0, YEAR(dbirthdate)) as unsigned) FROM dbcomp WHERE lidno=" + idno;
+                "SELECT cast(if(chType!='A',0, " + m_endYear + "-YEAR(dbirthdate)) as unsigned) FROM dbcomp WHERE lidno=" + idno;
 
             return int.Parse(cmd3.ExecuteScalar().ToString());
          }
