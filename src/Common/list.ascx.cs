@@ -87,11 +87,18 @@ namespace Onsite_Server.common {
 		public	string m_szDblClk	= "";
 		public	string ReSize		= "";
 
-		private static System.Collections.ArrayList	rgListName	= new System.Collections.ArrayList();
-		private static System.Collections.ArrayList rgLists		= new System.Collections.ArrayList();
+		//	the lists of this browser's session, by client id (kept between its post-backs)
+		private System.Collections.ArrayList	rgListName	{ get { return SessionList( "rgListName" ); } }
+		private System.Collections.ArrayList	rgLists		{ get { return SessionList( "rgLists" ); } }
 		private		 System.Collections.ArrayList	rgListCur;
 
-		private static int iListCur	= 0;  //	index of this list instance
+		private int iListCur	= 0;  //	index of this list instance
+
+		private System.Collections.ArrayList SessionList( string szKey ) {
+			if ( Session[szKey] == null )
+				Session[szKey]	= new System.Collections.ArrayList();
+			return (System.Collections.ArrayList) Session[szKey];
+		}
 
 
 		//***************************************************************
