@@ -373,18 +373,18 @@ namespace Onsite_Server.Controler
                     {
                         //This only changes to the indicated judge: the judge picked for the pad, or its next one made live
                         string szSet = szArg.Remove(szArg.IndexOf(" WHERE szPadID="));
-                        szArg = szArg.Substring(szArg.IndexOf("szPadID=") + 9);
+                        szArg = szArg.Substring(szArg.IndexOf("szPadID=") + 9).Replace("'", "");
                         Match mPick = Regex.Match(szSet, "^iNextJudge=([0-9]+), szNextJudge='(.*)'$");
                         if (mPick.Success)
                         {
                             szSQL = "UPDATE jpadlist SET iNextJudge=" + mPick.Groups[1].Value + ", szNextJudge=? WHERE szPadID=?";
                             cmd.Parameters.AddWithValue("szNextJudge", mPick.Groups[2].Value.Replace("''", "'"));
-                            cmd.Parameters.AddWithValue("szPadID", szArg.Replace("'", ""));
+                            cmd.Parameters.AddWithValue("szPadID", szArg);
                         }
                         else if (szSet == "iCurJudge=iNextJudge, szCurJudge=szNextJudge, szCurHeatId=szNextHeatId, szCurHeatLbl=szNextHeatLbl, szCurDances=szNextDances, iCurDance=iNextDance")
                         {
                             szSQL = "UPDATE jpadlist SET " + szSet + " WHERE szPadID=?";
-                            cmd.Parameters.AddWithValue("szPadID", szArg.Replace("'", ""));
+                            cmd.Parameters.AddWithValue("szPadID", szArg);
                         }
                         Onsite_Server.Global.SendPadMessage(Int32.Parse(szArg.Replace("'", "")), "1");
                     }
