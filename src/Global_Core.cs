@@ -934,12 +934,12 @@ namespace Onsite_Server
 
                         if ((uiSeat != 0) || (uiAvail != 0))
                             {
-                            string szMember = myrd.GetString(2);
+                            string szMember = myrd.GetString(2).Trim().Replace(' ', ',');
                             if (lidIndiv != 0)
                                 szMember = lidIndiv.ToString();
 
                             string szfilter = " leown=" + wAcctId;
-                            szfilter += " AND (lidlead =" + szMember + " OR lidfollow =" + szMember + ")";
+                            szfilter += " AND (lidlead IN (" + szMember + ") OR lidfollow IN (" + szMember + "))";
                             if ((myrd.GetInt64(3) & 0x0F) > 7)
                                 szfilter += " AND uidheat>0xFFFFFF AND uidht<0x30000000";
                             else
@@ -968,7 +968,7 @@ namespace Onsite_Server
                                                   + " WHERE  " + szfilter + " AND weventfee>=" + uiSeat;
                                 ExecuteNonQuery(mydb2);
                                 }
-                            szLeads += myrd.GetString(2) + ",";
+                            szLeads += szMember + ",";
                             }
                         }
                     }
@@ -1134,6 +1134,7 @@ namespace Onsite_Server
                 szRet = mydb.ExecuteScalar().ToString();
                 }
             catch { };
+            mydb.Connection.Close();
             return szRet;
             }
 
@@ -1142,7 +1143,9 @@ namespace Onsite_Server
             {
             OdbcCommand mydb = new OdbcCommand("SELECT szTitle  FROM _pelvito.gdbevent WHERE szid='" + szEvt() + "'", conEvent());
             mydb.Connection.Open();
-            return mydb.ExecuteScalar().ToString();
+            string szTitle = mydb.ExecuteScalar().ToString();
+            mydb.Connection.Close();
+            return szTitle;
             }
 
         public static bool fLock()

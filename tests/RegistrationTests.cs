@@ -15,8 +15,8 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
     {
         Db.Exec("DELETE FROM dbacct WHERE lacctid BETWEEN 5000 AND 5999");
         Db.Exec("DELETE FROM dbcomp WHERE lidno BETWEEN 5000 AND 5999 OR lidno BETWEEN 105000000 AND 105000999 OR lcown BETWEEN 5000 AND 5999");
-        Db.Exec("DELETE FROM dbentry WHERE leown BETWEEN 5000 AND 5999 OR uidht>>8 IN (0x555555,0x555655)");
-        Db.Exec("DELETE FROM dbheat WHERE uidheat>>8 IN (0x555555,0x555655)");
+        Db.Exec("DELETE FROM dbentry WHERE leown BETWEEN 5000 AND 5999 OR uidht>>8 IN (0x555555,0x555655,0x475555)");
+        Db.Exec("DELETE FROM dbheat WHERE uidheat>>8 IN (0x555555,0x555655,0x475555)");
         Db.Exec("DELETE FROM dbsale WHERE lsown BETWEEN 5000 AND 5999");
         Db.Exec("DELETE FROM dbpayment WHERE lpown BETWEEN 5000 AND 5999");
         Db.Exec("DELETE FROM dbtix WHERE szsectid='Sec5'");
@@ -427,6 +427,24 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
     }
 
     [Fact]
+    public void CouplesPackageDiscountsTheirEntriesAndIsPaidAndDeletedForBoth()
+    {
+        Setup();
+        Entry(0x55555502, 5001, 5002, fee: 30);
+        Db.Exec("INSERT INTO dbtix (szsectid, wsectno, szsession, szpackage, cseat, cavail, fpass) VALUES ('Sec5',1,'1','Pkg5',20,0,1)");   // 20% off the couple's entries
+        Db.Exec("INSERT INTO dbsale (lsown, szpackage, szsectid, wsectno, szsession, cseats, wsubtotal, wpmtdue, szmemblist) VALUES (5001,'Pkg5','Sec5',1,'1',2,100,100,' 5001 5002 ')");
+        var sale = One("SELECT saleid FROM dbsale WHERE lsown=5001").ToString();
+        var b = Staff();
+        Assert.Matches("Package Discounts Applied:\\s+-\\$6", Regex.Replace(b.Get("Registration/acctreport.aspx"), "<[^>]+>", " "));
+        b.Get("Registration/regform2.aspx");
+        Assert.Contains("Lead, Lee (5001) Follow, Fay (5002)", b.Html);
+        b.PostBack("PkgChange", "", ("lstTickets", sale), ("lstTixChg", "Paid"), ("txtTixChg", ""));
+        Assert.Equal(2, Convert.ToInt32(One("SELECT sum(ffees) FROM dbcomp WHERE lidno IN (5001,5002)")));
+        b.PostBack("PkgChange", "", ("lstTickets", sale), ("lstTixChg", "Del"), ("txtTixChg", ""));
+        Assert.Equal(0, Convert.ToInt32(One("SELECT sum(ffees) FROM dbcomp WHERE lidno IN (5001,5002)")));
+    }
+
+    [Fact]
     public void PublicUserDeletesOwnEntriesAndTicketsButNotRequiredOnes()
     {
         Setup();
@@ -583,6 +601,20 @@ public class RegistrationTests : IClassFixture<FreshDatabase>
         var html = http.PostAsync(b.Url, content).Result.Content.ReadAsStringAsync().Result;
         Assert.Contains("id=\"fPostBack\" name=\"fPostBack\" value=\"1\"", html);
         Assert.Equal("25 30", string.Join(" ", Db.Rows("SELECT weventfee FROM dbentry WHERE leown=5001 AND lidlead=5001 AND lidfollow=5002 ORDER BY uidht").Select(r => r[0])));
+    }
+
+    [Fact]
+    public void TeamDivisionLeavesTheFollowOffWhenTheAccountRefreshes()
+    {
+        Setup();
+        Db.Exec("INSERT INTO dbheat (uidheat, wcurses, szdances, wfees, wheatno) VALUES (0x47555501,5,'W',25,503)");
+        var b = Account();
+        var (page, url) = (b.Html, b.Url);
+        b.Get("Registration/acctEntry.aspx");
+        b.PostBack("lstDiv", "", ("lstDiv", "0x47"));   // Representative: one team per entry
+        (b.Html, b.Url) = (page, url);
+        b.PostBack("AcctEntry");
+        Assert.Matches("<select name=\"lstFComp\"[^>]*class=\"aspNetDisabled\"", b.Html);
     }
 
     [Fact]

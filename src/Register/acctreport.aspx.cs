@@ -138,7 +138,9 @@ namespace Onsite_Server.Register
         {
 
             cmd3.CommandText = "SELECT if(chType!='A',0, " + m_endYear + "-YEAR(dbirthdate)) FROM dbcomp WHERE lidno=" + idno;
-            return int.Parse(cmd3.ExecuteScalar().ToString());
+            int iAge;
+            int.TryParse("" + cmd3.ExecuteScalar(), out iAge);
+            return iAge;
         }
         //--------------------------------------
         // Page Load

@@ -347,8 +347,8 @@ namespace Onsite_Server.Registration
 
                   while (rs.Read())
                   {
-                     int id = int.Parse("0" + rs.GetString(2).Trim());
-                     if (id == 0)
+                     int id;
+                     if (int.TryParse("0" + rs.GetString(2).Trim(), out id) && id == 0)
                      {
                         szMsg += szBS + szTab + Server.HtmlEncode(rs.GetString(0)) + szTE;
                      }

@@ -592,7 +592,7 @@ namespace Onsite_Server.Registration
                     lblCLast.Text = "Last:";
                     lblCompType.Text = "team";
                 }
-                if (Request.Cookies["fSingleParticipant"].Value == "1")
+                else if (Request.Cookies["fSingleParticipant"].Value == "1")
                 {
                     edCidNo.Enabled = btnDelFollow.Enabled = btnModFollow.Enabled = lblFollow.Enabled = lstFComp.Enabled = false;
                     lblLead.Text = "Team:";
@@ -1505,7 +1505,7 @@ namespace Onsite_Server.Registration
                     listObj li = new listObj((uint)Convert.ToInt64(rdr.GetValue(0)), (uint)Convert.ToInt64(rdr.GetValue(2)), 0, szTmp);
                     if (rdr.GetString(3).Length > 2)
                     {
-                        OdbcDataReader rdr2 = new OdbcCommand("", GetOpenCon()) { CommandText = "SELECT cast(concat(szlast,', ',szfirst,' (',lidno,')') as char) FROM dbcomp WHERE lidNo IN (" + rdr.GetString(3) + ")" }.ExecuteReader();
+                        OdbcDataReader rdr2 = new OdbcCommand("", GetOpenCon()) { CommandText = "SELECT cast(concat(szlast,', ',szfirst,' (',lidno,')') as char) FROM dbcomp WHERE lidNo IN (" + rdr.GetString(3).Trim().Replace(' ', ',') + ")" }.ExecuteReader();
                         while (rdr2.Read())
                             li.szDet += rdr2.GetString(0) + ' ';
                     }
@@ -1836,7 +1836,7 @@ namespace Onsite_Server.Registration
             }
             if (szTmp.Length > 2)
             {
-                comm.CommandText = "UPDATE dbcomp SET fFees=0 WHERE lidno in(" + szTmp + ")";
+                comm.CommandText = "UPDATE dbcomp SET fFees=0 WHERE lidno in(" + szTmp.Trim().Replace(' ', ',') + ")";
                 Global.ExecuteNonQuery(comm);
             }
             LoadAllInfo(false);
@@ -1912,7 +1912,7 @@ namespace Onsite_Server.Registration
                                     OdbcDataReader rdr = comm2.ExecuteReader();
                                     if (rdr.Read() && rdr.GetString(0).Length > 0)
                                     {
-                                        comm.CommandText = "UPDATE dbcomp SET ffees=1, sznotes=concat('" + rdr.GetString(1) + " ',sznotes) WHERE lidno IN (" + rdr.GetString(0) + ")";
+                                        comm.CommandText = "UPDATE dbcomp SET ffees=1, sznotes=concat('" + rdr.GetString(1) + " ',sznotes) WHERE lidno IN (" + rdr.GetString(0).Trim().Replace(' ', ',') + ")";
                                         Global.ExecuteNonQuery(comm);
                                     }
                                     rdr.Close();
